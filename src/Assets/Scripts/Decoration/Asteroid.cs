@@ -1,0 +1,102 @@
+using UnityEngine;
+
+[DisallowMultipleComponent]
+[RequireComponent(typeof(PoolObject))]
+public class Asteroid : MonoBehaviour
+{
+    [SerializeField]
+    Asteroid[] linkAsteroidPrefabs;
+    public MeshFilter mesh;
+    public Collider collider;
+
+    [SerializeField]
+    float maxLinkDistance = 500f;
+    [SerializeField]
+    float linkAsteroidPerDistanceUnit = 0.05f;
+    [SerializeField]
+    int maxLinkAsteroids = 25;
+    [SerializeField]
+    float baseRadius = 1f;
+
+    public float radius
+    {
+        get
+        {
+            return baseRadius * transform.localScale.x;
+        }
+    }
+    public float volume
+    {
+        get
+        {
+            return mesh.sharedMesh.bounds.size.x * mesh.sharedMesh.bounds.size.y * mesh.sharedMesh.bounds.size.z
+                * transform.localScale.x * transform.localScale.y * transform.localScale.z;
+        }
+    }
+
+    void OnDrawGizmosSelected()
+    {
+        Gizmos.DrawWireSphere(transform.position, baseRadius * transform.localScale.x);
+    }
+
+    public void OnPlayerWarpBegin()
+    {
+        collider.enabled = false;
+    }
+
+    public void OnPlayerWarpExit()
+    {
+        collider.enabled = true;
+    }
+
+    public void LinkWith(Asteroid other, float minDistFromSectorCenter)
+    {
+        if (other == this) return;
+        if (linkAsteroidPrefabs.Length == 0 || other.linkAsteroidPrefabs.Length == 0) return;
+        var linkvector = (other.transform.localPosition - transform.localPosition);
+        var distance = linkvector.magnitude - radius - other.radius;
+        if (distance <= 0) return;
+        if (distance > maxLinkDistance) return;
+
+        var start = transform.localPosition + linkvector.normalized * radius;
+        var end = other.transform.localPosition - linkvector.normalized * radius;
+
+        var asts = Mathf.RoundToInt(distance * linkAsteroidPerDistanceUnit);
+        asts = Mathf.Min(asts, maxLinkAsteroids);
+        if (asts < 0)
+        {
+            Debug.LogWarning("Asteroid is too close - total asteroids below 0", this);
+            return;
+        }
+
+        var parent = Utility.AddChild(transform.parent, "Asteroid Link").transform;
+        var height = Vector3.Cross(linkvector.normalized, transform.up).normalized * radius;
+        for (int i = 0; i < asts; i++)
+        {
+            var prog = (float)i / asts;
+            var point = Vector3.Lerp(start, end, prog);
+            if (prog <= 0.5f)
+            {
+                point += height * Mathf.Lerp(0f, 1f, prog);
+            }
+            else
+            {
+                point += height * Mathf.Lerp(1f, 0f, prog - 0.5f);
+            }
+            point += Random.onUnitSphere * Random.Range(0f, radius * 0.5f);
+            var prefab = Instantiate(Utility.GetRandom(linkAsteroidPrefabs));
+
+            prefab.name = prefab.name.Replace("(Clone)", "(Link)");
+
+            prefab.transform.SetParent(parent);
+            prefab.transform.localPosition = point;
+            prefab.transform.localRotation = Quaternion.LookRotation(Random.onUnitSphere);
+            prefab.transform.localScale = Random.Range(1f, 2f) * Vector3.one;
+
+            if (prefab.transform.localPosition.magnitude > minDistFromSectorCenter + prefab.radius)
+            {
+                prefab.transform.localPosition += prefab.transform.localPosition.normalized * minDistFromSectorCenter;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BuildShipView : MonoBehaviour {
+    public Text nameLabel, costLabel, crewLabel;
+    
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+
+using UnityEngine.UI;
+public class MaterialUI : MonoBehaviour
+{
+	public ShipMaterialEditor matEditor;
+	public Image img;
+
+	public bool selected {
+		get {
+			return matEditor.selectedMaterial == this;
+		}
+		set {
+			matEditor.selectedMaterial = this;
+		}
+	}
+
+	public Color color {
+		get {
+			return img.color;
+		}
+
+		set {
+			img.color = value;
+		}
+	}
+
+}

@@ -1,0 +1,50 @@
+using UnityEngine;
+
+public class UpgradeShortLasers : Upgrade
+{
+    public TurretPart[] targets;
+    [TextArea(5, 10), SerializeField]
+    string _description = string.Empty;
+
+    public override string description
+    {
+        get
+        {
+            return _description;
+        }
+    }
+
+    public override void Apply(Ship ship)
+    {
+        base.Apply(ship);
+
+        foreach (var pl in ship.turrets)
+        {
+            foreach (var target in targets)
+            {
+                if (pl.name == target.name)
+                {
+                    pl.turret.baseRange *= 0.5f;
+                    pl.turret.damageBonusAtMaxRange++;
+                }
+            }
+        }
+    }
+
+    public override void Revert(Ship ship)
+    {
+        base.Revert(ship);
+
+        foreach (var pl in ship.turrets)
+        {
+            foreach (var target in targets)
+            {
+                if (pl.name == target.name)
+                {
+                    pl.turret.baseRange *= 2;
+                    pl.turret.damageBonusAtMaxRange--;
+                }
+            }
+        }
+    }
+}

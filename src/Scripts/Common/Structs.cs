@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct RibbonNode {
+    public Vector3 pos;
+    public Vector3 velocity;
+}
