@@ -49,7 +49,7 @@ public class MiningColonyEncounter : Encounter {
 		if( level == -1 )
 			return;
 
-		Upgrade next = upgrades[ Mathf.Min(level,upgrades.Count) ];
+		Upgrade next = upgrades[ Mathf.Min(level,upgrades.Count-1) ];
 		if( next != null )
 		{
 			Player.instance.credits += next.income;
@@ -75,7 +75,7 @@ public class MiningColonyEncounter : Encounter {
 
 			responses.Add( ESTABLISH );
 		}
-		else if( level >= upgrades.Count )
+		else if( level + 1 < upgrades.Count )
 		{
 			Upgrade current = upgrades[ level ];
 			Upgrade next = upgrades[ level + 1 ];
@@ -84,8 +84,8 @@ public class MiningColonyEncounter : Encounter {
 				content = upgradeContent;
 				content = content.Replace( "CREDITS_COST", next.cost.ToString() );
 				content = content.Replace( "CREW_COST", next.crewCost.ToString() );
-				content = content.Replace( "INCOME", current.income.ToString() );
 				content = content.Replace( "NEXT_INCOME", next.income.ToString() );
+				content = content.Replace( "INCOME", current.income.ToString() );
 
 				if( Player.instance.credits >= next.cost && Player.playerShip.GetCrew() >= next.crewCost )
 				{
@@ -131,8 +131,8 @@ public class MiningColonyEncounter : Encounter {
 				content = upgradeContent;
 				content = content.Replace( "CREDITS_COST", next.cost.ToString() );
 				content = content.Replace( "CREW_COST", next.crewCost.ToString() );
-				content = content.Replace( "INCOME", current.income.ToString() );
 				content = content.Replace( "NEXT_INCOME", next.income.ToString() );
+				content = content.Replace( "INCOME", current.income.ToString() );
 
 				if( Player.instance.credits >= next.cost && Player.playerShip.GetCrew() >= next.crewCost )
 				{

@@ -3,7 +3,7 @@ using System.Xml;
 
 public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.IComparable
 {
-    public static int SHIP_LAYER;
+    public static int SHIP_LAYER = 11;
     public static int BUILD_LAYER = 12;
 
     public Ship ship;

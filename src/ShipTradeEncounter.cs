@@ -20,6 +20,7 @@ public class ShipTradeEncounter : Encounter {
 
 		if( tradeableShip )
 		{
+			blueprints.Clear();
 			float mult = Mathf.Max( tradeableShip.cost * 0.1f, 200f );
 			int maxItems = 2;
 
@@ -119,7 +120,7 @@ public class ShipTradeEncounter : Encounter {
 
 	public Ship ship;
 	public Ship tradeableShip;
-	public List<Item> blueprints;
+	public List<Item> blueprints = new List<Item>();
 
 	public override void OnResponse( int response, string responseString )
 	{

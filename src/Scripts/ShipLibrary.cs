@@ -96,7 +96,7 @@ public class ShipLibrary : MonoBehaviour
         selected = null;
     }   
 
-    [ContextMenu("Get all published items")]
+    [UnityEngine.ContextMenu("Get all published items")]
     public void CheckAllPublishedItems()
     {
         if (SteamManager.Initialized)
@@ -138,7 +138,7 @@ public class ShipLibrary : MonoBehaviour
         return false;
     }
 
-    [ContextMenu("Get all subscribed items")]
+    [UnityEngine.ContextMenu("Get all subscribed items")]
     public void CheckAllSubscribedItems()
     {
         if (SteamManager.Initialized)
@@ -436,7 +436,7 @@ public class ShipLibrary : MonoBehaviour
     }
 
     // INITIALIZATION
-    [ContextMenu("Init")]
+    [UnityEngine.ContextMenu("Init")]
     public void Init()
     {
         Clear();
@@ -665,7 +665,7 @@ public class ShipLibrary : MonoBehaviour
     private bool _showShips = true;
     private bool _showStations = true;
 
-    [ContextMenu("Refresh List")]
+    [UnityEngine.ContextMenu("Refresh List")]
     public void RefreshList()
     {        
         List<ShipLibraryEntry> list = new List<ShipLibraryEntry>(ships.OrderBy(x => x.prefab.engines.Count > 0).ThenBy(x => x.category.index).ThenBy(x => x.name));

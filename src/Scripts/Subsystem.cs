@@ -25,7 +25,7 @@ public class Subsystem : MonoBehaviour , IDamageable {
 		set { _HP  = value;}
 	}
 
-	public float[] resistances = new float[4];
+	public float[] resistances = new float[4] {1, 1, 1, 1};
 
 	[SerializeField] float _HPMax = 100;
 	public float HPMax {
@@ -126,7 +126,7 @@ public class Subsystem : MonoBehaviour , IDamageable {
 
 	internal virtual void OnUpdate() {
 		if (repair && !repairCooldownTimer.enabled) {
-			if (ship.shipState == EShipState.InSystem || ship.shipState == EShipState.Warping) {
+			if (ship.shipState == EShipState.Idle || ship.shipState == EShipState.Warping) {
 				float repairAmount = Game.gameVars.baseShipRepairRate;
 				repairAmount *= ship.statBonus.repairRate;
 				repairAmount *= ship.crewPercent;

@@ -155,6 +155,7 @@ public class WorldBuilder : MonoBehaviour
         {
             Debug.Log(filepath + " does not exist!");
             Game.library.error.Play();
+            return;
         }
 
         XmlDocument doc = new XmlDocument();
@@ -529,12 +530,12 @@ public class WorldBuilder : MonoBehaviour
                     tempFlavourEncounters.AddRange(item.extraFlavourEncounters);
                 }
 
-                if (sector.orbit.asteroidType == EAsteroidType.Ice)
+                if (sector.orbit.asteroidType == EAsteroidType.Rock)
                 {
                     tempEncounters.AddRange(instance.astEncounters);
                     tempFlavourEncounters.AddRange(instance.astFlavourEncounters);
                 }
-                else if (sector.orbit.asteroidType == EAsteroidType.Rock)
+                else if (sector.orbit.asteroidType == EAsteroidType.Ice)
                 {
                     tempEncounters.AddRange(instance.iceEncounters);
                     tempFlavourEncounters.AddRange(instance.iceFlavourEncounters);
@@ -605,6 +606,9 @@ public class WorldBuilder : MonoBehaviour
 
     private IEnumerator LoadRoutine(XmlDocument doc)
     {
+        done = false;
+        lastWorld = null;
+
         World newWorld = new GameObject("World").AddComponent<World>();
 
         XmlNode node = doc.SelectSingleNode("//World");
@@ -617,8 +621,11 @@ public class WorldBuilder : MonoBehaviour
         foreach (XmlNode regionNode in node.SelectNodes("//Region"))
         {
             XmlElement element = regionNode as XmlElement;
-            Region region = CreateRegion(float.Parse(element.Attributes["angle"].Value), float.Parse(element.Attributes["angleSize"].Value), float.Parse(element.Attributes["min"].Value), float.Parse(element.Attributes["max"].Value), newWorld, regionNode.Attributes["name"].Value);
-            region.transform.SetParent(newWorld.transform);
+            Region region = CreateRegion(float.Parse(element.Attributes["minAngle"].Value), float.Parse(element.Attributes["maxAngle"].Value) - float.Parse(element.Attributes["minAngle"].Value), float.Parse(element.Attributes["minRange"].Value), float.Parse(element.Attributes["maxRange"].Value), newWorld, regionNode.Attributes["name"].Value);
+            region.nebulaFrequency = float.Parse(element.GetAttribute("nebulaFrequency"));
+            region.nebulaColor.back = new Color(float.Parse(element["Back"].GetAttribute("r")), float.Parse(element["Back"].GetAttribute("g")), float.Parse(element["Back"].GetAttribute("b")), float.Parse(element["Back"].GetAttribute("a")));
+            region.nebulaColor.front = new Color(float.Parse(element["Front"].GetAttribute("r")), float.Parse(element["Front"].GetAttribute("g")), float.Parse(element["Front"].GetAttribute("b")), float.Parse(element["Front"].GetAttribute("a")));
+            region.transform.SetParent(newWorld.regionRoot);
             newWorld.regions.Add(region);
         }
 
@@ -633,7 +640,9 @@ public class WorldBuilder : MonoBehaviour
 
             system.Load(element);
 
-            system.transform.SetParent(newWorld.regionRoot);
+            Region systemRegion = newWorld.regions.Find(x => x.name == systemNode.ParentNode.Attributes["name"].Value);
+            systemRegion.systems.Add(system);
+            system.transform.SetParent(systemRegion.transform);
             newWorld.systems.Add(system);
 
             yield return null;
@@ -646,6 +655,7 @@ public class WorldBuilder : MonoBehaviour
                 yield return null;
 
                 orbit.transform.SetParent(system.orbitRoot);
+                Utility.ResetCoordinates(orbit.transform);
                 orbit.Load(orbitElement);
 
                 yield return null;
@@ -663,7 +673,7 @@ public class WorldBuilder : MonoBehaviour
 
                     yield return null;
 
-                    sector.AttachTo(orbit, new Vector3(float.Parse(sectorElement.Attributes["localPositionX"].Value), float.Parse(sectorElement.Attributes["localPositionY"].Value), float.Parse(sectorElement.Attributes["localPositionZ"].Value)).normalized);
+                    sector.AttachTo(orbit, (new Vector3(float.Parse(sectorElement["Position"].GetAttribute("x")), float.Parse(sectorElement["Position"].GetAttribute("y")), float.Parse(sectorElement["Position"].GetAttribute("z"))) - system.transform.position).normalized);
 
                     foreach (XmlNode planetNode in sectorNode.SelectNodes(".//Planet"))
                     {
@@ -676,7 +686,7 @@ public class WorldBuilder : MonoBehaviour
                         yield return null;
 
                         sector.planetPrefabs.Add(planet);
-                        sector.planetPositions.Add(new Vector3(float.Parse(planetElement.Attributes["localPositionX"].Value), float.Parse(planetElement.Attributes["localPositionY"].Value), float.Parse(planetElement.Attributes["localPositionZ"].Value)));
+                        sector.planetPositions.Add(new Vector3(float.Parse(planetElement["position"].GetAttribute("x")), float.Parse(planetElement["position"].GetAttribute("y")), float.Parse(planetElement["position"].GetAttribute("z"))));
                         sector.planetScales.Add(float.Parse(planetElement.Attributes["scale"].Value));
                     }
 
@@ -686,7 +696,7 @@ public class WorldBuilder : MonoBehaviour
 
                         yield return null;
 
-                        string prefabName = encounterElement.Attributes["prefab"].Value;
+                        string prefabName = encounterElement.Attributes["prefabName"].Value;
                         Encounter encounterPrefab = instance.allEncounters.Find(x => x.name == prefabName);
 
                         if (encounterPrefab != null)
@@ -695,9 +705,9 @@ public class WorldBuilder : MonoBehaviour
 
                             yield return null;
 
-                            encounter.Load(encounterElement);
-
                             sector.encounter = encounter;
+
+                            encounter.LoadFromXML(encounterElement);
                         }
                         else
                         {
@@ -733,10 +743,17 @@ public class WorldBuilder : MonoBehaviour
             Faction faction = Game.instance.enabledFactions.Find(x => x.name == element.GetAttribute("name"));
             if (faction)
             {
+                faction.credits = int.Parse(element.GetAttribute("credits"));
                 newWorld.factions.Add(faction);
             }
         }
 
         newWorld.RefreshColors();
+
+        yield return null;
+
+        lastWorld = newWorld;
+
+        done = true;
     }
 }

@@ -453,7 +453,7 @@ public class Ship : MonoBehaviour {
                 return 1.0f + Mathf.Min((slotsUsed) * Game.gameVars.weaponSlotReloadDebuff, Game.gameVars.weaponSlotReloadDebuffMax);
             }
             if (slotsUsed < 0) {
-                return 1.0f - Mathf.Max(Mathf.Abs(slotsUsed) * Game.gameVars.weaponSlotReloadBuff, Game.gameVars.weaponSlotReloadBuffMax);
+                return 1.0f + Mathf.Max(Mathf.Abs(slotsUsed) * Game.gameVars.weaponSlotReloadBuff, Game.gameVars.weaponSlotReloadBuffMax);
             }
             return 1.0f;
         }
@@ -522,7 +522,7 @@ public class Ship : MonoBehaviour {
     private void UpdateHull() {
         engineCore.engineSound.maxDistance = radius * radius;
 
-        if (Game.level == Level.Hideout) {
+        if (Game.level == Level.None) {
             engineCore.engineSound.mute = true;
         }
         else {
@@ -541,9 +541,6 @@ public class Ship : MonoBehaviour {
             volume += p.volume;
             cost += p.cost;
         }
-
-        hull.HPMax = category.baseHP;
-        hull.HP = hull.HPMax;
 
         if (isStation)
             cost /= Mathf.RoundToInt(Mathf.Pow(Game.gameVars.stationScaleFactor, 3));
@@ -576,6 +573,9 @@ public class Ship : MonoBehaviour {
                     break;	//cats are sorted so we can abort when we reach the end of what we can fit into
             }
         }
+
+        hull.HPMax = category.baseHP;
+        hull.HP = hull.HPMax;
     }
 
     private void UpdateTurrets() {
@@ -690,7 +690,7 @@ public class Ship : MonoBehaviour {
     public IEnumerator DeathAnim() {
         controller.OnDeath();
 
-        if (Game.level != Level.Hideout && ContextMenu.instance && ContextMenu.targetShip == this) {
+        if (Game.level != Level.None && ContextMenu.instance && ContextMenu.targetShip == this) {
             ContextMenu.target = null;
         }
 
@@ -704,7 +704,7 @@ public class Ship : MonoBehaviour {
                 RaycastHit rayhit;
                 if (sp.GetComponent<Collider>().Raycast(ray, out rayhit, 2000.0f)) {
                     hull.EmitParticles(rayhit.point);
-                    if (Game.level != Level.Hideout && Game.library.shipExplosionSoundA) {
+                    if (Game.level != Level.None && Game.library.shipExplosionSoundA) {
                         AudioSource sound = Pool.Pop(Game.library.shipExplosionSoundA.gameObject, rayhit.point, Quaternion.identity).GetComponent<AudioSource>();
                         sound.pitch = UnityEngine.Random.Range(0.75f, 1.25f);
                         sound.Play();
@@ -766,7 +766,7 @@ public class Ship : MonoBehaviour {
                     dmg *= statBonus.ramDmg;
                     dmg *= 1 - sp.ship.statBonus.ramDef;
                     IDamageable ramDmgRcvr = (sp.ship.ramDamagesWarpCore) ? (IDamageable)sp.ship.warpCore : sp.ship.hull;
-                    CombatManager.Damage(controller, ramDmgRcvr, dmg, EDmgType.True);
+                    CombatManager.Damage(controller, ramDmgRcvr, dmg, EDmgType.True, col.relativeVelocity);
 
                     if (UnityEngine.Random.value > 0.75) {
                         float maxLifetime = UnityEngine.Random.Range(1f, 10f);
@@ -805,7 +805,7 @@ public class Ship : MonoBehaviour {
     void OnEnable() {
         if (!allShips.Contains(this))
             allShips.Add(this);
-        if (this != Player.playerShip && Game.level!=Level.Hideout) {
+        if (this != Player.playerShip && Game.level!=Level.None) {
             _widget = Instantiate(Game.library.widget);
             _widget.target = gameObject;
         }
@@ -892,7 +892,7 @@ public class Ship : MonoBehaviour {
         hull.OnExplode();
         engineCore.OnExplode();
 
-        if (Game.level != Level.Hideout && Game.library.shipExplosionSoundB) {
+        if (Game.level != Level.None && Game.library.shipExplosionSoundB) {
             AudioSource destroySound = Pool.Pop(Game.library.shipExplosionSoundB.gameObject).GetComponent<AudioSource>();
             destroySound.transform.position = transform.position;
             destroySound.Play();
@@ -919,7 +919,7 @@ public class Ship : MonoBehaviour {
             }
         }
 
-        if (Game.level != Level.Hideout && Game.library.warpExit && !disableWarpSound) {
+        if (Game.level != Level.None && Game.library.warpExit && !disableWarpSound) {
             AudioSource sound = Pool.Pop(Game.library.warpExit.gameObject).GetComponent<AudioSource>();
             sound.transform.position = transform.position;
             sound.Play();
@@ -937,7 +937,7 @@ public class Ship : MonoBehaviour {
             engineCore.EmitParticlesWarp();
         }
 
-        if (Game.level != Level.Hideout && Game.library.warpExit && !disableWarpSound) {
+        if (Game.level != Level.None && Game.library.warpExit && !disableWarpSound) {
             AudioSource sound = Pool.Pop(Game.library.warpExit.gameObject).GetComponent<AudioSource>();
             sound.transform.position = transform.position;
             sound.Play();
@@ -1183,7 +1183,7 @@ public class Ship : MonoBehaviour {
   public void FullRepair() {
     foreach (Subsystem s in GetAllSubsystems()) {
       s.repairCooldownTimer.TimerEnd();
-      s.HPMax = s.HP;
+      s.HP = s.HPMax;
     }
   }
 

@@ -83,6 +83,10 @@ namespace UnityEngine {
 			return found;
 		}
 
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) {
+			return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+		}
+
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) {
 			Refresh();
 			Vector3 r = new Vector3(radius, radius, radius);

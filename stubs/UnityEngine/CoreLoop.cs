@@ -235,6 +235,15 @@ namespace UnityEngine {
 			RunSceneLoads();
 		}
 
+		// A fresh start of the player: every object and prefab goes, with all pending work, and time starts again.
+		public static void Reset() {
+			foreach (GameObject go in GameObject.all.ToArray()) if (!go.destroyed && go.transform.parent == null) go.DestroyNow();
+			coroutines.Clear(); invocations.Clear(); destroyQueue.Clear(); sceneRequests.Clear();
+			Time.time = Time.unscaledTime = Time.fixedTime = 0f; Time.timeScale = 1f; Time.frameCount = 0;
+			fixedAccumulator = 0f; levelLoadTime = 0f; quitRequested = false;
+			activeScene = default(Scene);
+		}
+
 		public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Step(); }
 		public static void RunSeconds(float seconds) { for (float t = 0f; t < seconds && !quitRequested; t += frameTime) Step(); }
 

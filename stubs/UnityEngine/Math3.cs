@@ -180,16 +180,6 @@ namespace UnityEngine
 				(min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
 				(min.z <= bounds.max.z) && (max.z >= bounds.min.z);
 		}
-		public float SqrDistance(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			float d = 0F;
-			if (point.x < lo.x) d += (lo.x - point.x) * (lo.x - point.x); else if (point.x > hi.x) d += (point.x - hi.x) * (point.x - hi.x);
-			if (point.y < lo.y) d += (lo.y - point.y) * (lo.y - point.y); else if (point.y > hi.y) d += (point.y - hi.y) * (point.y - hi.y);
-			if (point.z < lo.z) d += (lo.z - point.z) * (lo.z - point.z); else if (point.z > hi.z) d += (point.z - hi.z) * (point.z - hi.z);
-			return d;
-		}
-
 		public bool IntersectRay(Ray ray)
 		{
 			float dist;

@@ -206,7 +206,7 @@ public class Faction : MonoBehaviour {
 
 	public int GetMaterialCount(EMaterial type) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return 0;
 		}
@@ -216,7 +216,7 @@ public class Faction : MonoBehaviour {
 
 	public int GetMaxMaterialCount(EMaterial type) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return 0;
 		}
@@ -225,7 +225,7 @@ public class Faction : MonoBehaviour {
 
 	public void AddMaterial(EMaterial type, int count) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return;
 		}
@@ -236,7 +236,7 @@ public class Faction : MonoBehaviour {
 	}
 	public void AddStorage(EMaterial type, int count) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return;
 		}
@@ -246,7 +246,7 @@ public class Faction : MonoBehaviour {
 
 	public bool IsFilled(EMaterial type) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return true;
 		}
@@ -256,16 +256,16 @@ public class Faction : MonoBehaviour {
 
 	public void RemoveMaterial(EMaterial type, int count) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return;
 		}
 
-		materials[idx] = Mathf.Max(0, materials[idx] + count);
+		materials[idx] = Mathf.Max(0, materials[idx] - count);
 	}
 	public void RemoveStorage(EMaterial type, int count) {
 		int idx = (int)type;
-		if (idx < 0 || idx > 4) {
+		if (idx < 0 || idx > 3) {
 			Debug.LogError("Invalid material type " + idx, this);
 			return;
 		}
@@ -524,6 +524,12 @@ public class Faction : MonoBehaviour {
 			System.Xml.XmlElement rank = ranksNode.AppendChild(doc.CreateElement("Rank")) as System.Xml.XmlElement;
 			rank.SetAttribute("pos", r.prefix ? "pre" : "pos");
 			rank.InnerText = r.name;
+		}
+
+		System.Xml.XmlNode stations = node.AppendChild(doc.CreateElement("Stations"));
+		foreach (ShipLibraryEntry b in availableStations) {
+			System.Xml.XmlElement elt = stations.AppendChild(doc.CreateElement("Station")) as System.Xml.XmlElement;
+			elt.InnerText = b.name;
 		}
 	}
 }

@@ -249,7 +249,7 @@ public class Fleet
         {
             foreach (Ship target in Ship.allShips)
             {
-                if (target.killable && target.targetable && target.shipState != EShipState.Empty && target.controller.faction != faction && target.controller.faction == targetFaction)
+                if (target.killable && target.targetable && target.shipState != EShipState.Empty && !ship.controller.whitelist.Contains(target) && target.controller.faction != faction && target.controller.faction == targetFaction)
                 {
                     if (faction != Player.playerFaction || !Player.instance.IsAttacking(target.lifeSupport))
                     {
@@ -264,7 +264,7 @@ public class Fleet
         {
             foreach (Ship target in Ship.allShips)
             {
-                if (target.killable && target.targetable && target.shipState != EShipState.Empty && target.controller.faction != faction)
+                if (target.killable && target.targetable && target.shipState != EShipState.Empty && !ship.controller.whitelist.Contains(target) && target.controller.faction != faction)
                 {
                     if (faction != Player.playerFaction || !Player.instance.IsAttacking(target.lifeSupport))
                     {
@@ -285,7 +285,7 @@ public class Fleet
         {
             foreach (Ship target in Ship.allShips)
             {
-                if (target.killable && target.targetable && target.shipState != EShipState.Empty && target.controller.faction != faction && target.controller.faction == targetFaction)
+                if (target.killable && target.targetable && target.shipState != EShipState.Empty && !ship.controller.whitelist.Contains(target) && target.controller.faction != faction && target.controller.faction == targetFaction)
                 {
                     if (faction != Player.playerFaction || !Player.instance.IsAttacking(target.lifeSupport))
                     {
@@ -306,7 +306,7 @@ public class Fleet
         {
             foreach (Ship target in Ship.allShips)
             {
-                if (target.killable && target.targetable && target.shipState != EShipState.Empty && target.controller.faction != faction)
+                if (target.killable && target.targetable && target.shipState != EShipState.Empty && !ship.controller.whitelist.Contains(target) && target.controller.faction != faction)
                 {
                     if (faction != Player.playerFaction || !Player.instance.IsAttacking(target.lifeSupport))
                     {

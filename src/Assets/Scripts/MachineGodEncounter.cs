@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System.Xml;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public class MachineGodEncounter : Encounter {

@@ -97,7 +97,7 @@ public class MainEncounterFleetRemnantsA : Encounter {
 
 	public override void OnCapture (ShipController obj)
 	{
-		base.OnCapture(obj);
+		OnDeath(obj);
 	}
 
 	public override XmlElement Serialize (XmlDocument doc)

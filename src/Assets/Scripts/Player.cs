@@ -456,7 +456,7 @@ public class Player : ShipController {
 
             PIDUpdate(dir, up);
         }
-        else if(ship.shipState == EShipState.Normal && !StarMap.open && !lockControls)
+        else if(ship.shipState == EShipState.Idle && !StarMap.open && !lockControls)
         {
             var shipInvMass = (ship.boxMax - ship.boxMin).normalized;
 

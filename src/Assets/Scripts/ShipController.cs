@@ -369,7 +369,7 @@ public class ShipController : MonoBehaviour, IDamageable, IDamageSource
     public virtual void OnDeath()
     {
         ship.selectable = false;
-        if (ContextMenu.instance && ContextMenu.targetShip == this)
+        if (ContextMenu.instance && ContextMenu.targetShip == ship)
         {
             ContextMenu.target = null;
         }
@@ -545,7 +545,7 @@ public class ShipController : MonoBehaviour, IDamageable, IDamageSource
                 e.OnCapture(this);
             }
         }
-        Subsystem[] subsystems = ship.GetAllSubsystems();
+        List<Subsystem> subsystems = ship.GetAllSubsystems();
         foreach (Subsystem ss in subsystems)
         {
             ss.repairCooldownTimer.TimerEnd();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game.UI.Codex;
 
 public class NPC : ShipController {
 	public NPCUI widget;
@@ -47,6 +46,13 @@ public class NPC : ShipController {
 		targetList.Clear();
 	}
 
+	public override void ToggleIgnore(Ship obj) {
+		base.ToggleIgnore(obj);
+		if (whitelist.Contains(obj) && obj == targetShip) {
+			StopAttack();
+		}
+	}
+
 	void Awake() {
 		// Setup our AI Timer for changing the target
 		if (!aiChangeTargetTimer) {
@@ -66,7 +72,7 @@ public class NPC : ShipController {
 
 	void FixedUpdate() {
 		AIUpdate();
-		if (ship.shipState == EShipState.Normal) {
+		if (ship.shipState == EShipState.Idle) {
 			if (warpTarget) {
 				tgtForward = warpTargetDirection;
 				tgtUp = transform.up;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 
 [DisallowMultipleComponent]
 public class StarMap : MonoBehaviour
@@ -742,6 +743,28 @@ public class StarMap : MonoBehaviour
     public void SetWorld(World w)
     {
         _world = w;
+    }
+    // Called by load game process: the world comes from a .world file.
+    public void SetWorld(World w, string path)
+    {
+        _world = w;
+        if (!w)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(path);
+            WorldBuilder.Load(doc);
+            StartCoroutine("SetLoadedWorld");
+        }
+    }
+    IEnumerator SetLoadedWorld()
+    {
+        while (!WorldBuilder.instance.done)
+            yield return null;
+        SetWorld(WorldBuilder.GetCreatedWorld());
+    }
+    public static Sector GetSector(string fullName)
+    {
+        return sectors.Find(x => x.fullName == fullName);
     }
     public void Init(Sector startSector, bool newGame = false)
     {

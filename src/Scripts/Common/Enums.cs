@@ -121,11 +121,6 @@ public enum EAbilityTargeting {
     Target
 }
 
-public enum EEncounterType {
-    MAIN,
-    SECONDARY
-}
-
 public enum Difficulty {
     Easy,
     Normal,

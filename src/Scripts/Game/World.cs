@@ -130,7 +130,7 @@ public class World : MonoBehaviour {
 		XmlElement worldXML = doc.AppendChild(doc.CreateElement("World")) as XmlElement;
 		worldXML.SetAttribute("seed", seed.ToString());
 
-		foreach(Region r in StarMap.regions) {
+		foreach(Region r in regions) {
 			XmlElement rgn = worldXML.AppendChild(doc.CreateElement("Region")) as XmlElement;
 			rgn.SetAttribute("name", r.name);
 			rgn.SetAttribute("minRange", r.minRange.ToString());

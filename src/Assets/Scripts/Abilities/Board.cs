@@ -13,7 +13,7 @@ public class Board : Ability {
 	/// <summary>
 	/// List of crafts spawned this session.
 	/// </summary>
-	public List<BoardingCraft> craftList = null;
+	public List<BoardingCraft> craftList = new List<BoardingCraft>();
 	/// <summary>
 	/// Number of crafts currently active.
 	/// </summary>

@@ -58,6 +58,7 @@ public class DroneBay : Ability {
 			Drone drone = Pool.Pop(prefab.gameObject, caster.body.worldCenterOfMass + pos, Quaternion.LookRotation(pos)).GetComponent<Drone>();
 			drone.sourceShip = caster.ship;
 			drone.targetShip = caster.targetShip;
+			drone.targetShip.targeting.Track(drone);
 			drone.HPMax = drone.baseHP * droneHPBonus;
 			drone.HP = drone.HPMax;
 			drones.Add(drone);

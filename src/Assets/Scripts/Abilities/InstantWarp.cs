@@ -55,7 +55,7 @@ public class InstantWarp : Ability {
 			StarMap.instance.warpStartFX.Play();
 		}
 		//warp exit sound
-		if(Game.level != ELevel.Starmap && Game.library.warpExit) {
+		if(Game.level != Level.None && Game.library.warpExit) {
 			AudioSource audio = Pool.Pop(Game.library.warpExit.gameObject).GetComponent<AudioSource>();
 			audio.transform.position = newPos;
 			audio.Play();

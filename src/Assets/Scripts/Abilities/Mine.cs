@@ -153,7 +153,7 @@ public class Mine : MonoBehaviour {
 			if(s && !hits.Contains(s) && s != caster) {
 				hits.Add(s);
 				//need a valid damage source, use placeholder if mine has no owner
-				IDamageSource source = caster ? caster.controller : e;
+				IDamageSource source = caster ? (IDamageSource)caster.controller : e;
 				CombatManager.Damage(source, s.hull, s.hull.HPMax * 0.2f, EDmgType.Explosive, Vector3.Normalize(s.transform.position - transform.position));
 			}
 		}

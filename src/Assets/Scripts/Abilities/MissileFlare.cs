@@ -13,7 +13,7 @@ public class MissileFlare : MonoBehaviour, IDamageable {
 	[SerializeField]
 	private float _HPMax = 100.0f;
 	[SerializeField]
-	private float[] _resistances = new float[3];
+	private float[] _resistances = new float[4];
 	public int charges = 3;
 
 	private float time = 0.0f;

@@ -137,7 +137,7 @@ public class BountyEncounter : Encounter
 	public override void OnDeath(ShipController obj)
 	{
 		base.OnDeath(obj);
-		if(fleet.GetShips().Count == 0)
+		if(fleet != null && fleet.GetShips().Count == 0)
 		{
 			Player.instance.credits += pay;
 			this.showMarker = false;

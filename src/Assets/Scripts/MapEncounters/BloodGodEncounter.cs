@@ -98,6 +98,7 @@ public class BloodGodEncounter : Encounter
         switch (responseString)
         {
             case leave:
+                if (destroyOnLeave)
                 {
                     var reward = rewards[level];
                     Player.playerFaction.Unlock(reward.reward, true);
@@ -106,6 +107,10 @@ public class BloodGodEncounter : Encounter
                     Player.ui.lootDialog.Init(reward.reward);
                     Destroy(this.gameObject);
                     Game.Autosave();
+                }
+                else
+                {
+                    ModalDialog.instance.Dismiss();
                 }
                 break;
             case leavewithCrew:

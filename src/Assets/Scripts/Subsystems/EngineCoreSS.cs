@@ -196,7 +196,7 @@ public class EngineCoreSS : Subsystem {
 			p.Play();
 		}
 
-		if (Game.level != GameLevel.MainMenu && Vector3.Distance(transform.position, Cameras.main.transform.position) < ship.radius*3)
+		if (Game.level != Level.None && Vector3.Distance(transform.position, Cameras.main.transform.position) < ship.radius*3)
 			Cameras.mouseOrbit.Shake(100);
 	}
 }

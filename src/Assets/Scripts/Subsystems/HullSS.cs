@@ -17,10 +17,10 @@ public class HullSS : Subsystem {
 	public AudioSource hullImpactSound;
 	public AudioSource hullGrindSound;
 	public void OnHullImpact() {
-		if (Game.level != GameLevel.MainMenu) { hullImpactSound.Play(); }
+		if (Game.level != Level.None) { hullImpactSound.Play(); }
 	}
 	public void StartGrind() {
-		if (!hullGrindSound.enabled && Game.level != GameLevel.MainMenu) { 
+		if (!hullGrindSound.enabled && Game.level != Level.None) { 
 			hullGrindSound.enabled = true;
 			hullGrindSound.Play();
 		}
@@ -87,7 +87,7 @@ public class HullSS : Subsystem {
 		Vector3 pos = GetRandomPointOnSurface();
 		if (pos != Vector3.zero) { 
 			EmitParticles(pos);
-			if (Game.level != GameLevel.MainMenu && Game.library.shipExplosionSoundB) {
+			if (Game.level != Level.None && Game.library.shipExplosionSoundB) {
 				AudioSource soundSource = Pool.Pop(Game.library.shipExplosionSoundB.gameObject, pos, Quaternion.identity).GetComponent<AudioSource>();
 				soundSource.pitch = Random.Range(0.75f, 1.25f);
 				soundSource.Play();

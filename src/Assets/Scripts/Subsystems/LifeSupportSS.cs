@@ -15,7 +15,7 @@ public class LifeSupportSS : Subsystem {
 
 	internal override void OnUpdate (){
 		base.OnUpdate ();
-		if (ship.shipState == EShipState.Normal) {
+		if (ship.shipState == EShipState.Idle) {
 			if (HPPercent > 0) {
 				healTime += Time.deltaTime * healRate * (StarMap.warping ? Game.gameVars.warpPassiveRate : 1f);
 				if (healTime >= healMaxTime) {

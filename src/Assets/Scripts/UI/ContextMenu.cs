@@ -389,7 +389,7 @@ public class ContextMenu : MonoBehaviour {
 
 	public void OpenShop() {
 		Player.ui.animState = 1;
-		Player.ui.infoTab = ShipUI.InfoTab.Shop;
+		Player.ui.infoTab = 3;
 		Player.ui.shop.Init();
 		target = null;
 		enabled = false;
@@ -397,7 +397,7 @@ public class ContextMenu : MonoBehaviour {
 
 	public void OpenRecruitment() {
 		Player.ui.animState = 2;
-		Player.ui.infoTab = ShipUI.InfoTab.Expertise;
+		Player.ui.infoTab = 3;
 		Player.ui.recruitment.Init();
 		target = null;
 		enabled = false;

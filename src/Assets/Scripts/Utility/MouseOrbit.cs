@@ -284,7 +284,7 @@ public class MouseOrbit : MonoBehaviour {
         shakeAmp = Mathf.Clamp(ampPercent * maxShakeAmp, shakeAmp, maxShakeAmp);
     }
 
-    [ContextMenu("MaxShake")]
+    [UnityEngine.ContextMenu("MaxShake")]
     public void MaxShake(){
         Shake (1);
     }

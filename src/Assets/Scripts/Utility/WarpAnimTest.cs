@@ -14,7 +14,7 @@ public class WarpAnimTest : MonoBehaviour {
 	public float warpTime = 3;
 	public int easePower = 2;
 
-	[ContextMenu("Test")]
+	[UnityEngine.ContextMenu("Test")]
 	public void Test(){
 		StartCoroutine(TestRoutine());
 	}

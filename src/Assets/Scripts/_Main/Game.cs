@@ -374,18 +374,18 @@ public class Game : MonoBehaviour
         switch(difficulty)
         {
             case Difficulty.Easy:
-                Player.instance.statBonus.resistance[(int)(DamageType.Chemical)] += 0.3f;
-                Player.instance.statBonus.resistance[(int)(DamageType.Explosive)] += 0.3f;
-                Player.instance.statBonus.resistance[(int)(DamageType.Emp)] += 0.3f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.Thermal)] += 0.3f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.Explosive)] += 0.3f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.True)] += 0.3f;
                 Player.instance.statBonus.repairRate = 2.0f;
                 Player.instance.credits = 3000;
                 Player.playerShip.SetRecoverableCrew(Player.playerShip.maxCrew / 2);
                 Player.playerShip.SetCrew(Player.playerShip.maxCrew / 2);
                 break;
             case Difficulty.Normal:
-                Player.instance.statBonus.resistance[(int)(DamageType.Chemical)] += 0.125f;
-                Player.instance.statBonus.resistance[(int)(DamageType.Explosive)] += 0.125f;
-                Player.instance.statBonus.resistance[(int)(DamageType.Emp)] += 0.125f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.Thermal)] += 0.125f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.Explosive)] += 0.125f;
+                Player.instance.statBonus.resistance[(int)(EDmgType.True)] += 0.125f;
                 Player.instance.statBonus.repairRate = 1.50f;
                 Player.instance.credits = 1000;
                 Player.playerShip.SetRecoverableCrew(Player.playerShip.minCrew * 3 + 10);
@@ -414,7 +414,7 @@ public class Game : MonoBehaviour
         if(waitForLoad)
         {
             waitForLoad = false;
-            Cursor.visible = false;
+            UnityEngine.Cursor.visible = false;
         }
     }
 
@@ -435,8 +435,6 @@ public class Game : MonoBehaviour
             yield return null;
         }
 
-		StarMap.instance.AssignSectors();
-
         Utility.GetOrAddComponent<Player>(Instantiate(library.shipPrefab));
 
         Faction newFaction = Utility.GetOrAddComponent<Faction>(Utility.AddChild(Game.instance.transform, gameName));
@@ -450,30 +448,39 @@ public class Game : MonoBehaviour
 
         level = Level.Game;
 
+        XmlDocument saveFileDoc = new XmlDocument();
+        saveFileDoc.Load(savePath + gameName + "/" + gameName + ".save");
+
+        XmlElement playerElement = (XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player");
+        newFaction.LoadUnlockedTurrets(playerElement.SelectSingleNode("UnlockedTurrets") as XmlElement);
+        newFaction.LoadUnlockedSubsystems(playerElement.SelectSingleNode("UnlockedSubsystems") as XmlElement);
+        newFaction.LoadUnlockedUpgrades(playerElement.SelectSingleNode("Upgrades") as XmlElement);
+
         XmlDocument shipDoc = new XmlDocument();
         shipDoc.Load(savePath + gameName + "/ship.ship");
-        Player.playerShip.LoadFromXml(shipDoc);
+        Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
         Player.playerShip.OnEditEnd();
 
         XmlDocument factionDoc = new XmlDocument();
         factionDoc.Load(savePath + gameName + "/" + gameName + ".faction");
         newFaction.Load(factionDoc);
 
-        XmlDocument saveFileDoc = new XmlDocument();
-        saveFileDoc.Load(savePath + gameName + "/" + gameName + ".save");
-
         StarMap.instance.SetWorld(null, savePath + gameName + "/" + gameName + ".world");
+        while(!StarMap.world)
+        {
+            yield return null;
+        }
         Sector startingSector = StarMap.GetSector(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("sector"));
-        StarMap.instance.Init(startingSector, true);
-		StarMap.sector.Load(savePath + gameName + "/" + gameName);
-        StarMap.instance.mapSpaceIndicator.Load(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("MapSpaceIndicator") as XmlElement, StarMap.sector);
+        StarMap.instance.Init(startingSector, false);
+        StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
 		
 		difficulty = (Difficulty)int.Parse(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("difficulty"));
 
-        XmlElement playerElement = (XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player");
         XmlElement repairItem;
         int index = 0;
 		bool repair;
+        foreach(XmlElement subsystemItem in playerElement.SelectSingleNode("Subsystems").ChildNodes)
+            Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
         XmlNode repairListNode = playerElement.SelectSingleNode("RepairList");
         foreach(Subsystem s in Player.playerShip.GetAllSubsystems())
         {
@@ -489,7 +496,6 @@ public class Game : MonoBehaviour
             }
             index++;
         }
-        Player.playerShip.CalculateAvailableSubsystems();
 
         XmlElement autofireItem;
         index = 0;
@@ -517,10 +523,10 @@ public class Game : MonoBehaviour
 		{
 			XmlElement upgradeItem = (XmlElement)node;
 			upgradeName = upgradeItem.GetAttribute("name");
-			upgrade = Player.playerFaction.HasUnlocked(upgradeName) as Upgrade;
+			upgrade = Player.playerFaction.GetUnlockedUpgrades().Find(x=>x.name == upgradeName);
 			if(upgrade)
 			{
-				upgrade.Disactivate();
+				Player.playerShip.RemoveUpgrade(upgrade);
 			}
 			else
 			{
@@ -528,33 +534,9 @@ public class Game : MonoBehaviour
 			}
 		}
 
-		string category;
-		int remaining;
-		Turret gun;
-
-		category = playerElement.SelectSingleNode("Turrets").Attributes.GetNamedItem("category").Value;
-		remaining = int.Parse(playerElement.SelectSingleNode("Turrets").Attributes.GetNamedItem("remaining").Value);
-		foreach(XmlNode node in playerElement.SelectSingleNode("Turrets").ChildNodes)
-		{
-			gun = Player.playerFaction.FindUnlockedTurret(node.Attributes.GetNamedItem("name").Value, category) as Turret;
-			if(gun != null)
-			{
-				Player.playerFaction.unlockedTurrets[gun] = remaining;
-				remaining--;
-			}
-		}
-		
-		category = playerElement.SelectSingleNode("Subsystems").Attributes.GetNamedItem("category").Value;
-		remaining = int.Parse(playerElement.SelectSingleNode("Subsystems").Attributes.GetNamedItem("remaining").Value);
-		foreach(XmlNode node in playerElement.SelectSingleNode("Subsystems").ChildNodes)
-		{
-			Subsystem sub = Player.playerFaction.FindUnlockedSubsystem(node.Attributes.GetNamedItem("name").Value, category) as Subsystem;
-			if(sub != null)
-			{
-				Player.playerFaction.unlockedSubsystems[sub] = remaining;
-				remaining--;
-			}
-		}
+        Player.instance.credits = int.Parse(playerElement.GetAttribute("credits"));
+        Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
+        Player.playerShip.SetCrew(int.Parse(playerElement.GetAttribute("crew")));
 
         XmlNode fleet = ((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Fleet");
         foreach(XmlNode node in fleet.ChildNodes)
@@ -566,18 +548,18 @@ public class Game : MonoBehaviour
             string path = (savePath + gameName + "/" + Player.playerFaction.name + "/" + fleetShip.name + ".ship");
             if(File.Exists(path))
             {
-                fleetShip.Load(path);
+                fleetShip.LoadFromXml(path);
             }
             else
             {
-                fleetShip.Load(fleetShipEntry.fullPath);
+                fleetShip.LoadFromXml(fleetShipEntry.path);
             }
             fleetShip.OnEditEnd();
             NPC temp = fleetShip.gameObject.AddComponent<NPC>();
-            temp.isPlayerAlly = true;
+            Player.instance.Capture(temp);
             temp.fleet = Player.instance.fleet;
-            temp.vars.flags = new NPCFlags();
         }
+        newFaction.LoadMetadata(playerElement.SelectSingleNode("Metadata") as XmlElement);
 
         StarMap.sector.BroadcastMessage("OnPlayerWarpExit", SendMessageOptions.DontRequireReceiver);
 

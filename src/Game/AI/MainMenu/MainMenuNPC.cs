@@ -1,9 +1,7 @@
 using UnityEngine;
-using Game;
 using System.Collections.Generic;
 using System;
 using System.Xml.Serialization;
-using Crest;
 
 public class MainMenuNPC : ShipController {
 	public static List<MainMenuNPC> npcs = new List<MainMenuNPC>();
@@ -53,7 +51,7 @@ public class MainMenuNPC : ShipController {
 		time += Time.deltaTime;
 
 		// warpout after a certain amount of time
-		if (time > timeMax && !warpingOut && ship.shipState == EShipState.Normal) {
+		if (time > timeMax && !warpingOut && ship.shipState == EShipState.Idle) {
 			warpingOut = true;
 			ship.PlayWarpOut();
 			npcs.Remove(this);

@@ -48,6 +48,7 @@ public class ResearchMission : Mission
         }
         ships.Add( ship );
         stepsMax = Mathf.Max( 1, stepsMaximumByCategory - ship.entry.category.index );
+        stepsLeft = stepsMax;
         return true;
     }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Xml;
 
 [DisallowMultipleComponent]
 public class Orbit : MonoBehaviour 
@@ -121,6 +122,13 @@ public class Orbit : MonoBehaviour
     void Awake()
     {
         circle = this.GetOrAddComponent<CircleFX>();
+    }
+
+    public void Load(XmlElement elem)
+    {
+        range = int.Parse( elem.GetAttribute( "range" ) );
+        age = float.Parse( elem.GetAttribute( "age" ) );
+        asteroidType = (EAsteroidType)System.Enum.Parse( typeof( EAsteroidType ), elem.GetAttribute( "asteroidType" ) );
     }
 
     public bool Contains(float dist)

@@ -194,6 +194,7 @@ public class ExplorationMission : Mission
         elem.SetAttribute("stepsMax", stepsMax.ToString());
         elem.SetAttribute("itemCount", itemCount.ToString());
         elem.SetAttribute("creditReward", creditReward.ToString());
+        elem.SetAttribute("crewReward", crewReward.ToString());
 
         XmlElement shipsElem = elem.AppendChild(doc.CreateElement("Ships")) as XmlElement;
 
@@ -215,6 +216,7 @@ public class ExplorationMission : Mission
         stepsMax = int.Parse(elem.GetAttribute("stepsMax"));
         itemCount = int.Parse(elem.GetAttribute("itemCount"));
         creditReward = int.Parse(elem.GetAttribute("creditReward"));
+        crewReward = int.Parse(elem.GetAttribute("crewReward"));
 
         ships.Clear();
         XmlElement shipsElem = elem.SelectSingleNode("Ships") as XmlElement;

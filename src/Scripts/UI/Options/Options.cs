@@ -126,7 +126,7 @@ public class Options : MonoBehaviour {
 	public bool vignette {
 		set {
 			foreach (VignetteAndChromaticAberration va in vignetteEffects) {
-				va.enabled = false;
+				va.enabled = value;
 			}
 		}
 	}

@@ -6,12 +6,12 @@ public class StorageModule : Module
 	public override void OnAttach ()
 	{
 		base.OnAttach ();
-		ship.controller.faction.AddStorage(materialType, storageBonus);
+		if (ship.controller.faction) ship.controller.faction.AddStorage(materialType, storageBonus);
 	}
 
 	public override void OnDetach ()
 	{
 		base.OnDetach ();
-		ship.controller.faction.RemoveStorage(materialType, storageBonus);
+		if (ship.controller.faction) ship.controller.faction.RemoveStorage(materialType, storageBonus);
 	}
 }

@@ -96,12 +96,14 @@ public class ModulePart : ShipPart
 	public override void AttachTo (Ship obj, int index = -1)
 	{
 		ship = obj;
-		obj.transform.SetParent(obj.hullRoot);
+		transform.SetParent(obj.hullRoot);
 		obj.allParts.Add(this);
+		module.OnAttach();
 	}
 
 	public override void Detach ()
 	{
+		if(ship) module.OnDetach();
 		base.Detach ();
 	}
 

@@ -402,7 +402,7 @@ public class Projectile : MonoBehaviour, IDamageSource
 		}
 		else
 		{
-			bool hitTarget = (target as MonoBehaviour) != null && hitShip && hitShip == targetShip;
+			bool hitTarget = (target as MonoBehaviour) != null && (hitShip ? hitShip == targetShip : hit.collider.gameObject == target.gameObject);
 
 			if(hitTarget)
 			{

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-[SerializeField] public class LootDialog : MonoBehaviour
+public class LootDialog : MonoBehaviour
 {
 	#region Properties
 	[SerializeField] private Animator animator;

@@ -50,7 +50,7 @@ public class SolarFlareEncounter : Encounter, IDamageSource
 
     public override void OnPlayerWarpExit()
     {
-        StopCoroutine(Explode());
+        StopAllCoroutines();
         StartCoroutine(Explode());
     }
 

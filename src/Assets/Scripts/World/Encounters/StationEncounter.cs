@@ -376,7 +376,7 @@ public class StationEncounter : Encounter
         fx.transform.localScale = station.radius * Vector3.one;
         fx.Play();
 
-        Destroy(fx, 20f);
+        Destroy(fx.gameObject, 20f);
 
         var t = 0f;
         var tMax = 10f; // swap to new station after this timer

@@ -129,7 +129,7 @@ public class ShipLibraryEntry : MonoBehaviour
         }
     }
 
-    [ContextMenu("Take Screenshot")]
+    [UnityEngine.ContextMenu("Take Screenshot")]
     public void LoadScreenshot()
     {
         if (!imagePreviewTexture)
@@ -305,7 +305,7 @@ public class ShipLibraryEntry : MonoBehaviour
         steamWorkshopIcon.enabled = isFromWorkshop;
     }
 
-    [ContextMenu("Save Preview File")]
+    [UnityEngine.ContextMenu("Save Preview File")]
     private void SavePreviewFile()
     {
         // do the screenshots to png and save that too
@@ -321,7 +321,7 @@ public class ShipLibraryEntry : MonoBehaviour
         Debug.Log(this.name + " preview image " + width + "x" + height + " saved to " + this.path, this);
     }
 
-    [ContextMenu("Create Workshop Item")]
+    [UnityEngine.ContextMenu("Create Workshop Item")]
     public void UploadToWorkshop()
     {
         // upload a .ship file to the workshop 
