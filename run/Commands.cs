@@ -206,7 +206,7 @@ quit                  leave";
 	{
 		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 		{
-			Component handler = go.GetComponents<Component>().FirstOrDefault(c => c is IEventSystemHandler && !(c is Graphic));
+			Component handler = go.GetComponents<Component>().FirstOrDefault(c => (c is IEventSystemHandler && !(c is Graphic)) || c is Selectable);
 			if (handler == null) continue;
 			Selectable s = handler as Selectable;
 			yield return Path(go).Substring(1) + " [" + handler.GetType().Name + (s != null && !s.interactable ? ", not interactable" : "") + "]";

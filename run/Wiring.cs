@@ -36,8 +36,10 @@ public static class Wiring
 	// A new child object (inactive parents keep it from waking until the scene is switched on).
 	public static GameObject Child(Transform parent, string name, params Type[] components)
 	{
-		GameObject go = new GameObject(name, components);
+		bool rect = Array.Exists(components, t => t == typeof(RectTransform));
+		GameObject go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
 		if (parent != null) go.transform.SetParent(parent, false);
+		foreach (Type t in components) if (go.GetComponent(t) == null) go.AddComponent(t);
 		return go;
 	}
 

@@ -517,7 +517,7 @@ public class ShipLibrary : MonoBehaviour
 
                 foreach (string dir in dirs)
                 {
-                    string[] tokens = dir.Split('\\');
+                    string[] tokens = dir.Split('\\', '/');
                     ulong steamid = ulong.Parse(tokens[tokens.Length - 1]);
 
                     string[] files = Directory.GetFiles(dir, "*.ship", SearchOption.TopDirectoryOnly);

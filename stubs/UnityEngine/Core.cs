@@ -149,14 +149,14 @@ namespace UnityEngine {
 				if (!type.IsInstanceOfType(_transform)) ReplaceTransform((Transform)Activator.CreateInstance(type, true));
 				return _transform;
 			}
-			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (r != null && GetComponent(r) == null) AddComponent(r);
-			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
 			Serialization.FillEmpty(c);
 			components.Add(c);
+			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true)) {
+				foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+					if (r != null && GetComponent(r) == null) AddComponent(r);
+			}
 			Lifecycle.Added(c);
 			return c;
 		}

@@ -435,6 +435,8 @@ public class Game : MonoBehaviour
             yield return null;
         }
 
+        level = Level.Game;
+
         Utility.GetOrAddComponent<Player>(Instantiate(library.shipPrefab));
 
         Faction newFaction = Utility.GetOrAddComponent<Faction>(Utility.AddChild(Game.instance.transform, gameName));
@@ -445,8 +447,6 @@ public class Game : MonoBehaviour
         Player.instance.fleet = newFleet;
 
         library.factions.Add(gameName, newFaction);
-
-        level = Level.Game;
 
         XmlDocument saveFileDoc = new XmlDocument();
         saveFileDoc.Load(savePath + gameName + "/" + gameName + ".save");

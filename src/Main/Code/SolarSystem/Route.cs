@@ -8,7 +8,7 @@ public class Route : MonoBehaviour
     [SerializeField]
     Sector _b;
 
-    public LineRenderer line;
+    LineRenderer line;
 
     public Sector A
     {

@@ -1,0 +1,59 @@
+// What the scenes' animations and set dressing did, which the stand-in has no assets for. Kept minimal.
+using UnityEngine;
+
+// Stands for the animation event at the end of the player UI's sector intro clip (State 10): PlayerUI.PlayerReady,
+// which tells the sector's encounters that the player has arrived (OnPlayerReady).
+public class SectorIntroEvent : MonoBehaviour
+{
+	public float introDuration = 3f;
+	PlayerUI ui;
+	float time;
+
+	void Awake()
+	{
+		ui = GetComponent<PlayerUI>();
+	}
+
+	void Update()
+	{
+		if (ui.animState != 10)
+		{
+			time = 0f;
+			return;
+		}
+		time += Time.deltaTime;
+		if (time >= introDuration)
+		{
+			time = 0f;
+			SendMessage("PlayerReady");
+		}
+	}
+}
+
+// Stands for the main menu's background: now and then a ship of the ship library warps in as a MainMenuNPC (which
+// warps out again on its own, sometimes after a duel).
+public class MainMenuShips : MonoBehaviour
+{
+	public int maxShips = 4;
+	public float interval = 6f;
+	float next = 1f;
+
+	void Update()
+	{
+		if (Time.time < next)
+			return;
+		next = Time.time + interval;
+		if (FindObjectsOfType<MainMenuNPC>().Length >= maxShips)
+			return;
+		ShipLibraryEntry entry = Game.shipLibrary.GetRandomShipEntry();
+		if (!entry)
+			return;
+		// a copy of the library's (inactive, crewed) ship, switched on once its controller is on
+		Ship ship = Instantiate(entry.prefab, transform);
+		ship.name = entry.prefab.name;
+		ship.transform.position = new Vector3(Random.Range(-80f, 80f), Random.Range(-20f, 20f), Random.Range(120f, 240f));
+		ship.transform.rotation = Quaternion.Euler(0f, Random.Range(0f, 360f), 0f);
+		ship.gameObject.AddComponent<MainMenuNPC>();
+		ship.gameObject.SetActive(true);
+	}
+}
