@@ -4,6 +4,13 @@ namespace UnityEngine {
 		internal bool _enabled = true;
 		internal bool _live;
 		public bool isTrigger;
+		// What Physics last read of it (see Physics.Read), and when.
+		[System.NonSerialized] internal Rigidbody _body;
+		[System.NonSerialized] internal int _bodyRead, _shapeRead;
+		[System.NonSerialized] internal bool _shapeOk;
+		[System.NonSerialized] internal Physics.Shape _shape;
+		[System.NonSerialized] internal Vector3 _readCenter, _readSize;
+		[System.NonSerialized] internal float _readRadius;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
 

@@ -128,10 +128,10 @@ namespace UnityEngine {
 			groupCount = 0;
 			foreach (Rigidbody b in bodies) StartBody(b);
 			foreach (Collider c in colliders) {
-				Rigidbody body = c.attachedRigidbody;
+				Rigidbody body = BodyOf(c);
 				if (body != null && body._stamp != stamp) StartBody(body);
 				if (shapeCount == shapes.Length) Array.Resize(ref shapes, shapes.Length * 2);
-				if (!MakeShape(c, body, out shapes[shapeCount])) continue;
+				if (!Read(c, body, out shapes[shapeCount])) continue;
 				Shape s = shapes[shapeCount];
 				Group group;
 				if (body != null && body._group >= 0) group = groups[body._group];
@@ -165,6 +165,40 @@ namespace UnityEngine {
 				b._centerOfMass = b._weight > 0f ? b._comSum / b._weight : Vector3.zero;
 				b._size = b._weight > 0f ? b._boundsMax - b._boundsMin : Vector3.zero;
 			}
+		}
+
+		internal static int bodiesChanged;
+
+		// A collider's body and world shape are read again only when a body came or went, or the collider's shape or a
+		// transform above it changed since the last read (a static collider is read once).
+		static Rigidbody BodyOf(Collider c) {
+			if (c._bodyRead == 0 || bodiesChanged > c._bodyRead || Changed(c.transform, c._bodyRead, true)) {
+				c._body = c.attachedRigidbody;
+				c._bodyRead = ++Transform.changes;
+			}
+			return c._body;
+		}
+
+		static bool Read(Collider c, Rigidbody body, out Shape s) {
+			Vector3 center, size;
+			float radius;
+			c.LocalShape(out center, out size, out radius);
+			if (c._shapeRead == 0 || Changed(c.transform, c._shapeRead, false) || center != c._readCenter || size != c._readSize || radius != c._readRadius) {
+				c._shapeOk = MakeShape(c, body, out c._shape);
+				c._shapeRead = ++Transform.changes;
+				c._readCenter = center;
+				c._readSize = size;
+				c._readRadius = radius;
+			}
+			s = c._shape;
+			s.body = body;
+			return c._shapeOk;
+		}
+
+		static bool Changed(Transform t, int since, bool parentOnly) {
+			for (; t != null; t = t.parentInternal)
+				if ((parentOnly ? t._parented : t._moved) > since) return true;
+			return false;
 		}
 
 		static void StartBody(Rigidbody b) {

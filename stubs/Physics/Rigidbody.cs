@@ -86,8 +86,8 @@ namespace UnityEngine {
 			angularVelocity = Vector3.zero;
 		}
 
-		void OnEnable() { Physics.bodies.Add(this); Physics.dirty = true; }
-		void OnDisable() { Physics.bodies.Remove(this); Physics.dirty = true; }
+		void OnEnable() { Physics.bodies.Add(this); Physics.dirty = true; Physics.bodiesChanged = ++Transform.changes; }
+		void OnDisable() { Physics.bodies.Remove(this); Physics.dirty = true; Physics.bodiesChanged = ++Transform.changes; }
 
 		// One fixed step: pending moves, then forces, gravity, drag and limits, then the move about the centre of mass.
 		internal void Step(float dt) {

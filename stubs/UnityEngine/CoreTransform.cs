@@ -12,8 +12,12 @@ namespace UnityEngine {
 		Quaternion _localRotation = Quaternion.identity;
 		Vector3 _localScale = Vector3.one;
 		public bool hasChanged = true;
+		// When this transform last moved or changed parent (a count of all such changes): Physics keeps what it read till then.
+		internal static int changes;
+		[System.NonSerialized] internal int _moved, _parented;
 
 		internal virtual void CopyFrom(Transform other) {
+			_moved = _parented = ++changes;
 			_localPosition = other._localPosition;
 			_localRotation = other._localRotation;
 			_localScale = other._localScale;
@@ -42,6 +46,7 @@ namespace UnityEngine {
 				_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
 			hasChanged = true;
+			_moved = _parented = ++changes;
 			bool nowActive = gameObject.activeInHierarchy;
 			if (wasActive != nowActive) Lifecycle.HierarchyActiveChanged(gameObject, nowActive);
 		}
@@ -75,9 +80,9 @@ namespace UnityEngine {
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { if (parentInternal != null) SetSiblingIndex(parentInternal.children.Count); }
 
-		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = Normalize(value); hasChanged = true; } }
-		public Vector3 localScale { get { return _localScale; } set { _localScale = value; hasChanged = true; } }
+		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; _moved = ++changes; } }
+		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = Normalize(value); hasChanged = true; _moved = ++changes; } }
+		public Vector3 localScale { get { return _localScale; } set { _localScale = value; hasChanged = true; _moved = ++changes; } }
 		public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
 		static Quaternion Normalize(Quaternion q) {
