@@ -144,6 +144,20 @@ public static partial class Prefabs
 		shipLibrary.WorkshopSubmitButton.onClick.AddListener(shipLibrary.SubmitToSteamWorkshop);
 		Button cancel = (Button)Wiring.Blank(panel.transform, "Cancel", typeof(Button));
 		cancel.onClick.AddListener(shipLibrary.Cancel);
+		// the source filters (ShipLibraryEntry.Source, COUNT = all), the ships / stations toggles and closing the window
+		string[] filters = { "Default Creations", "My Creations", "Downloaded Creations", "All Creations" };
+		for (int i = 0; i < filters.Length; i++)
+		{
+			int source = i;
+			Button filter = (Button)Wiring.Blank(panel.transform, filters[i], typeof(Button));
+			filter.onClick.AddListener(() => shipLibrary.Filter(source));
+			Caption(filter, filters[i]);
+		}
+		shipLibrary.ShowShipsToggle.onValueChanged.AddListener(on => shipLibrary.showShips = on);
+		shipLibrary.ShowStationsToggle.onValueChanged.AddListener(on => shipLibrary.showStations = on);
+		Button close = (Button)Wiring.Blank(panel.transform, "Close Library", typeof(Button));
+		close.onClick.AddListener(() => shipLibrary.visible = false);
+		Caption(close, "Close");
 		Caption(shipLibrary.loadButton, "Load");
 		Caption(shipLibrary.buildButton, "Build");
 		Caption(shipLibrary.warpInButton, "Warp In");

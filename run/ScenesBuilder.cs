@@ -11,7 +11,10 @@ public static partial class Scenes
 		GameObject editor = BuildShipEditor();
 		if (Game.library && Game.library.shipyard)
 			editor.GetComponent<ShipEditor>().shipyard = Object.Instantiate(Game.library.shipyard, shipyard.transform, false);
-		Activate(BuildEventSystem(), BuildCameras(), BuildRoots(), BuildOptions(false, true), BuildPlayerUI(), shipyard, editor);
+		// after Finish the library warps designs in (ShipLibraryOp.WarpIn): a button shows it
+		GameObject hud = Root("Builder HUD");
+		Btn(hud.transform, "Warp In Ships", () => Game.shipLibrary.visible = true);
+		Activate(BuildEventSystem(), BuildCameras(), BuildRoots(), BuildOptions(false, true), BuildPlayerUI(), shipyard, editor, hud);
 	}
 
 	// The ship editor (off until Begin): block and equipment placement, selection tools, paint palette, transform
@@ -23,6 +26,7 @@ public static partial class Scenes
 		ShipEditor editor = root.AddComponent<ShipEditor>();
 		editor.enabled = false;
 		editor.animator = root.AddComponent<Animator>();
+		editor.Set("PLACE_LAYERMASK", (LayerMask)(1 << ShipPart.SHIP_LAYER)); // blocks are placed on the ship's blocks
 		ShipEditor.ShipEditorUI ui = editor.ui;
 
 		// Blocks and tools
@@ -112,7 +116,7 @@ public static partial class Scenes
 		{
 			int slot = i;
 			Button button = Btn(subsystems, "Slot " + (i + 1), () => editor.ssToModifyIndex = slot);
-			SubsystemUI slotUI = SubsystemButton(button.gameObject, SubsystemUI.Op.None);
+			SubsystemUI slotUI = SubsystemButton(Wiring.Child(button.transform, "Equipped"), SubsystemUI.Op.None); // renames itself
 			slotUI.DisableOnNull = false;
 			ui.equippedSubsystemsUI.Add(slotUI);
 		}
@@ -143,7 +147,7 @@ public static partial class Scenes
 		Btn(t, "Finish", editor.Finish);
 		Btn(t, "Save Ship", editor.ToSave);
 		Btn(t, "New Ship", editor.ToNew);
-		Btn(t, "Ship Library", () => editor.ShowLibraryHelper(true));
+		Btn(t, "Open Library", () => editor.ShowLibraryHelper(true));
 		ui.SaveConfirmationText = Label(t, "Save Confirmation");
 		Btn(t, "Confirm Save", editor.Save);
 		Btn(t, "Confirm New", editor.NewShip);
