@@ -253,7 +253,8 @@ public class ShipLibrary : MonoBehaviour
 
     public void WarpInSelected()
     {
-        
+        Ship ship = selected.Spawn();
+        ship.PlayWarpIn();
     }
 
     public bool waiting
@@ -562,13 +563,13 @@ public class ShipLibrary : MonoBehaviour
         foreach (ShipLibraryEntry entry in ships)
         {
             entry.LoadScreenshot();
-            yield return new WaitForSeconds(0.05f);
+            yield return new WaitForSecondsRealtime(0.05f);
         }
 
         foreach (ShipLibraryEntry entry in stations)
         {
             entry.LoadScreenshot();
-            yield return new WaitForSeconds(0.05f);
+            yield return new WaitForSecondsRealtime(0.05f);
         }
     }
 

@@ -1297,7 +1297,7 @@ public class ShipEditor : MonoBehaviour
         if (ship.engines.Count == 0) {
             ui.SaveConfirmationText.text = "Save <b>" + ship.name + ".station</b>?\n This ship has no engines and will be saved a station schematic - all turrets will also be removed.";
         }
-        else if (File.Exists(Game.shipLibrary.directoryUser + ship.name + ".ship")) {
+        else if (File.Exists(Game.shipLibrary.directoryUser + ship.name + "/" + ship.name + ".ship")) {
             ui.SaveConfirmationText.text = "<b>" + ship.name + ".ship</b> already exists.\nOverwrite ship save file?";
         }
         else {
