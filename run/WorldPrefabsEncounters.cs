@@ -11,7 +11,7 @@ public static partial class WorldPrefabs
 
 	// Props the encounters spawn
 	public static Explosion explosion;
-	public static FX explosionFX, impactFX, flareFX, stationWarpFX, pulseFX, hitFX;
+	public static FX explosionFX, impactFX, flareFX, stationWarpFX, pulseFX, anomalyHitFX;
 	public static Mine mine;
 	public static ProjectileAsteroid projectileAsteroid;
 	public static GameObject cache, altar, wreckSmoke;
@@ -32,7 +32,7 @@ public static partial class WorldPrefabs
 		flareFX = MakeFX(null, "Solar Flare FX");
 		stationWarpFX = MakeFX(null, "Station Warp FX");
 		pulseFX = MakeFX(null, "Anomaly Pulse FX");
-		hitFX = MakeFX(null, "Anomaly Hit FX");
+		anomalyHitFX = MakeFX(null, "Anomaly Hit FX");
 
 		// Mine.Explode pools itself: the encounters instantiate it, so it carries its PoolObject
 		mine = Prefabs.mine;
@@ -87,7 +87,7 @@ public static partial class WorldPrefabs
 			anomaly.pulseSources[i] = source;
 		}
 		anomaly.pulseFX = pulseFX;
-		anomaly.onTargetFX = hitFX;
+		anomaly.onTargetFX = anomalyHitFX;
 		return go;
 	}
 
@@ -169,7 +169,9 @@ public static partial class WorldPrefabs
 
 		MakeEncounter<ShipTradeEncounter>("Ship Trade Encounter");
 
+		// asteroid fields' own encounter: weighted up so it shows among the general ones there
 		MiningColonyEncounter colony = MakeEncounter<MiningColonyEncounter>("Mining Colony Encounter");
+		colony.weight = 200;
 		colony.upgrades.Add(ColonyUpgrade(200, 4, 50));
 		colony.upgrades.Add(ColonyUpgrade(500, 8, 120));
 		colony.upgrades.Add(ColonyUpgrade(1000, 12, 250));
