@@ -1,0 +1,78 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 9-10: ship files (save, new, load) and the ship library (browse, filter, load, warp in, build, workshop).
+public class ShipLibraryTests
+{
+	static ShipEditor editor { get { return ShipEditor.instance; } }
+	static ShipLibrary library { get { return Game.shipLibrary; } }
+
+	static string[] Shown()
+	{
+		return library.GetAllShips(false).Concat(library.GetAllStations(false)).Where(e => e.gameObject.activeInHierarchy).Select(e => e.name + "/" + e.source).ToArray();
+	}
+
+	static void OpenBuilder()
+	{
+		Playing.Play("click Ship Builder");
+		Playing.StepUntil(() => Game.level == Level.Editor && editor && editor.enabled && !Game.instance.loadingScreenActive, 30f);
+	}
+
+	[Fact]
+	public void DesignsAreSavedLoadedBackBrowsedPublishedAndWarpedIn()
+	{
+		Playing.BootInTempHome();
+		OpenBuilder();
+		string hawk = library.directoryUser + "Hawk/Hawk.ship";
+
+		// a nameless design is refused; Hawk is saved, and a second save asks to overwrite it
+		Playing.Play("type Ship Name", "click Save Ship", "click Confirm Save");
+		Assert.Equal("Ship name is invalid. Please select another name.", editor.ui.ErrorLabel.text);
+		Playing.Play("type Ship Name Hawk", "click Save Ship");
+		Assert.Equal("<b>Hawk.ship</b> is a new ship file.\nSave new ship file?", editor.ui.SaveConfirmationText.text);
+		Playing.Play("click Confirm Save", "wait");
+		Assert.True(File.Exists(hawk));
+		Assert.Equal(ShipLibraryEntry.Source.User, library.GetShipEntry("Hawk").source);
+		Playing.Play("click Save Ship");
+		Assert.Equal("<b>Hawk.ship</b> already exists.\nOverwrite ship save file?", editor.ui.SaveConfirmationText.text);
+
+		// a new ship is one cube; the library loads Hawk back as it was saved
+		Playing.Play("click Back To Editor", "click New Ship", "click Confirm New", "wait");
+		Assert.Single(editor.ship.allParts);
+		Playing.Play("click Open Library", "wait 40", "click My Creations");
+		Assert.Equal(new[] { "Hawk/User" }, Shown());
+		Playing.Play("click Default Creations");
+		Assert.Equal(9, Shown().Length);
+		Playing.Play("click All Creations", "toggle ShowStationsToggle off");
+		Assert.Equal(8, Shown().Length);
+		Playing.Play("toggle ShowStationsToggle on", "click entryRoot/Hawk");
+		Assert.Equal("Hawk", library.infoPanel.libraryTarget.name);
+		Assert.NotNull(library.SelectedImagePreview.texture);
+		Playing.Play("click loadButton", "wait");
+		Assert.False(library.visible);
+		Assert.Equal(8, editor.ship.allParts.Count);
+		Playing.Play("type Ship Name Hawk Copy", "click Save Ship", "click Confirm Save", "wait");
+		Assert.Equal(File.ReadAllText(hawk).Replace("Hawk", "Hawk Copy"), File.ReadAllText(library.directoryUser + "Hawk Copy/Hawk Copy.ship"));
+
+		// publish Hawk to the workshop
+		Playing.Play("click Open Library", "wait 40", "click entryRoot/Hawk");
+		Assert.True(library.WorkshopRoot.activeInHierarchy);
+		Playing.Play("type WorkshopDescription A fast trader", "click WorkshopSubmitButton", "wait 5");
+		Assert.Equal("A fast trader", library.publishedItems["Hawk"].m_rgchDescription);
+
+		// Finish: the library warps a design in
+		Playing.Play("click Close Library", "click Finish", "click Warp In Ships", "wait", "click entryRoot/Raptor", "click warpInButton", "seconds 5");
+		Ship raptor = Ship.allShips.Find(s => s.name.StartsWith("Raptor"));
+		Assert.True(raptor.GetComponent<NPC>());
+		Assert.True(raptor.transform.position.magnitude < 100f);
+
+		// at the next start the published design is listed as downloaded, and subscribed
+		Playing.Play("click Main Menu", "wait 3");
+		OpenBuilder();
+		Playing.Play("click Open Library", "wait", "click Downloaded Creations");
+		Assert.Equal(new[] { "Hawk/Download" }, Shown());
+		Assert.Single(library.susbcribedItems);
+	}
+}
