@@ -75,4 +75,47 @@ public class ShipLibraryTests
 		Assert.Equal(new[] { "Hawk/Download" }, Shown());
 		Assert.Single(library.susbcribedItems);
 	}
+
+	[Fact]
+	public void InAGameTheEditorRefusesAnInvalidShipAndTheHomeStationBuildsDesignsForCredits()
+	{
+		Playing.NewGame("Alice");
+		Faction faction = Player.playerFaction;
+		Assert.Equal(1000, faction.credits);
+
+		// editing refunds the ship's cost; a ship without engines is refused, with its reason; Finish charges the new cost
+		Playing.Play("click Edit Ship", "wait");
+		Ship ship = editor.ship;
+		Assert.Equal(1257, faction.credits);
+		ShipEditorTests.ClickAt(ShipEditorTests.Stern(ship.engines[0]));
+		Playing.Play("key Delete", "wait", "click Finish");
+		Assert.Equal("Ship has no engines!", editor.ui.ErrorLabel.text);
+		Assert.True(editor.enabled);
+		Playing.Play("key 5");
+		ShipEditorTests.ClickAt(ShipEditorTests.Stern(ship.hullParts.Find(p => p is Cube && p.transform.localPosition.z == 0)));
+		ShipEditorTests.ClickAt(ShipEditorTests.Stern(ship.hullParts.Find(p => p is Cube && p.transform.localPosition.z == 0)) + Vector3.right);
+		Playing.Play("type Ship Name Hawk", "click Save Ship", "click Confirm Save", "click Finish", "wait");
+		Assert.False(editor.enabled);
+		Assert.Equal(1257 - ship.cost, faction.credits);
+		int credits = faction.credits;
+
+		// the library shows the player's own designs; building needs a home station
+		Playing.Play("click Build Ship", "wait");
+		Assert.Equal(new[] { "Hawk/User" }, Shown());
+		Playing.Play("click entryRoot/Hawk", "click buildButton", "click Close Library");
+		Assert.Equal(credits, faction.credits);
+
+		// the story's last reward: the home station (as MainEncounterStation gives it)
+		StationEncounter station = Object.Instantiate(WorldBuilder.instance.stationEncounter);
+		station.transform.SetParent(StarMap.sector.transform);
+		station.transform.ResetCoordinates(true, true, true);
+		station.Init(library.GetStationEntry("Outpost"));
+		int cost = library.GetShipEntry("Hawk").cost;
+		Playing.Play("click Build Ship", "wait", "click entryRoot/Hawk");
+		for (int i = 0; i < 6; i++)
+			Playing.Play("click buildButton");
+		int built = credits / cost;
+		Assert.Equal(Enumerable.Repeat("Hawk", built), station.GetStoredShips().Select(s => s.entry.name));
+		Assert.Equal(credits - built * cost, faction.credits);
+	}
 }
