@@ -35,6 +35,7 @@ public static partial class Prefabs
 	public static CreateTurretButton createTurretButton;
 	public static SubsystemUI subsystemUI;
 	public static ShipLibraryEntry shipLibraryEntry;
+	public static StorageModule storageModule;
 
 	public static Material shipMaterial, shipSelectedMaterial, engineGlowMaterial, engineTrailMaterial, edgeLightMaterial, fxMaterial, shieldMaterial;
 	public static Mesh cubeMesh, slopeMesh, cornerInMesh, cornerOutMesh, quadMesh;

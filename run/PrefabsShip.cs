@@ -14,6 +14,26 @@ public static partial class Prefabs
 		blocks.Add(MakeBlock<Block>("Corner In", cornerInMesh));
 		blocks.Add(MakeBlock<Block>("Corner Out", cornerOutMesh));
 		blocks.Add(MakeEngine());
+		storageModule = MakeStorageModule();
+	}
+
+	// A storage module (cargo), placed like a turret: it gives the ship's faction room for common metals.
+	static StorageModule MakeStorageModule()
+	{
+		GameObject go = Prefab("Storage Module");
+		go.layer = ShipPart.SHIP_LAYER;
+		MeshRenderer mesh = AddMesh(go, cubeMesh, shipMaterial);
+		go.AddComponent<BoxCollider>();
+		StorageModule module = go.AddComponent<StorageModule>();
+		module.materialType = EMaterial.Common_Metals;
+		ModulePart part = go.GetComponent<ModulePart>();
+		part.description = "Stores common metals.";
+		part.Set("_module", module);
+		part.Set("_paintMeshes", new[] { mesh });
+		part.Set("_item", AddItem(go, 40, 80));
+		part.item.modulePart = part;
+		module.Set("_modulePart", part);
+		return module;
 	}
 
 	// A hull block: mesh and collider on its root, on the ship layer (selected by the editor, hit by projectiles).

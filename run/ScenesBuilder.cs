@@ -125,6 +125,11 @@ public static partial class Scenes
 		// Turrets, costs, mass and slots
 		ui.TurretPanel = Rect(t, "Turret Panel");
 		ui.CreateTurretRoot = Rect(ui.TurretPanel, "New Turrets");
+		CreateModuleButton storage = Btn(ui.TurretPanel, "New Storage Module", null).gameObject.AddComponent<CreateModuleButton>();
+		storage.GetComponent<Button>().onClick.AddListener(storage.OnClick);
+		storage.Icon = storage.GetComponent<Image>();
+		storage.CostText = Label(storage.transform, "Cost");
+		storage.prefab = Prefabs.storageModule.modulePart;
 		ui.TurretWidgetRoot = Rect(t, "Turret Group Widgets");
 		ui.TurretSlotsIndicatorRoot = Panel(t, "Turret Slots");
 		ui.WeaponSlotWarning = Label(ui.TurretSlotsIndicatorRoot.transform, "Turret Slots Used");
