@@ -99,6 +99,7 @@ public class ModulePart : ShipPart
 		transform.SetParent(obj.hullRoot);
 		obj.allParts.Add(this);
 		module.OnAttach();
+		SetLayer(SHIP_LAYER, true);
 	}
 
 	public override void Detach ()
