@@ -140,6 +140,17 @@ public class ShipEditorTests
 		Playing.Play("slide Engine Hue 0.5");
 		Assert.Equal(new HSBColor(0.5f, 0.75f, 1f).ToColor(), ship.engineColor);
 
+		// a storage module gives the faction room for its material, until it is deleted
+		Playing.Play("key Escape", "click New Storage Module");
+		ClickAt(Stern(starboard) + new Vector3(1f, 1f, 0));
+		Playing.Play("key Escape", "wait");
+		ModulePart module = (ModulePart)ship.allParts.Find(p => p is ModulePart);
+		Assert.Equal(10, Player.playerFaction.GetMaxMaterialCount(EMaterial.Common_Metals));
+		ClickAt(module.transform.position);
+		Assert.Equal(new ShipPart[] { module }, editor.selectedParts);
+		Playing.Play("key Delete", "wait");
+		Assert.Equal(0, Player.playerFaction.GetMaxMaterialCount(EMaterial.Common_Metals));
+
 		// Finish: the ship flies again, the library now warps designs in
 		Playing.Play("click Finish", "wait");
 		Assert.False(editor.enabled);
