@@ -44,6 +44,10 @@ public static partial class WorldPrefabs
 
 	static void BuildMap()
 	{
+		// The project's layer collision matrix: the star map's nodes collide with nothing (ships fly through the map's space).
+		for (int layer = 0; layer < 32; layer++)
+			Physics.IgnoreLayerCollision(mapLayer, layer);
+
 		GameObject go = Prefab("Sector");
 		go.layer = mapLayer;
 		sector = go.AddComponent<Sector>();

@@ -60,6 +60,16 @@ namespace UnityEngine {
 		static Dictionary<Pair, Contact> touchingNow = new Dictionary<Pair, Contact>();
 		static readonly Dictionary<Pair, Contact> deepest = new Dictionary<Pair, Contact>();
 
+		// The layer collision matrix (project settings): bit b of ignoredLayers[a] when layers a and b don't collide.
+		static readonly int[] ignoredLayers = new int[32];
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+			if (ignore) { ignoredLayers[layer1] |= 1 << layer2; ignoredLayers[layer2] |= 1 << layer1; }
+			else { ignoredLayers[layer1] &= ~(1 << layer2); ignoredLayers[layer2] &= ~(1 << layer1); }
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return (ignoredLayers[layer1] & (1 << layer2)) != 0; }
+
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) {
 			Refresh();
 			hitInfo = new RaycastHit();
@@ -233,6 +243,7 @@ namespace UnityEngine {
 			Collider ca = a.collider, cb = b.collider;
 			if (!ca._enabled || !cb._enabled || !Touch(a.min, a.max, b.min, b.max)) return;
 			if ((a.body != null && !a.body.detectCollisions) || (b.body != null && !b.body.detectCollisions)) return;
+			if (GetIgnoreLayerCollision(ca.gameObject.layer, cb.gameObject.layer)) return;
 			bool trigger = ca.isTrigger || cb.isTrigger;
 			if (!trigger && !Dynamic(a.body) && !Dynamic(b.body)) return;
 			Vector3 point, normal;
