@@ -135,7 +135,7 @@ public class Sector : MonoBehaviour
                 gate.name = target.system.name + " Gate";
                 gate.route = route;
                 gate.transform.SetParent( StarMap.sectorRoot );
-                gate.transform.localPosition = dir * 1000f;
+                gate.transform.localPosition = dir * 400f;
                 gate.transform.rotation = Quaternion.LookRotation( dir );
                 loaded.Add( gate.gameObject );
             }
