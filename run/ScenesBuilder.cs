@@ -112,7 +112,7 @@ public static partial class Scenes
 		{
 			int slot = i;
 			Button button = Btn(subsystems, "Slot " + (i + 1), () => editor.ssToModifyIndex = slot);
-			SubsystemUI slotUI = SubsystemButton(button.gameObject, SubsystemUI.Op.None);
+			SubsystemUI slotUI = SubsystemButton(Panel(button.transform, "Equipped"), SubsystemUI.Op.None);	// named after what it holds
 			slotUI.DisableOnNull = false;
 			ui.equippedSubsystemsUI.Add(slotUI);
 		}

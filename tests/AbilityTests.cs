@@ -1,0 +1,176 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 14: each ability used from its subsystem button on the HUD, its subsystem equipped in a slot of the ship editor.
+public class AbilityTests
+{
+	// A new game, its first story dialog answered (that opens the star map: closed again) so the game runs on.
+	internal static void NewGameInFlight(string name)
+	{
+		Playing.NewGame(name);
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		Playing.Play("click Choice 1", "click Close Map");
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	// Unlocks the subsystems (as loot does) and equips them in the editor's slots, in this order.
+	internal static void Equip(params string[] names)
+	{
+		foreach (string name in names)
+			Player.playerFaction.Unlock(Game.lootManager.GetItem(name), false);
+		Playing.Play("click Edit Ship", "click Unequip All");
+		for (int i = 0; i < names.Length; i++)
+			Playing.Play("click Slot " + (i + 1), "click Available Subsystems/" + names[i]);
+		Playing.Play("click Finish");
+		Assert.Equal(names, Player.playerShip.optionalSubsystems.Where(s => s).Select(s => s.name));
+	}
+
+	// Left click on the subsystem's HUD button, then a frame for the cast.
+	internal static Ability Use(string name)
+	{
+		Playing.Play("click HUD/Subsystems/" + name, "wait 1");
+		return Player.playerShip.optionalSubsystems.First(s => s && s.name == name).ability;
+	}
+
+	// A pirate Raptor warped in by the cheat panel (a fleet value just above its cost), then targeted with Next Target.
+	static Ship WarpInRaptor()
+	{
+		Game.cheats.warpInFleetValue.text = (Game.shipLibrary.GetShipEntry("Raptor").cost + 1).ToString();
+		Game.cheats.WarpInRandomFleet();
+		Ship raptor = Ship.allShips.Last();
+		Assert.StartsWith("Raptor", raptor.name);
+		Playing.Play("seconds 4", "press Next Target");
+		Assert.Equal(raptor, Player.instance.targetShip);
+		return raptor;
+	}
+
+	// An enemy missile on its way to the player's hull, launched as the Raptor's launcher launches one.
+	static ProjectileHoming Missile(Ship from)
+	{
+		Turret launcher = from.turrets.Select(t => t.turret).First(t => t.projectilePrefab is ProjectileHoming);
+		Projectile missile = Pool.Pop(launcher.projectilePrefab.gameObject, launcher.transform.position, Quaternion.LookRotation(Player.playerShip.transform.position - launcher.transform.position)).GetComponent<Projectile>();
+		missile.OnFire(launcher, launcher.damage, launcher.force, launcher.damageType, launcher.transform);
+		missile.SetTarget(Player.playerShip.hull);
+		return (ProjectileHoming)missile;
+	}
+
+	[Fact]
+	public void ShieldLoaderRepairRamJammerAndFlaresWorkFromTheirButtons()
+	{
+		NewGameInFlight("Ann");
+		Ship ship = Player.playerShip;
+		Equip("Shield Generator", "Auto Loader", "Repair Bay", "Ram Plating", "Missile Jammer");
+
+		ShieldGenerator generator = (ShieldGenerator)Use("Shield Generator");
+		Assert.True(generator.shield.enabled);
+		Assert.Equal("Shield", generator.shield.col.tag);
+		Assert.Equal(generator.baseHP + ship.hull.HPMax * generator.hullHPFactor, generator.shield.HP);
+		Assert.True(generator.cooldownTimer.enabled);
+		// used again while it cools down: refused with the error sound, the cooldown runs on
+		float left = generator.cooldownTimer.time;
+		Game.library.error.Stop();
+		Playing.Play("click HUD/Subsystems/Shield Generator", "wait 1");
+		Assert.True(Game.library.error.isPlaying);
+		Assert.InRange(generator.cooldownTimer.time, left - 0.1f, left - 0.01f);
+
+		// turrets emptied by a volley are loaded at once
+		foreach (TurretPart t in ship.turrets)
+			t.turret.Unload();
+		Use("Auto Loader");
+		Assert.All(ship.turrets, t => Assert.True(t.turret.loaded));
+
+		// hits wear the hull down, then destroy the life support: it comes back at once (its repair cooldown ends at 15 % HP),
+		// half its HP on top
+		CombatManager.Damage(Player.instance, ship.hull, ship.hull.HPMax * 0.6f, EDmgType.Kinetic, Vector3.zero);
+		CombatManager.Damage(Player.instance, ship.lifeSupport, 500f, EDmgType.Kinetic, Vector3.zero);
+		Assert.False(ship.lifeSupport.alive);
+		Use("Repair Bay");
+		Assert.True(ship.lifeSupport.alive);
+		Assert.InRange(ship.lifeSupport.HP, ship.lifeSupport.HPMax * 0.65f, ship.lifeSupport.HPMax * 0.66f);
+
+		Ramming ram = (Ramming)Use("Ram Plating");
+		Assert.Equal(1f + ram.ramDmg, ship.statBonus.ramDmg);
+		Assert.Equal(0.5f, ship.statBonus.ramDef);
+		Playing.Play("seconds " + (ram.duration + 0.5f));
+		Assert.Equal(1f, ship.statBonus.ramDmg);
+		Assert.Equal(0f, ship.statBonus.ramDef);
+
+		// an incoming missile turned back against the ship that fired it
+		Ship raptor = WarpInRaptor();
+		ProjectileHoming missile = Missile(raptor);
+		Use("Missile Jammer");
+		Assert.True(missile.redirected);
+		Assert.Same(raptor.hull, missile.target);
+		Assert.Equal(ship, missile.sourceShip);
+
+		// flares: decoys thrown around the ship draw the next missile
+		Equip("Flare Launcher");
+		missile = Missile(raptor);
+		RigidbodyLauncher flares = (RigidbodyLauncher)Use("Flare Launcher");
+		Assert.Equal(flares.count, Object.FindObjectsOfType<MissileFlare>().Length);
+		Playing.StepUntil(() => missile.target is MissileFlare, 8f);
+		Assert.IsType<MissileFlare>(missile.target);
+		Assert.True(missile.redirected);
+	}
+
+	[Fact]
+	public void JumpDronesHackGasBombEmpMinesAndBoardingWorkOnTheTarget()
+	{
+		NewGameInFlight("Bob");
+		Ship ship = Player.playerShip;
+		Equip("Jump Drive", "Drone Bay", "Hacking Array", "Nerve Gas", "Mass Bomb");
+		Ship raptor = WarpInRaptor();
+
+		Assert.True(Vector3.Distance(ship.transform.position, raptor.transform.position) > 300f);
+		Use("Jump Drive");
+		Assert.True(Vector3.Distance(ship.transform.position, raptor.transform.position) < 3f * ship.radius);
+
+		DroneBay bay = (DroneBay)Use("Drone Bay");
+		Drone[] drones = Object.FindObjectsOfType<Drone>();
+		Assert.Equal(bay.count, drones.Length);
+		Assert.All(drones, d => Assert.Equal(raptor, d.targetShip));
+		Playing.StepUntil(() => drones.Any(d => d.reloadTimer.enabled), 5f);
+		Assert.Contains(drones, d => d.reloadTimer.enabled);
+
+		float reload = raptor.statBonus.reloadSpeed;
+		Hack hack = (Hack)Use("Hacking Array");
+		Assert.Equal(reload + hack.reloadSpeedAdd, raptor.statBonus.reloadSpeed, 3);
+
+		int crew = raptor.GetCrew();
+		Use("Nerve Gas");
+		Assert.Equal(crew - Mathf.Max(10, Mathf.RoundToInt(crew * 0.5f)), raptor.GetCrew());
+
+		float hp = raptor.subsystems.Sum(s => s.HP);
+		Use("Mass Bomb");
+		Assert.InRange(hp - raptor.subsystems.Sum(s => s.HP), ship.mass - 5f, ship.mass + 50f);
+
+		// re-equipping drops the hacking array: the hacked stats come back
+		Equip("Boarding Bay", "EMP", "Mine Layer");
+		Assert.Equal(reload, raptor.statBonus.reloadSpeed, 3);
+		Playing.Play("press Next Target");
+
+		Use("EMP");
+		Assert.All(raptor.turrets, t => Assert.False(t.turret.loaded));
+
+		float hull = raptor.hull.HP;
+		RigidbodyLauncher layer = (RigidbodyLauncher)Use("Mine Layer");
+		Assert.Equal(layer.count, Object.FindObjectsOfType<Mine>().Length);
+		Playing.StepUntil(() => Object.FindObjectsOfType<Mine>().Length == 0, 6f);
+		Assert.True(raptor.hull.HP < hull - raptor.hull.HPMax * 0.2f);
+
+		// a crewed ship can't be boarded: refused, and the tooltip says why
+		Board board = (Board)Use("Boarding Bay");
+		Assert.False(board.cooldownTimer.enabled);
+		Playing.Play("hover HUD/Subsystems/Boarding Bay");
+		Assert.Contains(Commands.VisibleTexts(), t => t.Contains("Target ship is not empty"));
+		Game.cheats.EmptyTarget();
+		crew = ship.GetCrew();
+		Use("Boarding Bay");
+		Assert.Equal(crew - raptor.minCrew, ship.GetCrew());
+		Playing.StepUntil(() => raptor.controller.faction == Player.playerFaction, 10f);
+		Assert.Equal(Player.playerFaction, raptor.controller.faction);
+		Playing.Play("wait 2");
+		Assert.Empty(Object.FindObjectsOfType<Drone>());
+	}
+}
