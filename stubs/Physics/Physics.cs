@@ -54,7 +54,6 @@ namespace UnityEngine {
 		static int shapeCount;
 		static readonly List<Group> groups = new List<Group>();
 		static int groupCount;
-		static readonly List<Group> sorted = new List<Group>();
 		static readonly List<Contact> contacts = new List<Contact>();
 		static Dictionary<Pair, Contact> touching = new Dictionary<Pair, Contact>();
 		static Dictionary<Pair, Contact> touchingNow = new Dictionary<Pair, Contact>();
@@ -138,6 +137,7 @@ namespace UnityEngine {
 			groupCount = 0;
 			foreach (Rigidbody b in bodies) StartBody(b);
 			foreach (Collider c in colliders) {
+				Latest(c.transform);
 				Rigidbody body = BodyOf(c);
 				if (body != null && body._stamp != stamp) StartBody(body);
 				if (shapeCount == shapes.Length) Array.Resize(ref shapes, shapes.Length * 2);
@@ -182,7 +182,7 @@ namespace UnityEngine {
 		// A collider's body and world shape are read again only when a body came or went, or the collider's shape or a
 		// transform above it changed since the last read (a static collider is read once).
 		static Rigidbody BodyOf(Collider c) {
-			if (c._bodyRead == 0 || bodiesChanged > c._bodyRead || Changed(c.transform, c._bodyRead, true)) {
+			if (c._bodyRead == 0 || bodiesChanged > c._bodyRead || c.transform._latestParented > c._bodyRead) {
 				c._body = c.attachedRigidbody;
 				c._bodyRead = ++Transform.changes;
 			}
@@ -193,7 +193,7 @@ namespace UnityEngine {
 			Vector3 center, size;
 			float radius;
 			c.LocalShape(out center, out size, out radius);
-			if (c._shapeRead == 0 || Changed(c.transform, c._shapeRead, false) || center != c._readCenter || size != c._readSize || radius != c._readRadius) {
+			if (c._shapeRead == 0 || c.transform._latestMoved > c._shapeRead || center != c._readCenter || size != c._readSize || radius != c._readRadius) {
 				c._shapeOk = MakeShape(c, body, out c._shape);
 				c._shapeRead = ++Transform.changes;
 				c._readCenter = center;
@@ -205,10 +205,17 @@ namespace UnityEngine {
 			return c._shapeOk;
 		}
 
-		static bool Changed(Transform t, int since, bool parentOnly) {
-			for (; t != null; t = t.parentInternal)
-				if ((parentOnly ? t._parented : t._moved) > since) return true;
-			return false;
+		// The latest change of a transform or of one above it, worked out once per rebuild.
+		static void Latest(Transform t) {
+			if (t._latestStamp == stamp) return;
+			t._latestStamp = stamp;
+			t._latestMoved = t._moved;
+			t._latestParented = t._parented;
+			Transform p = t.parentInternal;
+			if (p == null) return;
+			Latest(p);
+			t._latestMoved = Math.Max(t._latestMoved, p._latestMoved);
+			t._latestParented = Math.Max(t._latestParented, p._latestParented);
 		}
 
 		static void StartBody(Rigidbody b) {
@@ -222,17 +229,16 @@ namespace UnityEngine {
 			b._boundsMax = -b._boundsMin;
 		}
 
-		// Pairs of groups whose bounds meet (sorted along x), then pairs of their colliders.
+		// Pairs of groups whose bounds meet, one of them a body's (static colliders never touch each other), then pairs
+		// of their colliders.
 		static void FindContacts() {
 			contacts.Clear();
-			sorted.Clear();
-			for (int g = 0; g < groupCount; g++) sorted.Add(groups[g]);
-			sorted.Sort((x, y) => x.min.x.CompareTo(y.min.x));
-			for (int i = 0; i < sorted.Count; i++) {
-				Group a = sorted[i];
-				for (int j = i + 1; j < sorted.Count && sorted[j].min.x <= a.max.x; j++) {
-					Group b = sorted[j];
-					if ((a.body == null && b.body == null) || !Touch(a.min, a.max, b.min, b.max)) continue;
+			for (int i = 0; i < groupCount; i++) {
+				Group a = groups[i];
+				if (a.body == null) continue;
+				for (int j = 0; j < groupCount; j++) {
+					Group b = groups[j];
+					if (j == i || (b.body != null && j < i) || !Touch(a.min, a.max, b.min, b.max)) continue;
 					foreach (int sa in a.shapes)
 						foreach (int sb in b.shapes) TestPair(ref shapes[sa], ref shapes[sb]);
 				}

@@ -15,6 +15,7 @@ namespace UnityEngine {
 		// When this transform last moved or changed parent (a count of all such changes): Physics keeps what it read till then.
 		internal static int changes;
 		[System.NonSerialized] internal int _moved, _parented;
+		[System.NonSerialized] internal int _latestStamp, _latestMoved, _latestParented;
 
 		internal virtual void CopyFrom(Transform other) {
 			_moved = _parented = ++changes;
