@@ -231,13 +231,14 @@ namespace UnityEngine.UI
         public class OnChangeEvent : UnityEvent<string> { }
 
         string m_Text = string.Empty;
+        public Text textComponent;
         SubmitEvent m_OnEndEdit = new SubmitEvent();
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        // Setting the text fires onValueChanged; onEndEdit fires only when the player ends the edit.
+        // Setting the text shows it in textComponent and fires onValueChanged; onEndEdit fires only when the player ends the edit.
         public string text
         {
             get { return m_Text; }
@@ -246,6 +247,7 @@ namespace UnityEngine.UI
                 if (m_Text == value)
                     return;
                 m_Text = value ?? string.Empty;
+                if (textComponent) textComponent.text = m_Text;
                 m_OnValueChanged.Invoke(m_Text);
             }
         }
