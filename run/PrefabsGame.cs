@@ -30,9 +30,10 @@ public static partial class Prefabs
 
 		CombatManager combatManager = Manager<CombatManager>(root, "Combat Manager");
 
-		// the sandbox panel: off (ShipLibrary.LoadSelected lets any ship load while it is active)
+		// the sandbox panel: off, as the game ships it (a developer switches it on in the scene; ShipLibrary.LoadSelected lets
+		// any ship load while it is active)
 		Cheats cheats = Manager<Cheats>(root, "Cheats");
-		Wiring.FillBlanks(cheats);
+		ConfigureCheats(cheats);
 		cheats.gameObject.SetActive(false);
 
 		MusicManager musicManager = Manager<MusicManager>(root, "Music Manager");
@@ -47,6 +48,51 @@ public static partial class Prefabs
 		game.Set("_combatManager", combatManager);
 		game.Set("_cheats", cheats);
 		game.Set("_musicManager", musicManager);
+	}
+
+	// The cheat buttons, each calling its cheat (with the argument the scene's click event gave it), and the fields whose
+	// text components the cheats read.
+	static void ConfigureCheats(Cheats cheats)
+	{
+		Transform t = cheats.transform;
+		cheats.addEncounter = WorldPrefabs.Get<FleetEncounter>();
+		CheatButton(t, "Kill Target", cheats.KillTarget);
+		CheatButton(t, "Capture Target", cheats.CaptureTarget);
+		CheatButton(t, "Empty Target", cheats.EmptyTarget);
+		CheatButton(t, "Add Credits", () => cheats.AddCredits(10000));
+		CheatButton(t, "Unlock Random Item", () => cheats.UnlockRandomItem(1));
+		CheatButton(t, "Fill Inventory", cheats.FillInventory);
+		CheatButton(t, "Fill Ship Library", cheats.FillShipLibrary);
+		CheatButton(t, "Build Station", cheats.BuildStation);
+		CheatButton(t, "Create Mission", cheats.CreateMission);
+		((Toggle)Wiring.Blank(t, "God Mode", typeof(Toggle))).onValueChanged.AddListener(on => cheats.godmode = on);
+		cheats.loadShipName = CheatField(t, "Load Ship Name");
+		CheatButton(t, "Load Ship", cheats.loadShip);
+		cheats.warpInShipName = CheatField(t, "Warp In Ship Name");
+		CheatButton(t, "Warp In Ship", cheats.WarpInShip);
+		cheats.warpInFleetValue = CheatField(t, "Warp In Fleet Value");
+		CheatButton(t, "Warp In Random Fleet", cheats.WarpInRandomFleet);
+		CheatButton(t, "Emit Hull Particles", cheats.EmitHullParticles);
+		CheatButton(t, "Emit Warp Particles", cheats.EmitWarpParticles);
+		CheatButton(t, "Toggle Camera Mode", cheats.ToggleCameraMode);
+		CheatButton(t, "Add Encounter", cheats.AddEncounter);
+		CheatButton(t, "Clear Encounters", cheats.ClearEncounters);
+		Upgrade upgrade = upgrades.Find(x => x.name == "Reinforced Hull");
+		CheatButton(t, "Add Upgrade", () => cheats.AddUpgrade(upgrade));
+	}
+
+	static void CheatButton(Transform parent, string name, UnityEngine.Events.UnityAction onClick)
+	{
+		Button button = (Button)Wiring.Blank(parent, name, typeof(Button));
+		button.onClick.AddListener(onClick);
+		Caption(button, name);
+	}
+
+	static Text CheatField(Transform parent, string name)
+	{
+		InputField field = (InputField)Wiring.Blank(parent, name, typeof(InputField));
+		field.textComponent = Wiring.Child<Text>(field.transform, "Text");
+		return field.textComponent;
 	}
 
 	static T Manager<T>(Transform root, string name) where T : Component

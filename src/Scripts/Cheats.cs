@@ -65,6 +65,10 @@ public class Cheats : MonoBehaviour {
 		}
 	}
 	public void BuildStation() {
+		StationEncounter encounter = Instantiate(WorldBuilder.instance.stationEncounter);
+		encounter.transform.SetParent(StarMap.sector.transform);
+		encounter.transform.ResetCoordinates(true, true, true);
+		encounter.Init(Game.shipLibrary.GetRandomStationEntry());
 	}
 
 	public void CreateMission() {
