@@ -21,6 +21,7 @@ public class MainMenuNPC : ShipController {
 		ship.engineCore.HP = 9999999f;
 		ship.PlayWarpIn();
 		body.constraints = RigidbodyConstraints.FreezeRotation;
+		npcs.RemoveAll(x => !x);
 		npcs.Add(this);
 	}
 
