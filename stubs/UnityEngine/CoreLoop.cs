@@ -149,7 +149,7 @@ namespace UnityEngine {
 		public static float frameTime = 1f / 60f;
 		public static bool quitRequested { get; internal set; }
 
-		internal static void Register(Component c) { if (registeredSet.Add(c)) registered.Add(c); }
+		internal static void Register(Component c) { Methods m = MethodsOf(c.GetType()); if ((m.update != null || m.lateUpdate != null || m.fixedUpdate != null) && registeredSet.Add(c)) registered.Add(c); }
 		internal static void Unregister(Component c) { if (registeredSet.Remove(c)) registered.Remove(c); }
 
 		// Marks a GameObject as a prefab asset: no Awake/Update, not found by Find, kept across scene loads.

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Jobs 3-5 (save, load, back to the main menu), played through the start program's scenes with the player's commands.
+public class SaveLoadTests
+{
+	static string Read(string file) { return File.ReadAllText(Game.instance.savePath + "Carol/" + file); }
+
+	static string[] Repairs() { return Player.playerShip.GetAllSubsystems().Select(s => s.name + s.repair).ToArray(); }
+
+	[Fact]
+	public void SavedGameComesBackAsItWasSavedAndTheMenuStartsAnotherInTheSameRun()
+	{
+		Playing.BootInTempHome();
+		Playing.Play("click Load", "wait 90");  // nothing selected: refused
+		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		Playing.Play("click Options", "toggle Autosave on", "click Save Options", "click Close Options");
+		Playing.Play("type Game Name Carol", "slide Hue 0.5", "click Easy", "click New Game");
+		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
+		Assert.Equal(3000, Player.instance.credits);
+
+		// autosave: following the story's first dialog saves its next encounter into the world
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		File.Delete(Game.instance.savePath + "Carol/Carol.world");
+		Playing.Play("click Choice 1");
+		Assert.Contains("Main Encounter Fleet Remnants A", Read("Carol.world"));
+
+		// on the map that opened, warp to another sector of the system (a number key picks it), the quietest first
+		Sector target = StarMap.system.sectors.Take(9).Where(s => s != StarMap.sector && !s.GetComponentInChildren<MainEncounterFleetRemnantsA>())
+			.OrderBy(s => s.encounters.Length).First();
+		Playing.Play("key " + (StarMap.system.sectors.IndexOf(target) + 1), "wait 2", "key Return");
+		Playing.StepUntil(() => !StarMap.warping && StarMap.instance.mapSpaceIndicator.currentSector == target, 40f);
+		Assert.Equal(target, StarMap.sector);
+
+		// a looted upgrade turned off in the expertise tab, a captured ship, repair and autofire flags
+		Item upgrade = Game.lootManager.items.Find(x => x.upgrade);
+		Player.playerFaction.Unlock(upgrade);
+		Ship ally = Object.Instantiate(Game.library.npcPrefab).GetComponent<Ship>();
+		ally.LoadFromXml(Game.shipLibrary.GetAllShips()[0].path);
+		ally.OnEditEnd();
+		Player.instance.Capture(ally.gameObject.AddComponent<NPC>());
+		Playing.Play("rclick HUD/Subsystems/Life Support", "rclick Turret Group Control(Clone)",
+			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name, "click Close Info");
+		Assert.DoesNotContain(upgrade.upgrade, Player.playerShip.upgrades);
+		foreach (string save in new[] { "click Options Menu/Save", "click HUD/Quick Save", "press Quick Save" })
+		{
+			File.Delete(Game.instance.savePath + "Carol/Carol.save");
+			Playing.Play(save, "wait 2");
+			Assert.Contains("<DeactivatedUpgrade name=\"" + upgrade.name + "\"", Read("Carol.save"));
+		}
+		Assert.Contains("sector=\"" + target.fullName + "\"", Read("Carol.save"));
+		string[] files = { "ship.ship", "Carol.faction", "Carol.save" };
+		string[] saved = files.Select(Read).ToArray();
+		string[] repairs = Repairs();
+		bool[] autofire = Player.playerShip.turretGroups.Select(t => t.autoFire).ToArray();
+		string[] trail = StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName).ToArray();
+		string[] story = StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).ToArray();
+		string sector = StarMap.sector.fullName, allyName = ally.name;
+		Color color = Player.playerFaction.color;
+		int crew = Player.playerShip.GetCrew(), sectors = StarMap.world.sectors.Count;
+
+		List<string> errors = new List<string>();
+		Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+		Application.logMessageReceived += onLog;
+		Playing.Play("click Options", "click Main Menu", "wait 3", "click Carol", "click Load");
+		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 150f);
+		Application.logMessageReceived -= onLog;
+		Assert.Empty(errors);
+		Assert.Equal("Carol", Player.playerFaction.name);
+		Assert.Equal(color, Player.playerFaction.color);
+		Assert.Equal("Trader", Player.playerShip.name);
+		Assert.Equal(sector, StarMap.sector.fullName);
+		Assert.Equal(trail, StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName));
+		Assert.Equal(sectors, StarMap.world.sectors.Count);
+		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name));
+		Assert.Equal(3000, Player.instance.credits);
+		Assert.Equal(crew, Player.playerShip.GetCrew());
+		Assert.Equal(repairs, Repairs());
+		Assert.Equal(autofire, Player.playerShip.turretGroups.Select(t => t.autoFire));
+		Assert.Contains(Player.playerFaction.GetUnlockedUpgrades(), u => u.name == upgrade.name);
+		Assert.DoesNotContain(Player.playerShip.upgrades, u => u.name == upgrade.name);
+		Assert.Equal(allyName, Assert.Single(Player.instance.allies).name);
+		// the load's autosave writes back what it read
+		Assert.Equal(saved, files.Select(Read));
+
+		Playing.Play("click Options", "click Main Menu", "wait 3", "type Game Name Dave", "click New Game");
+		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
+		Assert.Equal("Dave", Player.playerFaction.name);
+		Assert.Empty(Player.instance.allies);
+		Assert.True(File.Exists(Game.instance.savePath + "Dave/Dave.save"));
+	}
+}
