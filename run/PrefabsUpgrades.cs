@@ -47,6 +47,10 @@ public static partial class Prefabs
 		MakeUpgrade<UpgradeShieldHPRegen>("Shield Regenerators");
 		MakeUpgrade<UpgradeShortLasers>("Focused Lasers", "Lasers hit harder at half the range.").targets = new[] { laser };
 		MakeUpgrade<UpgradeSubsystemHP>("Redundant Systems");
+		// the close-in and the long-range doctrines exclude each other
+		Upgrade closeCombat = upgrades.Find(x => x.name == "Close Combat Rounds"), longRange = upgrades.Find(x => x.name == "Long Range Optics");
+		closeCombat.incompatibilityList = new[] { longRange };
+		longRange.incompatibilityList = new[] { closeCombat };
 		MakeUpgrade<UpgradeUnlockAbility>("Warp Jump", "The warp core can jump the ship next to its target.").target = ship.warpCore;
 	}
 

@@ -23,6 +23,7 @@ public class AbilityTests
 		for (int i = 0; i < names.Length; i++)
 			Playing.Play("click Slot " + (i + 1), "click Available Subsystems/" + names[i]);
 		Playing.Play("click Finish");
+		Assert.False(ShipEditor.instance.enabled, ShipEditor.instance.ui.ErrorLabel.text);
 		Assert.Equal(names, Player.playerShip.optionalSubsystems.Where(s => s).Select(s => s.name));
 	}
 
@@ -120,6 +121,10 @@ public class AbilityTests
 		NewGameInFlight("Bob");
 		Ship ship = Player.playerShip;
 		Equip("Jump Drive", "Drone Bay", "Hacking Array", "Nerve Gas", "Mass Bomb");
+		// no target yet: refused with the error sound
+		Game.library.error.Stop();
+		Assert.False(Use("Nerve Gas").cooldownTimer.enabled);
+		Assert.True(Game.library.error.isPlaying);
 		Ship raptor = WarpInRaptor();
 
 		Assert.True(Vector3.Distance(ship.transform.position, raptor.transform.position) > 300f);
