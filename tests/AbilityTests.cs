@@ -34,11 +34,12 @@ public class AbilityTests
 		return Player.playerShip.optionalSubsystems.First(s => s && s.name == name).ability;
 	}
 
-	// A pirate Raptor warped in by the cheat panel (a fleet value just above its cost), then targeted with Next Target.
-	static Ship WarpInRaptor()
+	// A pirate Raptor warped in from the cheat panel (switched on as a developer does; a fleet value just above the Raptor's
+	// cost), then targeted with Next Target.
+	internal static Ship WarpInRaptor()
 	{
-		Game.cheats.warpInFleetValue.text = (Game.shipLibrary.GetShipEntry("Raptor").cost + 1).ToString();
-		Game.cheats.WarpInRandomFleet();
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("type Warp In Fleet Value " + (Game.shipLibrary.GetShipEntry("Raptor").cost + 1), "click Warp In Random Fleet");
 		Ship raptor = Ship.allShips.Last();
 		Assert.StartsWith("Raptor", raptor.name);
 		Playing.Play("seconds 4", "press Next Target");
@@ -169,7 +170,7 @@ public class AbilityTests
 		Assert.False(board.cooldownTimer.enabled);
 		Playing.Play("hover HUD/Subsystems/Boarding Bay");
 		Assert.Contains(Commands.VisibleTexts(), t => t.Contains("Target ship is not empty"));
-		Game.cheats.EmptyTarget();
+		Playing.Play("click Empty Target");
 		crew = ship.GetCrew();
 		Use("Boarding Bay");
 		Assert.Equal(crew - raptor.minCrew, ship.GetCrew());

@@ -95,10 +95,7 @@ public class UpgradeTests
 		// Warp Jump links the warp core's jump: from its HUD button onto the target, where Core Piercer makes it ram the
 		// target's warp core; the kill reloads the turrets (Kill Reload), the damage pays credits (Salvage Tap); the jump's
 		// cooldown is shortened by Fast Capacitors
-		Game.cheats.warpInFleetValue.text = (Game.shipLibrary.GetShipEntry("Raptor").cost + 1).ToString();
-		Game.cheats.WarpInRandomFleet();
-		Playing.Play("seconds 4", "press Next Target");
-		Ship raptor = Player.instance.targetShip;
+		Ship raptor = AbilityTests.WarpInRaptor();
 		foreach (TurretPart t in ship.turrets)
 			t.turret.Unload();
 		int credits = Player.instance.credits;
