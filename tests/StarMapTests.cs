@@ -25,7 +25,9 @@ public class StarMapTests
 	static bool OnScreen(Transform node)
 	{
 		Vector3 s = Cameras.starMap.WorldToScreenPoint(node.position);
-		return s.z > 0f && s.x > 100f && s.x < 1820f && s.y > 100f && s.y < 980f;
+		RaycastHit hit;
+		return s.z > 0f && s.x > 100f && s.x < 1820f && s.y > 100f && s.y < 980f
+			&& Physics.Raycast(Cameras.starMap.ScreenPointToRay(s), out hit, 10000f, 1 << WorldPrefabs.mapLayer) && hit.collider.transform == node;
 	}
 
 	[Fact]
