@@ -22,6 +22,7 @@ public class SaveLoadTests
 		Playing.Play("type Game Name Carol", "slide Hue 0.5", "click Easy", "click New Game");
 		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
 		Assert.Equal(3000, Player.instance.credits);
+		int startCrew = Player.playerShip.GetCrew();
 
 		// autosave: following the story's first dialog saves its next encounter into the world
 		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
@@ -43,15 +44,24 @@ public class SaveLoadTests
 		ally.LoadFromXml(Game.shipLibrary.GetAllShips()[0].path);
 		ally.OnEditEnd();
 		Player.instance.Capture(ally.gameObject.AddComponent<NPC>());
+		// the home station the story ends with (as MainEncounterStation makes it), with crew sent home from the station tab
+		StationEncounter home = Object.Instantiate(WorldBuilder.instance.stationEncounter);
+		home.transform.SetParent(StarMap.sector.transform);
+		home.Init(Game.shipLibrary.GetRandomStationEntry());
 		Playing.Play("rclick HUD/Subsystems/Life Support", "rclick Turret Group Control(Clone)",
-			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name, "click Close Info");
+			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name,
+			"click My Station", "type Crew To Send Home 5", "click Send Crew Home", "click Close Info");
 		Assert.DoesNotContain(upgrade.upgrade, Player.playerShip.upgrades);
+		Assert.Equal(startCrew - 5, Player.playerShip.GetCrew());
 		foreach (string save in new[] { "click Options Menu/Save", "click HUD/Quick Save", "press Quick Save" })
 		{
 			File.Delete(Game.instance.savePath + "Carol/Carol.save");
+			File.Delete(Game.instance.savePath + "Carol/Img.png");
 			Playing.Play(save, "wait 2");
+			Assert.True(File.Exists(Game.instance.savePath + "Carol/Img.png"));
 			Assert.Contains("<DeactivatedUpgrade name=\"" + upgrade.name + "\"", Read("Carol.save"));
 		}
+		Assert.Contains("<Station>", Read("Carol.faction"));
 		Assert.Contains("sector=\"" + target.fullName + "\"", Read("Carol.save"));
 		string[] files = { "ship.ship", "Carol.faction", "Carol.save" };
 		string[] saved = files.Select(Read).ToArray();
@@ -61,7 +71,7 @@ public class SaveLoadTests
 		string[] story = StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).ToArray();
 		string sector = StarMap.sector.fullName, allyName = ally.name;
 		Color color = Player.playerFaction.color;
-		int crew = Player.playerShip.GetCrew(), sectors = StarMap.world.sectors.Count;
+		int crew = Player.playerShip.GetCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
 
 		List<string> errors = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
@@ -79,6 +89,7 @@ public class SaveLoadTests
 		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name));
 		Assert.Equal(3000, Player.instance.credits);
 		Assert.Equal(crew, Player.playerShip.GetCrew());
+		Assert.Equal(homeCrew, Player.stationEncounter.station.GetCrew());
 		Assert.Equal(repairs, Repairs());
 		Assert.Equal(autofire, Player.playerShip.turretGroups.Select(t => t.autoFire));
 		Assert.Contains(Player.playerFaction.GetUnlockedUpgrades(), u => u.name == upgrade.name);
@@ -87,10 +98,17 @@ public class SaveLoadTests
 		// the load's autosave writes back what it read
 		Assert.Equal(saved, files.Select(Read));
 
-		Playing.Play("click Options", "click Main Menu", "wait 3", "type Game Name Dave", "click New Game");
+		// back in the menu, a second game: a taken name is refused; with autosave off, the story's dialog saves nothing
+		Playing.Play("click Options", "click Main Menu", "wait 3", "type Game Name Carol", "click New Game", "wait 90");
+		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		Playing.Play("type Game Name Dave", "click New Game");
 		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
 		Assert.Equal("Dave", Player.playerFaction.name);
 		Assert.Empty(Player.instance.allies);
-		Assert.True(File.Exists(Game.instance.savePath + "Dave/Dave.save"));
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		File.Delete(Game.instance.savePath + "Dave/Dave.world");
+		Playing.Play("click Options", "toggle Autosave off", "click Close Options", "click Choice 1");
+		Assert.True(StarMap.open);
+		Assert.False(File.Exists(Game.instance.savePath + "Dave/Dave.world"));
 	}
 }
