@@ -38,7 +38,7 @@ public class Turret : MonoBehaviour {
 	[Header("Aiming")]
 	public Transform pivot;         //rotated toward the target; the TurretPart itself never rotates
 	public Transform[] launchPts = new Transform[0];
-	public float maxAngle = 90;     //arc around the turret's forward
+	public float maxAngle = 120;    //arc around the turret's forward
 	public float rotationSpeed = 180;   //degrees per second
 	public float aimTolerance = 5;  //degrees
 	public AudioSource fireSound;
