@@ -207,7 +207,7 @@ public class HullSS : Subsystem {
 	public override void OnDamageReceived(DamageEvent dmgEvent) {
 		float dmg = dmgEvent.damage;
 		
-		float bias = Vector3.Dot(dmgEvent.force.normalized, -ship.transform.forward);
+		float bias = Vector3.Dot(dmgEvent.force.normalized, ship.transform.forward);
 		
 		if (bias > 0.75f) { //colliding with back
 			dmg *= 1-ship.statBonus.backDef;
