@@ -1,0 +1,110 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 16: an emptied enemy ship boarded and captured; allies follow, fight the player's target, stop, leave an ignored ship
+// alone, go home to the station.
+public class AlliesTests
+{
+	// A new game past its first dialog, the map closed: time runs.
+	internal static void StartPlaying(string name)
+	{
+		Playing.NewGame(name);
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		Playing.Play("click Choice 1", "click Close Map", "wait");
+	}
+
+	// The Cheats panel's random pirate fleet worth VALUE; its ships once they have warped in.
+	internal static Ship[] WarpInFleet(int value)
+	{
+		Ship[] before = Ship.allShips.ToArray();
+		Game.cheats.warpInFleetValue.text = value.ToString();
+		Game.cheats.WarpInRandomFleet();
+		Ship[] fleet = Ship.allShips.Except(before).ToArray();
+		Playing.StepUntil(() => fleet.All(s => s.shipState == EShipState.Idle), 10f);
+		return fleet;
+	}
+
+	// Next Target until SHIP is the context menu's target.
+	internal static void Target(Ship ship)
+	{
+		for (int i = 0; i < 5 && ContextMenu.targetShip != ship; i++)
+			Playing.Play("press Next Target");
+		Assert.Equal(ship, ContextMenu.targetShip);
+	}
+
+	[Fact]
+	public void AnEmptiedShipIsBoardedAndAlliesFollowFightStopIgnoreAndGoHome()
+	{
+		StartPlaying("Admiral");
+		Player player = Player.instance;
+		Player.playerFaction.Unlock(Game.lootManager.GetItem("Boarding Bay"), false);
+		Playing.Play("click Edit Ship", "click Unequip All", "click Slot 1", "click Available Subsystems/Boarding Bay", "click Finish");
+		Ship trader = WarpInFleet(300).Single();
+		Assert.Equal("Trader", trader.name);
+
+		// boarding a crewed ship is refused; emptied, it is boarded by craft flying over and joins the player's fleet
+		Target(trader);
+		int crew = player.ship.GetCrew();
+		Playing.Play("click HUD/Subsystems/Boarding Bay");
+		Assert.Equal(crew, player.ship.GetCrew());
+		Game.cheats.EmptyTarget();
+		Playing.Play("click HUD/Subsystems/Boarding Bay", "wait");
+		Assert.Equal(crew - trader.minCrew, player.ship.GetCrew());
+		BoardingCraft craft = Object.FindObjectsOfType<BoardingCraft>().Single();
+		Playing.Play("seconds 1");
+		Assert.True(Vector3.Distance(craft.transform.position, craft.startPos) > 10f);
+		Playing.StepUntil(() => player.allies.Contains(trader), 15f);
+		Assert.False(craft.gameObject.activeSelf);
+		Assert.Equal(new[] { trader }, player.allies);
+		Assert.Equal("Ally", trader.tag);
+		Assert.Same(player.fleet, trader.controller.fleet);
+		Assert.Equal(EShipState.Idle, trader.shipState);
+
+		// with no enemy left the ally flies to its place in the player's formation
+		NPC ally = (NPC)trader.controller;
+		System.Func<float> fromSlot = () => Vector3.Distance(player.ship.transform.TransformDirection(ally.fleetPos) + player.ship.transform.position, trader.transform.position);
+		Playing.Play("seconds 1");
+		float gap = fromSlot();
+		Playing.Play("seconds 3");
+		Assert.Null(ally.target);
+		Assert.True(fromSlot() < gap - 20f);
+
+		// it takes on an enemy fleet as it warps in; focus fire turns it on the other ship, Stop Ally lets it pick the nearest
+		Ship[] enemies = WarpInFleet(1900);
+		Assert.Equal(new[] { "Tempest", "Lancer" }, enemies.Select(s => s.name));
+		System.Func<Ship> nearest = () => enemies.OrderBy(s => Utility.Distance(s, player.ship)).First();
+		Assert.Contains(ally.targetShip, enemies);
+		Ship other = enemies.First(s => s != ally.targetShip);
+		Target(other);
+		Playing.Play("click Focus Fire", "wait");
+		Assert.Equal(other, ally.targetShip);
+		Playing.Play("click Info", "click My Fleet", "click Fleet Ship Entry(Clone)", "click Stop Ally", "wait");
+		Assert.Equal(trader, ContextMenu.targetShip);
+		Assert.Equal(nearest(), ally.targetShip);
+
+		// an ignored ship is left alone: the ally turns to the other one; no longer ignored, it is picked again after a Stop
+		Ship first = nearest();
+		Target(first);
+		Playing.Play("click Ignore", "seconds 1");
+		Assert.Equal(enemies.First(s => s != first), ally.targetShip);
+		Playing.Play("click Ignore", "press Stop", "wait 2");
+		Assert.Equal(nearest(), ally.targetShip);
+
+		// Send Home needs a home station; with the station the story gives, the ally is stored there and warps out
+		Playing.Play("click Fleet Ship Entry(Clone)", "click Send Home");
+		Assert.Contains(trader, player.allies);
+		StationEncounter station = Object.Instantiate(WorldBuilder.instance.stationEncounter);
+		station.transform.SetParent(StarMap.sector.transform);
+		station.transform.ResetCoordinates(true, true, true);
+		station.Init(Game.shipLibrary.GetStationEntry("Outpost"));
+		int stationCrew = station.station.GetCrew();
+		Playing.Play("click Fleet Ship Entry(Clone)", "click Send Home");
+		Assert.Empty(player.allies);
+		Assert.Equal(1, player.fleet.Count);
+		Assert.Equal(new[] { "Trader" }, station.GetStoredShips().Select(s => s.entry.name));
+		Assert.Equal(stationCrew + trader.minCrew, station.station.GetCrew());
+		Playing.StepUntil(() => !trader, 10f);
+		Assert.False(trader);
+	}
+}
