@@ -16,8 +16,9 @@ public class AITests
 	{
 		AlliesTests.StartPlaying("Hunter");
 		Player player = Player.instance;
-		// in god mode the player can't be killed, and a fleet has nothing to pick
-		Game.cheats.godmode = true;
+		// in god mode the player can't be killed: a fleet has nothing to pick
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("toggle God Mode on");
 		Ship[] fleet = AlliesTests.WarpInFleet(1400);
 		Assert.Equal(new[] { "Tempest", "Trader" }, fleet.Select(s => s.name));
 		Ship tempest = fleet[0], trader = fleet[1];
@@ -58,8 +59,7 @@ public class AITests
 		Assert.Null(tempestAI.target);
 		Assert.Null(traderAI.target);
 		player.ship.transform.position = tempest.transform.position + 300f * Vector3.forward;
-		Game.cheats.godmode = false;
-		Playing.Play("wait 2");
+		Playing.Play("toggle God Mode off", "wait 2");
 		Assert.Equal(player.ship, tempestAI.targetShip);
 
 		// the target list is drawn again on its timer, the target itself on the longer one

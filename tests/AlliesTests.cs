@@ -14,12 +14,12 @@ public class AlliesTests
 		Playing.Play("click Choice 1", "click Close Map", "wait");
 	}
 
-	// The Cheats panel's random pirate fleet worth VALUE; its ships once they have warped in.
+	// A random pirate fleet worth VALUE from the Cheats panel (switched on as a developer does); its ships once warped in.
 	internal static Ship[] WarpInFleet(int value)
 	{
 		Ship[] before = Ship.allShips.ToArray();
-		Game.cheats.warpInFleetValue.text = value.ToString();
-		Game.cheats.WarpInRandomFleet();
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("type Warp In Fleet Value " + value, "click Warp In Random Fleet");
 		Ship[] fleet = Ship.allShips.Except(before).ToArray();
 		Playing.StepUntil(() => fleet.All(s => s.shipState == EShipState.Idle), 10f);
 		return fleet;
@@ -48,8 +48,7 @@ public class AlliesTests
 		int crew = player.ship.GetCrew();
 		Playing.Play("click HUD/Subsystems/Boarding Bay");
 		Assert.Equal(crew, player.ship.GetCrew());
-		Game.cheats.EmptyTarget();
-		Playing.Play("click HUD/Subsystems/Boarding Bay", "wait");
+		Playing.Play("click Empty Target", "click HUD/Subsystems/Boarding Bay", "wait");
 		Assert.Equal(crew - trader.minCrew, player.ship.GetCrew());
 		BoardingCraft craft = Object.FindObjectsOfType<BoardingCraft>().Single();
 		Playing.Play("seconds 1");
@@ -91,13 +90,11 @@ public class AlliesTests
 		Playing.Play("click Ignore", "press Stop", "wait 2");
 		Assert.Equal(nearest(), ally.targetShip);
 
-		// Send Home needs a home station; with the station the story gives, the ally is stored there and warps out
+		// Send Home needs a home station; with one built here, the ally is stored there and warps out
 		Playing.Play("click Fleet Ship Entry(Clone)", "click Send Home");
 		Assert.Contains(trader, player.allies);
-		StationEncounter station = Object.Instantiate(WorldBuilder.instance.stationEncounter);
-		station.transform.SetParent(StarMap.sector.transform);
-		station.transform.ResetCoordinates(true, true, true);
-		station.Init(Game.shipLibrary.GetStationEntry("Outpost"));
+		Playing.Play("click Build Station", "wait");
+		StationEncounter station = Player.stationEncounter;
 		int stationCrew = station.station.GetCrew();
 		Playing.Play("click Fleet Ship Entry(Clone)", "click Send Home");
 		Assert.Empty(player.allies);
