@@ -53,14 +53,20 @@ public class SaveLoadTests
 			"click My Station", "type Crew To Send Home 5", "click Send Crew Home", "click Close Info");
 		Assert.DoesNotContain(upgrade.upgrade, Player.playerShip.upgrades);
 		Assert.Equal(startCrew - 5, Player.playerShip.GetCrew());
-		foreach (string save in new[] { "click Options Menu/Save", "click HUD/Quick Save", "press Quick Save" })
+		// each way of saving writes once (holding the quick save key too)
+		int saves = 0;
+		Application.LogCallback onSave = (text, stack, type) => { if (text.EndsWith(" as deactivated")) saves++; };
+		Application.logMessageReceived += onSave;
+		foreach (string save in new[] { "click Options Menu/Save", "click HUD/Quick Save", "holdbutton Quick Save" })
 		{
 			File.Delete(Game.instance.savePath + "Carol/Carol.save");
 			File.Delete(Game.instance.savePath + "Carol/Img.png");
-			Playing.Play(save, "wait 2");
+			Playing.Play(save, "wait 6", "releasebutton Quick Save");
 			Assert.True(File.Exists(Game.instance.savePath + "Carol/Img.png"));
 			Assert.Contains("<DeactivatedUpgrade name=\"" + upgrade.name + "\"", Read("Carol.save"));
 		}
+		Application.logMessageReceived -= onSave;
+		Assert.Equal(3, saves);
 		Assert.Contains("<Station>", Read("Carol.faction"));
 		Assert.Contains("sector=\"" + target.fullName + "\"", Read("Carol.save"));
 		string[] files = { "ship.ship", "Carol.faction", "Carol.save" };

@@ -317,7 +317,7 @@ public class Player : ShipController {
     // Update is called once per frame
     void Update()
     {
-        if (Input.GetButton("Quick Save"))
+        if (Input.GetButtonDown("Quick Save"))
         {
             Game.Save();
         }
