@@ -360,18 +360,19 @@ public class ContextMenu : MonoBehaviour {
 	}
 
 	public void Salvage() {
-		if (Player.instance.targetShip) {
-			Player.playerShip.AddCrew(Player.instance.targetShip.minCrew);
+		Ship salvaged = Player.instance.targetShip;	// the first hit may kill it and clear the target
+		if (salvaged) {
+			Player.playerShip.AddCrew(salvaged.minCrew);
 			CombatManager.Damage(
 				Player.instance,
-				Player.instance.targetShip.warpCore,
-				Player.instance.targetShip.warpCore.HPMax * 100000,
+				salvaged.warpCore,
+				salvaged.warpCore.HPMax * 100000,
 				EDmgType.Kinetic,
 				Vector3.one);
 			CombatManager.Damage(
 				Player.instance,
-				Player.instance.targetShip.warpCore,
-				Player.instance.targetShip.warpCore.HPMax * 100000,
+				salvaged.warpCore,
+				salvaged.warpCore.HPMax * 100000,
 				EDmgType.Kinetic,
 				Vector3.one);
 			target = null;
