@@ -33,13 +33,13 @@ public class AITests
 
 		// a hit from the player: the Trader turns on it and so does the idle Tempest of its side, raising its shield
 		CombatManager.Damage(player, trader.hull, 10f, EDmgType.Kinetic, Vector3.zero);
-		Playing.Play("wait 2");
+		Playing.Play("seconds 1");
 		Assert.Equal(player.ship, traderAI.targetShip);
 		Assert.Equal(player.ship, tempestAI.targetShip);
 		Assert.Equal(player.ship.warpCore, traderAI.targetList.Last());
 		Assert.All(trader.turretGroups, g => Assert.True(g.autoFire));
 		Assert.True(generator.cooldownTimer.enabled);
-		Assert.True(generator.shield.enabled);
+		Assert.Equal(generator.HP, generator.shield.HPMax);
 
 		// healthy, the Trader closes in on the player; badly damaged, it keeps its distance
 		player.ship.transform.position = trader.center.position + 150f * Vector3.right;
