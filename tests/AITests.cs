@@ -43,15 +43,12 @@ public class AITests
 
 		// healthy, the Trader closes in on the player; badly damaged, it keeps its distance
 		player.ship.transform.position = trader.center.position + 150f * Vector3.right;
-		Playing.Play("seconds 1");
-		float gap = Gap(trader, player.ship);
-		Playing.Play("seconds 3");
-		Assert.True(Gap(trader, player.ship) < gap - 10f);
+		float closest = 150f;
+		Playing.StepUntil(() => (closest = Mathf.Min(closest, Gap(trader, player.ship))) < 60f, 15f);
+		Assert.True(closest < 60f);
 		trader.hull.HP = trader.hull.HPMax * 0.1f;
-		Playing.Play("seconds 3");
-		gap = Gap(trader, player.ship);
-		Playing.Play("seconds 3");
-		Assert.True(Gap(trader, player.ship) > gap + 10f);
+		Playing.StepUntil(() => Gap(trader, player.ship) > 200f, 25f);
+		Assert.True(Gap(trader, player.ship) > 200f);
 
 		// out of range the player is dropped, and picked again once back in range and killable
 		player.ship.transform.position = tempest.transform.position + 5000f * Vector3.forward;
