@@ -53,6 +53,7 @@ public class TrackDownEncounter : Encounter
             if (!trackShip)
             {
                 Debug.LogError("SHIP HAS FLED");
+                showMarker = false;
                 Destroy(gameObject);
             }
     }
@@ -143,6 +144,7 @@ public class TrackDownEncounter : Encounter
                     Player.instance.credits += rewardCredits;
                     trackShip.PlayWarpOut(1.0f);
 
+                    showMarker = false;
                     Destroy(gameObject);
                 }
                 else if (response == 1)

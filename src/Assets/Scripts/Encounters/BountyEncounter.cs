@@ -120,9 +120,10 @@ public class BountyEncounter : Encounter
 		if(response == 0)
 		{
 			this.step = EBountyStep.Kill;
+			this.showMarker = false;
             this.transform.SetParent(this.sect.transform);
 			Utility.ResetCoordinates(this.transform, true, true, true);
-			this.sect.system.RefreshQuestMarkers();
+			this.showMarker = true;
 			ModalDialog.instance.Dismiss();
 			StarMap.Open();
 			StarMap.instance.warpTargeter.target = sect.transform;
@@ -130,6 +131,7 @@ public class BountyEncounter : Encounter
 		else if(response == 1)
 		{
 			ModalDialog.instance.Dismiss();
+			this.showMarker = false;
 			Destroy(gameObject);
 		}
 	}
