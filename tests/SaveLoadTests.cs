@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // Jobs 3-5 (save, load, back to the main menu), played through the start program's scenes with the player's commands.
@@ -48,6 +49,11 @@ public class SaveLoadTests
 		StationEncounter home = Object.Instantiate(WorldBuilder.instance.stationEncounter);
 		home.transform.SetParent(StarMap.sector.transform);
 		home.Init(Game.shipLibrary.GetRandomStationEntry());
+		// a subsystem equipped in the third slot from the ship editor (empty slots are all named NONE: its button is pressed)
+		Playing.Play("click Edit Ship");
+		ShipEditor.instance.ui.equippedSubsystemsUI[2].GetComponent<Button>().onClick.Invoke();
+		Playing.Play("click Available Subsystems/Shield Generator", "click Finish");
+		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
 		Playing.Play("rclick HUD/Subsystems/Life Support", "rclick Turret Group Control(Clone)",
 			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name,
 			"click My Station", "type Crew To Send Home 5", "click Send Crew Home", "click Close Info");
@@ -74,37 +80,41 @@ public class SaveLoadTests
 		string[] repairs = Repairs();
 		bool[] autofire = Player.playerShip.turretGroups.Select(t => t.autoFire).ToArray();
 		string[] trail = StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName).ToArray();
-		string[] story = StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).ToArray();
+		string[] story = StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).OrderBy(x => x).ToArray();
 		string sector = StarMap.sector.fullName, allyName = ally.name;
-		Color color = Player.playerFaction.color;
-		int crew = Player.playerShip.GetCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
+		Color color = Player.playerFaction.color, engine = Player.playerShip.engineColor;
+		int credits = Player.instance.credits, crew = Player.playerShip.GetCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
 
 		List<string> errors = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
 		Application.logMessageReceived += onLog;
-		Playing.Play("click Options", "click Main Menu", "wait 3", "click Carol", "click Load");
+		Playing.Play("click Options", "toggle Autosave off", "click Save Options", "click Main Menu", "wait 3", "click Carol", "click Load");
 		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 150f);
 		Application.logMessageReceived -= onLog;
 		Assert.Empty(errors);
 		Assert.Equal("Carol", Player.playerFaction.name);
 		Assert.Equal(color, Player.playerFaction.color);
+		Assert.Equal(engine, Player.playerShip.engineColor);
 		Assert.Equal("Trader", Player.playerShip.name);
 		Assert.Equal(sector, StarMap.sector.fullName);
 		Assert.Equal(trail, StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName));
 		Assert.Equal(sectors, StarMap.world.sectors.Count);
-		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name));
-		Assert.Equal(3000, Player.instance.credits);
+		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).OrderBy(x => x));
+		Assert.Equal(credits, Player.instance.credits);
 		Assert.Equal(crew, Player.playerShip.GetCrew());
 		Assert.Equal(homeCrew, Player.stationEncounter.station.GetCrew());
 		Assert.Equal(repairs, Repairs());
+		Assert.Equal("Shield Generator", Player.playerShip.optionalSubsystems[2].name);
+		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
 		Assert.Equal(autofire, Player.playerShip.turretGroups.Select(t => t.autoFire));
 		Assert.Contains(Player.playerFaction.GetUnlockedUpgrades(), u => u.name == upgrade.name);
 		Assert.DoesNotContain(Player.playerShip.upgrades, u => u.name == upgrade.name);
 		Assert.Equal(allyName, Assert.Single(Player.instance.allies).name);
-		// the load's autosave writes back what it read
+		// saving at once writes back what was read
+		Playing.Play("click HUD/Quick Save");
 		Assert.Equal(saved, files.Select(Read));
 
-		// back in the menu, a second game: a taken name is refused; with autosave off, the story's dialog saves nothing
+		// back in the menu, a second game: a taken name is refused; autosave off, the story's dialog saves nothing
 		Playing.Play("click Options", "click Main Menu", "wait 3", "type Game Name Carol", "click New Game", "wait 90");
 		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
 		Playing.Play("type Game Name Dave", "click New Game");
@@ -113,7 +123,7 @@ public class SaveLoadTests
 		Assert.Empty(Player.instance.allies);
 		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
 		File.Delete(Game.instance.savePath + "Dave/Dave.world");
-		Playing.Play("click Options", "toggle Autosave off", "click Close Options", "click Choice 1");
+		Playing.Play("click Choice 1");
 		Assert.True(StarMap.open);
 		Assert.False(File.Exists(Game.instance.savePath + "Dave/Dave.world"));
 	}

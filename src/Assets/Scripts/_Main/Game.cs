@@ -219,8 +219,8 @@ public class Game : MonoBehaviour
 				XmlElement newSub = (subListNode.AppendChild(doc3.CreateElement("Subsystem")) as XmlElement);
 				newSub.SetAttribute("name", s.name);
 				newSub.SetAttribute("slot", i.ToString());
-				i++;
 			}
+			i++;
 		}
 
         XmlNode repairListNode = playerElement.AppendChild(doc3.CreateElement("RepairList"));
@@ -456,14 +456,16 @@ public class Game : MonoBehaviour
         newFaction.LoadUnlockedSubsystems(playerElement.SelectSingleNode("UnlockedSubsystems") as XmlElement);
         newFaction.LoadUnlockedUpgrades(playerElement.SelectSingleNode("Upgrades") as XmlElement);
 
-        XmlDocument shipDoc = new XmlDocument();
-        shipDoc.Load(savePath + gameName + "/ship.ship");
-        Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
-        Player.playerShip.OnEditEnd();
-
         XmlDocument factionDoc = new XmlDocument();
         factionDoc.Load(savePath + gameName + "/" + gameName + ".faction");
         newFaction.Load(factionDoc);
+
+        XmlDocument shipDoc = new XmlDocument();
+        shipDoc.Load(savePath + gameName + "/ship.ship");
+        Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
+        foreach(XmlElement subsystemItem in playerElement.SelectSingleNode("Subsystems").ChildNodes)
+            Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
+        Player.playerShip.OnEditEnd();
 
         StarMap.instance.SetWorld(null, savePath + gameName + "/" + gameName + ".world");
         while(!StarMap.world)
@@ -479,8 +481,6 @@ public class Game : MonoBehaviour
         XmlElement repairItem;
         int index = 0;
 		bool repair;
-        foreach(XmlElement subsystemItem in playerElement.SelectSingleNode("Subsystems").ChildNodes)
-            Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
         XmlNode repairListNode = playerElement.SelectSingleNode("RepairList");
         foreach(Subsystem s in Player.playerShip.GetAllSubsystems())
         {
