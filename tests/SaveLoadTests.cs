@@ -85,6 +85,7 @@ public class SaveLoadTests
 		Color color = Player.playerFaction.color, engine = Player.playerShip.engineColor;
 		int credits = Player.instance.credits, crew = Player.playerShip.GetCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
 
+		float[] bonus = Player.instance.statBonus.resistance.Append(Player.instance.statBonus.repairRate).ToArray();  // Easy's
 		List<string> errors = new List<string>();
 		Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
 		Application.logMessageReceived += onLog;
@@ -101,6 +102,7 @@ public class SaveLoadTests
 		Assert.Equal(sectors, StarMap.world.sectors.Count);
 		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).OrderBy(x => x));
 		Assert.Equal(credits, Player.instance.credits);
+		Assert.Equal(bonus, Player.instance.statBonus.resistance.Append(Player.instance.statBonus.repairRate));
 		Assert.Equal(crew, Player.playerShip.GetCrew());
 		Assert.Equal(homeCrew, Player.stationEncounter.station.GetCrew());
 		Assert.Equal(repairs, Repairs());

@@ -371,6 +371,20 @@ public class Game : MonoBehaviour
 		
 		Game.library.shipLights.rotation = Quaternion.LookRotation(-Vector3.forward);
 
+        ApplyDifficulty();
+		
+		Game.Save();
+		
+		Player.playerShip.enginesActive = false;
+		StarMap.sector.BroadcastMessage("OnPlayerWarpExit", SendMessageOptions.DontRequireReceiver);
+		
+		loadingScreenActive = false;
+
+        if(Options.instance.tutorial) Player.ui.StartTutorial();
+	}
+
+    void ApplyDifficulty()
+    {
         switch(difficulty)
         {
             case Difficulty.Easy:
@@ -398,16 +412,7 @@ public class Game : MonoBehaviour
                 Player.playerShip.SetCrew(Player.playerShip.minCrew * 2);
                 break;
         }
-		
-		Game.Save();
-		
-		Player.playerShip.enginesActive = false;
-		StarMap.sector.BroadcastMessage("OnPlayerWarpExit", SendMessageOptions.DontRequireReceiver);
-		
-		loadingScreenActive = false;
-
-        if(Options.instance.tutorial) Player.ui.StartTutorial();
-	}
+    }
 
     void OnLevelWasLoaded(int level)
     {
@@ -477,6 +482,7 @@ public class Game : MonoBehaviour
         StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
 		
 		difficulty = (Difficulty)int.Parse(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("difficulty"));
+        ApplyDifficulty();
 
         XmlElement repairItem;
         int index = 0;
@@ -535,8 +541,8 @@ public class Game : MonoBehaviour
 		}
 
         Player.instance.credits = int.Parse(playerElement.GetAttribute("credits"));
-        Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
         Player.playerShip.SetCrew(int.Parse(playerElement.GetAttribute("crew")));
+        Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
 
         XmlNode fleet = ((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Fleet");
         foreach(XmlNode node in fleet.ChildNodes)
