@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 // Jobs 3-5 (save, load, back to the main menu), played through the start program's scenes with the player's commands.
@@ -49,10 +48,8 @@ public class SaveLoadTests
 		StationEncounter home = Object.Instantiate(WorldBuilder.instance.stationEncounter);
 		home.transform.SetParent(StarMap.sector.transform);
 		home.Init(Game.shipLibrary.GetRandomStationEntry());
-		// a subsystem equipped in the third slot from the ship editor (empty slots are all named NONE: its button is pressed)
-		Playing.Play("click Edit Ship");
-		ShipEditor.instance.ui.equippedSubsystemsUI[2].GetComponent<Button>().onClick.Invoke();
-		Playing.Play("click Available Subsystems/Shield Generator", "click Finish");
+		// a subsystem equipped in the third slot from the ship editor
+		Playing.Play("click Edit Ship", "click Slot 3", "click Available Subsystems/Shield Generator", "click Finish");
 		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
 		Playing.Play("rclick HUD/Subsystems/Life Support", "rclick Turret Group Control(Clone)",
 			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name,
