@@ -219,8 +219,8 @@ public class Game : MonoBehaviour
 				XmlElement newSub = (subListNode.AppendChild(doc3.CreateElement("Subsystem")) as XmlElement);
 				newSub.SetAttribute("name", s.name);
 				newSub.SetAttribute("slot", i.ToString());
-				i++;
 			}
+			i++;
 		}
 
         XmlNode repairListNode = playerElement.AppendChild(doc3.CreateElement("RepairList"));
@@ -371,6 +371,20 @@ public class Game : MonoBehaviour
 		
 		Game.library.shipLights.rotation = Quaternion.LookRotation(-Vector3.forward);
 
+        ApplyDifficulty();
+		
+		Game.Save();
+		
+		Player.playerShip.enginesActive = false;
+		StarMap.sector.BroadcastMessage("OnPlayerWarpExit", SendMessageOptions.DontRequireReceiver);
+		
+		loadingScreenActive = false;
+
+        if(Options.instance.tutorial) Player.ui.StartTutorial();
+	}
+
+    void ApplyDifficulty()
+    {
         switch(difficulty)
         {
             case Difficulty.Easy:
@@ -398,16 +412,7 @@ public class Game : MonoBehaviour
                 Player.playerShip.SetCrew(Player.playerShip.minCrew * 2);
                 break;
         }
-		
-		Game.Save();
-		
-		Player.playerShip.enginesActive = false;
-		StarMap.sector.BroadcastMessage("OnPlayerWarpExit", SendMessageOptions.DontRequireReceiver);
-		
-		loadingScreenActive = false;
-
-        if(Options.instance.tutorial) Player.ui.StartTutorial();
-	}
+    }
 
     void OnLevelWasLoaded(int level)
     {
@@ -456,14 +461,16 @@ public class Game : MonoBehaviour
         newFaction.LoadUnlockedSubsystems(playerElement.SelectSingleNode("UnlockedSubsystems") as XmlElement);
         newFaction.LoadUnlockedUpgrades(playerElement.SelectSingleNode("Upgrades") as XmlElement);
 
-        XmlDocument shipDoc = new XmlDocument();
-        shipDoc.Load(savePath + gameName + "/ship.ship");
-        Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
-        Player.playerShip.OnEditEnd();
-
         XmlDocument factionDoc = new XmlDocument();
         factionDoc.Load(savePath + gameName + "/" + gameName + ".faction");
         newFaction.Load(factionDoc);
+
+        XmlDocument shipDoc = new XmlDocument();
+        shipDoc.Load(savePath + gameName + "/ship.ship");
+        Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
+        foreach(XmlElement subsystemItem in playerElement.SelectSingleNode("Subsystems").ChildNodes)
+            Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
+        Player.playerShip.OnEditEnd();
 
         StarMap.instance.SetWorld(null, savePath + gameName + "/" + gameName + ".world");
         while(!StarMap.world)
@@ -475,12 +482,11 @@ public class Game : MonoBehaviour
         StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
 		
 		difficulty = (Difficulty)int.Parse(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("difficulty"));
+        ApplyDifficulty();
 
         XmlElement repairItem;
         int index = 0;
 		bool repair;
-        foreach(XmlElement subsystemItem in playerElement.SelectSingleNode("Subsystems").ChildNodes)
-            Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
         XmlNode repairListNode = playerElement.SelectSingleNode("RepairList");
         foreach(Subsystem s in Player.playerShip.GetAllSubsystems())
         {
@@ -535,8 +541,8 @@ public class Game : MonoBehaviour
 		}
 
         Player.instance.credits = int.Parse(playerElement.GetAttribute("credits"));
-        Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
         Player.playerShip.SetCrew(int.Parse(playerElement.GetAttribute("crew")));
+        Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
 
         XmlNode fleet = ((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Fleet");
         foreach(XmlNode node in fleet.ChildNodes)
