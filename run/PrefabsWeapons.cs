@@ -69,6 +69,7 @@ public static partial class Prefabs
 
 		t = MakeTurret<TurretAntiMissile>("Point Defense", flak, 50, 150);
 		t.turretType = ETurretType.Anti_Missile;
+		t.rotationSpeed = 720;	// swings onto a missile before it arrives
 		t._description = "Shoots down missiles and drones by itself.";
 	}
 
