@@ -52,7 +52,6 @@ public static partial class WorldPrefabs
 		go.layer = mapLayer;
 		sector = go.AddComponent<Sector>();
 		go.AddComponent<SphereCollider>().radius = sector.scaleMax;
-		go.GetComponent<SphereCollider>().isTrigger = true;	// map nodes are clicked, never flown into
 		Renderable(go.transform, "Node");
 		sector.questMarker = QuestMarker(go.transform);
 
@@ -60,7 +59,6 @@ public static partial class WorldPrefabs
 		go.layer = mapLayer;
 		solarSystem = go.AddComponent<SolarSystem>();
 		go.AddComponent<SphereCollider>().radius = 0.5f;
-		go.GetComponent<SphereCollider>().isTrigger = true;
 		solarSystem.orbitRoot = Child(go.transform, "Orbits").transform;
 		solarSystem.questMarker = QuestMarker(go.transform);
 
