@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // Jobs 12 (targeting and combat) and 13 (subsystems and crew), played through the start program. Enemies come from the
-// Cheats panel (random fleet, warp-in ship), as a sandbox player brings them in.
+// Cheats panel (random fleet, warp-in ship), switched on as a developer does in the scene.
 public class CombatTests
 {
 	static readonly HashSet<string> seen = new HashSet<string>();
@@ -47,8 +47,8 @@ public class CombatTests
 		Assert.All(me.turretGroups, g => Assert.Null(g.target));
 
 		// 1030 credits buy a Lancer (railguns, missiles, point defence) and a Raptor (lasers, missiles)
-		Game.cheats.warpInFleetValue.text = "1030";
-		Game.cheats.WarpInRandomFleet();
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("type Warp In Fleet Value 1030", "click Warp In Random Fleet");
 		List<Ship> enemies = Ship.allShips.FindAll(x => x != me);
 		Assert.Equal(new[] { "Lancer", "Raptor" }, enemies.Select(x => x.name).OrderBy(x => x));
 		Playing.StepUntil(() => enemies.All(x => x.shipState == EShipState.Idle), 20f);   // warped in
@@ -63,6 +63,7 @@ public class CombatTests
 		Playing.Play("press Cancel");
 		Assert.Null(Player.instance.target);
 		Ship target = null;
+		Playing.Play("axis Mouse ScrollWheel -20", "seconds 1", "axis Mouse ScrollWheel 0");   // zoomed out: our ship hides less
 		for (int turn = 0; turn < 5 && (target = enemies.Find(ClickOnScreen)) == null; turn++)
 			Playing.Play("mousedown 1", "axis Mouse X 1", "seconds 0.36", "axis Mouse X 0", "mouseup 1", "seconds 0.5");   // a quarter turn of the camera
 		Assert.NotNull(target);
@@ -127,10 +128,10 @@ public class CombatTests
 		seen.Clear();
 		FlightTests.ToTheSector("Engineer");
 		Ship me = Player.playerShip;
-		// clear of the spot where the Cheats panel warps a ship in; two upgrades from its list
+		// clear of the spot where the Cheats panel warps a ship in; two upgrades as its Add Upgrade gives one
 		Playing.Play("press Toggle Engines", "seconds 3", "press Toggle Engines");
-		Game.cheats.warpInShipName.text = "Raptor";
-		Game.cheats.WarpInShip();
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("type Warp In Ship Name Raptor", "click Warp In Ship");
 		Ship raptor = Ship.allShips.Find(x => x.name == "Raptor");
 		Game.cheats.AddUpgrade(Game.lootManager.GetItem("Ablative Plating").upgrade);   // kinetic resistance 10 %
 		Game.cheats.AddUpgrade(Game.lootManager.GetItem("Rear Armor").upgrade);         // back defence 50 %
