@@ -19,6 +19,8 @@ public static class Playing
 		while (!File.Exists(Path.Combine(root, "Warfleet.sln")))
 			root = Path.GetDirectoryName(root.TrimEnd('/'));
 		Directory.SetCurrentDirectory(root);
+		// the same draws on every run: a test plays the same world and fights each time
+		UnityEngine.Random.InitState(1);
 		Start.Boot();
 		Assert.StartsWith(home, Game.instance.savePath);
 	}

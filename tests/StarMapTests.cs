@@ -90,7 +90,13 @@ public class StarMapTests
 		Assert.NotEqual(offset, Cameras.mouseOrbitStarMap.offset);
 		Playing.Play("press Toggle Local Map", "wait 60");
 		Assert.False(StarMap.localView);
-		SolarSystem other = StarMap.systems.First(x => x != StarMap.system && OnScreen(x.transform));
+		// the right mouse button dragged tilts the map's camera down onto the galaxy; panned over to a neighbouring system
+		Playing.Play("mousedown 1", "axis Mouse Y -1", "wait 45", "axis Mouse Y 0", "mouseup 1", "wait 60");
+		SolarSystem other = StarMap.system.neighbours[0];
+		Vector3 way = other.transform.position - Cameras.mouseOrbitStarMap.offset;
+		Vector3 ahead = Vector3.ProjectOnPlane(Cameras.starMap.transform.forward, Vector3.up);
+		Playing.Play("axis Pitch " + (way.z / 50f / ahead.z).ToString(CultureInfo.InvariantCulture), "axis Yaw " + (way.x / 50f).ToString(CultureInfo.InvariantCulture), "seconds 2", "axis Pitch 0", "axis Yaw 0", "wait 60");
+		Assert.True(OnScreen(other.transform));
 		ClickAt(Cameras.starMap, other.transform.position);
 		Assert.Equal(other, targeter.system);
 		Assert.Equal(other.name, targeter.Name.text);
