@@ -629,6 +629,18 @@ public class WorldBuilder : MonoBehaviour
             newWorld.regions.Add(region);
         }
 
+        // Check loaded factions
+        foreach (XmlNode factionNode in doc.SelectNodes("//Faction"))
+        {
+            XmlElement element = factionNode as XmlElement;
+            Faction faction = Game.instance.enabledFactions.Find(x => x.name == element.GetAttribute("name"));
+            if (faction)
+            {
+                faction.credits = int.Parse(element.GetAttribute("credits"));
+                newWorld.factions.Add(faction);
+            }
+        }
+
         newWorld.systems = new List<SolarSystem>();
 
         foreach (XmlNode systemNode in node.SelectNodes("//System"))
@@ -733,18 +745,6 @@ public class WorldBuilder : MonoBehaviour
 
                     Link(sectorA, sectorB);
                 }
-            }
-        }
-
-        // Check loaded factions
-        foreach (XmlNode factionNode in doc.SelectNodes("//Faction"))
-        {
-            XmlElement element = factionNode as XmlElement;
-            Faction faction = Game.instance.enabledFactions.Find(x => x.name == element.GetAttribute("name"));
-            if (faction)
-            {
-                faction.credits = int.Parse(element.GetAttribute("credits"));
-                newWorld.factions.Add(faction);
             }
         }
 
