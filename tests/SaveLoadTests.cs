@@ -12,6 +12,8 @@ public class SaveLoadTests
 
 	static string[] Repairs() { return Player.playerShip.GetAllSubsystems().Select(s => s.name + s.repair).ToArray(); }
 
+	static string[] Traps() { return StarMap.world.GetComponentsInChildren<DistressTrap>().Select(t => t.sector.fullName + t.faction?.name).OrderBy(x => x).ToArray(); }
+
 	[Fact]
 	public void SavedGameComesBackAsItWasSavedAndTheMenuStartsAnotherInTheSameRun()
 	{
@@ -44,10 +46,15 @@ public class SaveLoadTests
 		ally.LoadFromXml(Game.shipLibrary.GetAllShips()[0].path);
 		ally.OnEditEnd();
 		Player.instance.Capture(ally.gameObject.AddComponent<NPC>());
-		// the home station the story ends with (as MainEncounterStation makes it), with crew sent home from the station tab
-		StationEncounter home = Object.Instantiate(WorldBuilder.instance.stationEncounter);
-		home.transform.SetParent(StarMap.sector.transform);
-		home.Init(Game.shipLibrary.GetRandomStationEntry());
+		// an ambush of a faction waiting in another system
+		DistressTrap trap = Object.Instantiate(WorldBuilder.instance.allEncounters.OfType<DistressTrap>().First());
+		StarMap.world.sectors.Last().encounter = trap;
+		trap.faction = StarMap.world.factions[0];
+		// a home station from the Cheats panel (switched on as in the scene), with crew sent home from the station tab
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("click Build Station");
+		Game.cheats.gameObject.SetActive(false);
+		StationEncounter home = Player.stationEncounter;
 		// a subsystem equipped in the third slot from the ship editor
 		Playing.Play("click Edit Ship", "click Slot 3", "click Available Subsystems/Shield Generator", "click Finish");
 		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
@@ -74,13 +81,14 @@ public class SaveLoadTests
 		Assert.Contains("sector=\"" + target.fullName + "\"", Read("Carol.save"));
 		string[] files = { "ship.ship", "Carol.faction", "Carol.save" };
 		string[] saved = files.Select(Read).ToArray();
-		string[] repairs = Repairs();
+		string[] repairs = Repairs(), traps = Traps();
 		bool[] autofire = Player.playerShip.turretGroups.Select(t => t.autoFire).ToArray();
 		string[] trail = StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName).ToArray();
-		string[] story = StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).OrderBy(x => x).ToArray();
+		string[] story = StarMap.world.GetComponentsInChildren<Encounter>().Select(e => e.sector.fullName + e.name).OrderBy(x => x).ToArray();
+		int[] regions = StarMap.world.regions.Select(r => r.systems.Count).ToArray();
 		string sector = StarMap.sector.fullName, allyName = ally.name;
 		Color color = Player.playerFaction.color, engine = Player.playerShip.engineColor;
-		int credits = Player.instance.credits, crew = Player.playerShip.GetCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
+		int credits = Player.instance.credits, crew = Player.playerShip.GetCrew(), recoverable = Player.playerShip.GetRecoverableCrew(), homeCrew = home.station.GetCrew(), sectors = StarMap.world.sectors.Count;
 
 		float[] bonus = Player.instance.statBonus.resistance.Append(Player.instance.statBonus.repairRate).ToArray();  // Easy's
 		List<string> errors = new List<string>();
@@ -97,11 +105,14 @@ public class SaveLoadTests
 		Assert.Equal(sector, StarMap.sector.fullName);
 		Assert.Equal(trail, StarMap.instance.mapSpaceIndicator.sectorMemory.Select(s => s.fullName));
 		Assert.Equal(sectors, StarMap.world.sectors.Count);
-		Assert.Equal(story, StarMap.world.sectors.Where(s => s.encounters.Length > 0).Select(s => s.fullName + s.encounters[0].name).OrderBy(x => x));
+		Assert.Equal(regions, StarMap.world.regions.Select(r => r.systems.Count));
+		Assert.Equal(story, StarMap.world.GetComponentsInChildren<Encounter>().Select(e => e.sector.fullName + e.name).OrderBy(x => x));
 		Assert.Equal(credits, Player.instance.credits);
 		Assert.Equal(bonus, Player.instance.statBonus.resistance.Append(Player.instance.statBonus.repairRate));
 		Assert.Equal(crew, Player.playerShip.GetCrew());
+		Assert.Equal(recoverable, Player.playerShip.GetRecoverableCrew());
 		Assert.Equal(homeCrew, Player.stationEncounter.station.GetCrew());
+		Assert.Equal(traps, Traps());
 		Assert.Equal(repairs, Repairs());
 		Assert.Equal("Shield Generator", Player.playerShip.optionalSubsystems[2].name);
 		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
