@@ -110,6 +110,7 @@ public class SaveLoadTests
 		Assert.Equal(credits, Player.instance.credits);
 		Assert.Equal(bonus, Player.instance.statBonus.resistance.Append(Player.instance.statBonus.repairRate));
 		Assert.Equal(crew, Player.playerShip.GetCrew());
+		Assert.Equal(EShipState.Idle, Player.playerShip.shipState);  // manned, not emptied while the world loaded
 		Assert.Equal(recoverable, Player.playerShip.GetRecoverableCrew());
 		Assert.Equal(homeCrew, Player.stationEncounter.station.GetCrew());
 		Assert.Equal(traps, Traps());

@@ -465,6 +465,12 @@ public class Game : MonoBehaviour
         factionDoc.Load(savePath + gameName + "/" + gameName + ".faction");
         newFaction.Load(factionDoc);
 
+        StarMap.instance.SetWorld(null, savePath + gameName + "/" + gameName + ".world");
+        while(!StarMap.world)
+        {
+            yield return null;
+        }
+
         XmlDocument shipDoc = new XmlDocument();
         shipDoc.Load(savePath + gameName + "/ship.ship");
         Player.playerShip.LoadFromXml(shipDoc.DocumentElement);
@@ -472,11 +478,6 @@ public class Game : MonoBehaviour
             Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
         Player.playerShip.OnEditEnd();
 
-        StarMap.instance.SetWorld(null, savePath + gameName + "/" + gameName + ".world");
-        while(!StarMap.world)
-        {
-            yield return null;
-        }
         Sector startingSector = StarMap.GetSector(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("sector"));
         StarMap.instance.Init(startingSector, false);
         StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
