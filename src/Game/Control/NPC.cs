@@ -91,7 +91,7 @@ public class NPC : ShipController {
 
 	void AIUpdate() {
 		if (!aiActive) { return; }
-		if (fleet == null) { return; }
+		if (fleet == null || !fleet.mainShip) { return; }
 		switch (fleet.routine) {
 			case Fleet.AIRoutine.STATIONARY:
 				if (!target) {
