@@ -82,6 +82,8 @@ public class ShipSalesmanEncounter : Encounter {
 		// get a sale ship
 		List<ShipLibraryEntry> entries = Game.shipLibrary.GetAllShips(true).FindAll( x => { return x.cost <= Player.playerShip.cost && !Player.playerFaction.availableShips.Contains(x); } );
 		soldShipPrefab = entries.GetRandom();
+		if( !soldShipPrefab )
+			GameObject.Destroy(gameObject);
 	}
 
 	public override void Load()
