@@ -395,7 +395,7 @@ public class PlayerUI : MonoBehaviour {
     }
 
     public void WarpHome() {
-
+        Player.instance.warpTarget = Player.stationEncounter.sector;
     }
     public void NewResearchMission() {
         var mission = Instantiate(WorldBuilder.instance.missions.Find(x => x.GetType() == typeof(ResearchMission))) as ResearchMission;
