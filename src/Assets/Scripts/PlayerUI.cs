@@ -409,6 +409,7 @@ public class PlayerUI : MonoBehaviour {
     public void BuildShipyard() {
         if (!Player.stationEncounter.shipyard && Player.instance.credits >= Player.stationEncounter.shipyardCost) {
             Cameras.instance.Flash(1f);
+            Player.instance.credits -= Player.stationEncounter.shipyardCost;
             Player.stationEncounter.shipyard = true;
             if (StarMap.sector == Player.stationEncounter.sector) {
                 var bulby = Instantiate(Game.library.shipyard);
