@@ -60,7 +60,7 @@ public class RecruitmentUI : MonoBehaviour
     {
         if ( GetCost( crew ) <= Player.instance.credits )
         {
-            int crewAdded = Mathf.Min( Player.playerShip.maxCrew - Player.playerShip.minCrew, crew );
+            int crewAdded = Mathf.Min( Player.playerShip.maxCrew - Player.playerShip.GetCrew(), crew );
             Player.playerShip.AddCrew( crewAdded );
             Player.instance.credits -= GetCost( crewAdded );
             var hub = StarMap.sector.GetComponentInChildren<NeutralHubEncounter>();
