@@ -2,7 +2,8 @@
 using UnityEngine;
 
 // Stands for the animation event at the end of the player UI's sector intro clip (State 10): PlayerUI.PlayerReady,
-// which tells the sector's encounters that the player has arrived (OnPlayerReady).
+// which tells the sector's encounters that the player has arrived (OnPlayerReady). The UI's animator runs on unscaled time
+// (its dialogs play while the game is paused), so the intro also ends under a dialog that arrived with the warp.
 public class SectorIntroEvent : MonoBehaviour
 {
 	public float introDuration = 3f;
@@ -21,7 +22,7 @@ public class SectorIntroEvent : MonoBehaviour
 			time = 0f;
 			return;
 		}
-		time += Time.deltaTime;
+		time += Time.unscaledDeltaTime;
 		if (time >= introDuration)
 		{
 			time = 0f;
