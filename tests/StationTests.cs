@@ -36,7 +36,7 @@ public class StationTests
 	}
 
 	// Clears a sector of the system on the map (Cheats panel) and warps there.
-	static Sector ToClearedSector(Sector from)
+	internal static Sector ToClearedSector(Sector from)
 	{
 		Sector there = from.system.sectors.First(x => x != from && !x.GetComponentInChildren<NeutralHubEncounter>());
 		Game.cheats.gameObject.SetActive(true);
