@@ -93,6 +93,11 @@ public class StationTests
 		Assert.True(home.shipyard);
 		Assert.True(ShipEditor.instance.shipyard);
 		Assert.Equal(credits - home.shipyardCost, player.credits);
+		// where a captured design is built into storage from the ship library
+		credits = player.credits;
+		Playing.Play("click Build Ships", "wait", "click entryRoot/" + second.entry.name, "click buildButton", "click Close Library");
+		Assert.Equal(new[] { second.entry }, home.GetStoredShips().Select(s => s.entry));
+		Assert.Equal(credits - second.entry.cost, player.credits);
 
 		// the station can't move onto its own sector; from a clear one it is moved there (10 s, no warping meanwhile)
 		Sector old = home.sector;
