@@ -10,7 +10,6 @@ public class LootTests
 	[Fact]
 	public void RewardsUnlockItemsShownOneByOneAndCreditsOnceAllIsUnlocked()
 	{
-		Random.InitState(28);
 		AlliesTests.StartPlaying("Looter");
 		Faction faction = Player.playerFaction;
 		LootDialog loot = Player.ui.lootDialog;

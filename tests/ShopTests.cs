@@ -9,7 +9,6 @@ public class ShopTests
 	[Fact]
 	public void TheHubsShopSellsBlueprintsTillTheCreditsRunOutAndItsRecruitmentHiresCrew()
 	{
-		Random.InitState(2);
 		AlliesTests.StartPlaying("Haggler");
 		Player player = Player.instance;
 		Ship ship = player.ship;

@@ -16,7 +16,6 @@ public class StationTests
 	// from the fleet panel: their designs stored, their crew added to the station's.
 	static StationEncounter HomeWithStoredShips(string name, int value)
 	{
-		Random.InitState(name.Length);
 		AlliesTests.StartPlaying(name);
 		Game.cheats.gameObject.SetActive(true);
 		Playing.Play("click Build Station", "wait");
