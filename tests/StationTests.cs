@@ -34,14 +34,13 @@ public class StationTests
 		return home;
 	}
 
-	// Clears a sector of the system on the map (Cheats panel) and warps there.
+	// Picks another sector of the system on the map (its number key), clears it (Cheats panel) and warps there.
 	internal static Sector ToClearedSector(Sector from)
 	{
 		Sector there = from.system.sectors.First(x => x != from && !x.GetComponentInChildren<NeutralHubEncounter>());
 		Game.cheats.gameObject.SetActive(true);
-		Playing.Play("click Map", "wait");
-		StarMap.instance.warpTargeter.target = there.transform;
-		Playing.Play("click Clear Encounters", "click Close Map", "wait");
+		Playing.Play("click Map", "click Center", "key " + (from.system.sectors.IndexOf(there) + 1), "click Clear Encounters", "click Close Map", "wait");
+		Assert.Empty(there.encounters);
 		Game.cheats.gameObject.SetActive(false);
 		StoryTests.Arrive(there);
 		return there;
@@ -130,6 +129,14 @@ public class StationTests
 		Assert.True(stored >= 3);
 		MissionBuilder builder = Player.ui.missionBuilder;
 		const string available = "click Mission Builder/availableShipsRoot/Mission Ship(Clone)";
+
+		// a mission given up in the builder puts its ships back
+		Playing.Play("click Info", "click My Station", "click Missions", "click New Research Mission", available, "wait");
+		Assert.Equal(stored - 1, home.shipCount);
+		Playing.Play("click Cancel New Mission", "wait");
+		Assert.Equal(stored, home.shipCount);
+		Assert.Equal(0, home.missionCount);
+		Assert.Equal(1f, Time.timeScale);
 
 		// research: refused without a ship and with a second one; its length follows the ship's category
 		Playing.Play("click Info", "click My Station", "click Missions", "click New Research Mission", "wait");
