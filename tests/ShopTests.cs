@@ -30,6 +30,8 @@ public class ShopTests
 		while (true) {
 			Item item = shop.entries[0].item;
 			int credits = player.credits, count = shop.entries.Count;
+			Playing.Play("hover Shop/Shop Entries/Shop Entry(Clone)");
+			Assert.Equal(item.name, Roots.instance.tooltip.nameLabel.text);
 			Playing.Play("click Shop/Shop Entries/Shop Entry(Clone)", "wait");
 			if (credits < item.blueprintCost) {
 				Assert.Equal(credits, player.credits);
