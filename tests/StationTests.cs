@@ -112,10 +112,13 @@ public class StationTests
 		Assert.True(home.station.gameObject.activeInHierarchy);
 		Assert.True(ShipEditor.instance.shipyard);
 
-		// the old sector is empty now; coming home opens the station's panel; the move's effect is gone
+		// the old sector is empty now; the panel's Warp Home takes the player home, which opens the station's panel; the
+		// move's effect is gone
 		StoryTests.Arrive(old);
 		Assert.Empty(old.encounters);
-		StoryTests.Arrive(there);
+		Playing.Play("click Info", "click My Station", "click Warp Home");
+		Assert.Equal(there, player.warpTarget);
+		Playing.StepUntil(() => StarMap.sector == there && Player.ui.animState == 3, 60f);
 		Assert.Equal(3, Player.ui.animState);
 		Assert.True(Player.ui.MyStationToggle.isOn);
 		Assert.DoesNotContain(Object.FindObjectsOfType<FX>(), f => f.name.StartsWith("Station Warp FX"));
