@@ -9,15 +9,6 @@ using Xunit;
 // player picks that sector with the map's number key, warps there, and plays its dialog to the outcome.
 static class Sectors
 {
-	// A new game, the story's first dialog answered and its map closed.
-	public static void NewGame(string name)
-	{
-		Playing.NewGame(name);
-		Playing.StepUntil(() => Player.ui.animState == 4, 10f);
-		Choose("Follow the distress signal");
-		if (StarMap.open) Playing.Play("press Map");
-	}
-
 	// A sector of this system other than the player's and the kept ones.
 	public static Sector Free(params Sector[] keep)
 	{
@@ -55,11 +46,6 @@ static class Sectors
 	public static string Title { get { return Player.ui.animState == 4 ? ModalDialog.instance.Header.text : null; } }
 	public static string Text { get { return ModalDialog.instance.Content.text; } }
 
-	public static List<string> Choices
-	{
-		get { return ModalDialog.instance.buttonRoot.GetComponentsInChildren<Button>().Where(b => b.interactable).Select(b => b.GetComponentInChildren<Text>().text).ToList(); }
-	}
-
 	public static void Choose(string choice)
 	{
 		Button button = ModalDialog.instance.buttonRoot.GetComponentsInChildren<Button>().First(b => b.interactable && b.GetComponentInChildren<Text>().text == choice);
@@ -94,7 +80,7 @@ public class DialogEncounterTests
 	[Fact]
 	public void DialogEncountersPlayedToTheirOutcome()
 	{
-		Sectors.NewGame("Dora");
+		AlliesTests.StartPlaying("Dora");
 		Ship ship = Player.playerShip;
 		Faction faction = Player.playerFaction;
 		int locked = faction.GetLockedItems().Count;
@@ -124,7 +110,7 @@ public class DialogEncounterTests
 		Sector c = Sectors.Free(a, b);
 		CacheEncounter cache = Sectors.Place<CacheEncounter>(c);
 		Sectors.Enter(c);
-		Assert.Equal(new[] { "Salvage cache", "Scan and open cache", "Leave it alone" }, Sectors.Choices);
+		Assert.Equal(new[] { "Salvage cache", "Scan and open cache", "Leave it alone" }, StoryTests.Choices());
 		int credits = Player.instance.credits;
 		Sectors.Choose("Salvage cache");
 		Assert.Contains("salvage " + cache.credits + " credits", Sectors.Text);
@@ -167,7 +153,7 @@ public class DialogEncounterTests
 		// A roaming trader with no ally to trade for
 		ShipTradeEncounter trade = Sectors.Place<ShipTradeEncounter>(b);
 		Sectors.Enter(b);
-		Assert.Equal(new[] { "Leave the sector" }, Sectors.Choices);
+		Assert.Equal(new[] { "Leave the sector" }, StoryTests.Choices());
 		Sectors.Choose("Leave the sector");
 		Assert.False(trade);
 
@@ -175,7 +161,7 @@ public class DialogEncounterTests
 		ShipSalesmanEncounter salesman = Sectors.Place<ShipSalesmanEncounter>(c);
 		ShipLibraryEntry sold = salesman.soldShipPrefab;
 		Sectors.Enter(c);
-		Assert.Equal(new[] { "Buy ship", "Buy ship's blueprints", "Leave" }, Sectors.Choices);
+		Assert.Equal(new[] { "Buy ship", "Buy ship's blueprints", "Leave" }, StoryTests.Choices());
 		int cost = Mathf.RoundToInt(sold.cost * 0.5f);
 		credits = Player.instance.credits;
 		Assert.Contains(sold.name + " for " + cost + " credits", Sectors.Text);
@@ -212,7 +198,7 @@ public class DialogEncounterTests
 		Assert.False(job);
 		job = Sectors.Place<FedexEncounter>(c);
 		Sectors.Enter(c);
-		Assert.Equal(new[] { "Accept the job", "Refuse" }, Sectors.Choices);
+		Assert.Equal(new[] { "Accept the job", "Refuse" }, StoryTests.Choices());
 		Sectors.Choose("Accept the job");
 		Assert.NotEqual(StarMap.system, job.sector.system);
 		Assert.Contains(job.sector.fullName, Sectors.Text);
@@ -235,7 +221,7 @@ public class DialogEncounterTests
 		NeutralHubEncounter hub = Sectors.Place<NeutralHubEncounter>(c);
 		hub.crew = hub.maxCrew = 50;
 		Sectors.Enter(c);
-		Assert.Equal(new[] { "Recruit Crew", "Shop for upgrades", "Access Shipyard", "Leave" }, Sectors.Choices);
+		Assert.Equal(new[] { "Recruit Crew", "Shop for upgrades", "Access Shipyard", "Leave" }, StoryTests.Choices());
 		Sectors.Choose("Recruit Crew");
 		Assert.Equal(ContextMenu.TargetType.Recruit, ContextMenu.instance.targetType);
 		Playing.Play("click Recruit Crew", "slide Crew To Hire " + (ship.maxCrew - ship.GetCrew()), "click Hire", "click Close Recruitment");
@@ -257,7 +243,7 @@ public class DialogEncounterTests
 		credits = Player.instance.credits;
 		Sectors.Enter(b);
 		Assert.Equal(credits + 50, Player.instance.credits);
-		Assert.Equal(new[] { "Leave" }, Sectors.Choices);
+		Assert.Equal(new[] { "Leave" }, StoryTests.Choices());
 		Assert.StartsWith("The colony brings 50 credits per jump. An upgrade costs 500 credits and 8 crew, and brings 120", Sectors.Text);
 		Assert.Contains("You do not have enough resources", Sectors.Text);
 		Sectors.Choose("Leave");

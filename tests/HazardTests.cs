@@ -8,7 +8,7 @@ public class HazardTests
 	[Fact]
 	public void HazardsStrikeTheShipsInTheirSector()
 	{
-		Sectors.NewGame("Hal");
+		AlliesTests.StartPlaying("Hal");
 		Ship ship = Player.playerShip;
 
 		// An anomaly pulses on its timer: the ship in its reach takes a quarter of its hull, shown in the combat log
