@@ -30,11 +30,11 @@ public static partial class Prefabs
 
 		CombatManager combatManager = Manager<CombatManager>(root, "Combat Manager");
 
-		// the sandbox panel: off, as the game ships it (a developer switches it on in the scene; ShipLibrary.LoadSelected lets
-		// any ship load while it is active)
+		// the sandbox panel: off, as the game ships it; WARFLEET_CHEATS=1 switches it on as a developer does in the scene
+		// (ShipLibrary.LoadSelected lets any ship load while it is active)
 		Cheats cheats = Manager<Cheats>(root, "Cheats");
 		ConfigureCheats(cheats);
-		cheats.gameObject.SetActive(false);
+		cheats.gameObject.SetActive(Environment.GetEnvironmentVariable("WARFLEET_CHEATS") == "1");
 
 		MusicManager musicManager = Manager<MusicManager>(root, "Music Manager");
 		musicManager.ambient = Sound(musicManager.transform, "Ambient", true);

@@ -283,6 +283,7 @@ public static partial class Scenes
 	{
 		GameObject gameGO = Root("Game", false);
 		Game game = gameGO.AddComponent<Game>();
+		game.demoGame = System.Environment.GetEnvironmentVariable("WARFLEET_DEMO") == "1";	// the demo build's flag, ticked in the editor
 		game.steamCallbackTimer = gameGO.AddComponent<Timer>();
 		game.steamCallbackTimer.description = "Steam Callbacks";
 		GameObject loading = Panel(gameGO.transform, "Loading Screen");

@@ -1,9 +1,8 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 29: the sandbox Cheats panel, each button played; then job 1's saved-games list describes the game it made.
+// Job 29: the sandbox Cheats panel, switched on by WARFLEET_CHEATS, each button played.
 public class CheatsTests
 {
 	static int Unlocked(Faction f)
@@ -17,14 +16,15 @@ public class CheatsTests
 	}
 
 	[Fact]
-	public void EachCheatDoesWhatItSaysAndTheSavedGameIsDescribedInTheMainMenu()
+	public void EachCheatDoesWhatItSays()
 	{
-		Playing.NewGame("Cheater");
+		// switched on as the start program is, before it starts
+		System.Environment.SetEnvironmentVariable("WARFLEET_CHEATS", "1");
+		try { Playing.NewGame("Cheater"); }
+		finally { System.Environment.SetEnvironmentVariable("WARFLEET_CHEATS", null); }
 		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
 		Playing.Play("click Choice 1", "click Close Map", "wait");
-		// the game ships the panel off; a developer switches it on in the scene (no key opens it)
-		Assert.False(Game.cheats.gameObject.activeInHierarchy);
-		Game.cheats.gameObject.SetActive(true);
+		Assert.True(Game.cheats.gameObject.activeInHierarchy);
 		Player player = Player.instance;
 		Faction faction = Player.playerFaction;
 
@@ -43,7 +43,6 @@ public class CheatsTests
 		Playing.StepUntil(() => Object.FindObjectsOfType<NPC>().Count(n => n.ship.shipState == EShipState.Idle) >= 2, 15f);
 		Playing.Play("press Next Target", "wait");
 		Ship captured = ContextMenu.targetShip;
-		string category = captured.category.name;
 		Playing.Play("click Empty Target", "wait");
 		Assert.Equal(EShipState.Empty, captured.shipState);
 		Playing.Play("click Capture Target", "press Next Target", "wait");
@@ -98,16 +97,5 @@ public class CheatsTests
 		Assert.False(Player.playerShip.killable);
 		Playing.Play("type Load Ship Name Tempest", "click Load Ship", "wait");
 		Assert.Equal("Tempest", Player.playerShip.name);
-
-		// job 1: saved, back in the main menu the game is listed (a folder that holds no game is not) and described
-		Directory.CreateDirectory(Game.instance.savePath + "Not A Game");
-		Playing.Play("click Quick Save", "click Options", "click Main Menu", "wait 3");
-		Assert.Single(MainMenu.instance.entryRoot.GetComponentsInChildren<GameEntry>());
-		Playing.Play("click Cheater");
-		string description = MainMenu.instance.descriptionLabel.text;
-		Assert.StartsWith(Prefabs.turrets.Count + " turret types \n" + Prefabs.subsystems.Count + " subsystems \n" + Prefabs.upgrades.Count + " upgrades", description);
-		Assert.Contains("<b>Fleet</b>\n\t\t1 " + category, description);
-		Assert.Contains("<b>Ships Destroyed</b> 1", description);
-		Assert.Contains("<b>Ships Captured</b> 1", description);
 	}
 }

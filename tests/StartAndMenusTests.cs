@@ -25,10 +25,26 @@ public class StartAndMenusTests
 		foreach (string file in new[] { "ship.ship", "Alice.faction", "Alice.save", "Alice.world", "Img.png" })
 			Assert.True(File.Exists(save + file), file + " not written");
 
+		// back in the main menu the game is listed (a folder that holds no game is not)
+		Directory.CreateDirectory(Game.instance.savePath + "Not A Game");
 		Playing.Play("click Options", "click Main Menu", "wait 3");
 		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		Assert.Single(MainMenu.instance.entryRoot.GetComponentsInChildren<GameEntry>());
 		Playing.Play("click Alice");
 		Assert.Equal("Alice", MainMenu.instance.selectedEntry.name);
 		Assert.NotEmpty(MainMenu.instance.descriptionLabel.text);
+	}
+
+	[Fact]
+	public void DemoGameStartsOnSkollWithEveryItemUnlocked()
+	{
+		// the demo build's flag, set as the start program sets it
+		Environment.SetEnvironmentVariable("WARFLEET_DEMO", "1");
+		try { Playing.NewGame("Demo"); }
+		finally { Environment.SetEnvironmentVariable("WARFLEET_DEMO", null); }
+		Assert.True(Game.instance.demoGame);
+		Assert.Equal("Skoll", Player.playerShip.name);
+		Faction faction = Player.playerFaction;
+		Assert.Equal(Prefabs.items.Count, faction.GetUnlockedTurrets().Count + faction.GetUnlockedSubsystems().Count + faction.GetUnlockedUpgrades().Count);
 	}
 }
