@@ -240,6 +240,7 @@ public static partial class Scenes
 		options.SSAOToggle = Tgl(t, "SSAO", null, on => options.ssao = on);
 		options.VignetteToggle = Tgl(t, "Vignette", null, on => options.vignette = on);
 		options.fullScreenToggle = Tgl(t, "Full Screen", null, on => options.fullScreen = on);
+		options.fullScreenToggle.isOn = Screen.fullScreen;	// ticked as the screen is (Options loads no setting into it)
 		options.radialToggle = Tgl(t, "Radial Blur", null, on => options.radialBlur = on);
 		options.motionBlurToggle = Tgl(t, "Motion Blur", null, on => options.motionBlur = on);
 		options.ptLightsToggle = Tgl(t, "Point Lights", null, on => options.pointLights = on);

@@ -82,10 +82,11 @@ public class AlliesTests
 		Assert.Equal(trader, ContextMenu.targetShip);
 		Assert.Equal(nearest(), ally.targetShip);
 
-		// an ignored ship is left alone: the ally turns to the other one; no longer ignored, it is picked again after a Stop
+		// an ignored ship is left out of the allies' next pick: stopped, the ally turns to the other one; no longer ignored, it is
+		// picked again after a Stop
 		Ship first = nearest();
 		Target(first);
-		Playing.Play("click Ignore", "seconds 1");
+		Playing.Play("click Ignore", "click Stop All", "wait 2");
 		Assert.Equal(enemies.First(s => s != first), ally.targetShip);
 		Playing.Play("click Ignore", "press Stop", "wait 2");
 		Assert.Equal(nearest(), ally.targetShip);

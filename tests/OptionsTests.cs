@@ -29,7 +29,7 @@ public class OptionsTests
 		Playing.Play("toggle Anti-aliasing on", "click Shadows High", "click VSync Every Frame", "click Bloom Cheap",
 			"toggle Vignette on", "toggle SSAO on", "toggle Light Shafts off", "toggle Radial Blur off", "toggle Motion Blur off",
 			"toggle Point Lights off", "toggle Simple Flight Controls off", "toggle Log Damage To Enemies off",
-			"toggle Log Damage To Player off", "toggle Tutorial off", "toggle Autosave on",
+			"toggle Log Damage To Player off", "toggle Tutorial off", "toggle Autosave on", "toggle Full Screen off",
 			"slide Master Volume 0.5", "slide Music Volume 0", "slide Interface Volume 7");
 		// applied at once
 		Assert.True(Effect<Antialiasing>().enabled);
@@ -48,6 +48,7 @@ public class OptionsTests
 		Playing.Play("click Save Options", "click Close Options");
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(3, PlayerPrefs.GetInt("Shadows"));
+		Assert.Equal(0, PlayerPrefs.GetInt("Fullsreen"));
 		Assert.Equal(0f, PlayerPrefs.GetFloat("Music Volume", 1f));
 
 		// the next start reads them back and applies them

@@ -46,13 +46,6 @@ public class NPC : ShipController {
 		targetList.Clear();
 	}
 
-	public override void ToggleIgnore(Ship obj) {
-		base.ToggleIgnore(obj);
-		if (whitelist.Contains(obj) && obj == targetShip) {
-			StopAttack();
-		}
-	}
-
 	void Awake() {
 		// Setup our AI Timer for changing the target
 		if (!aiChangeTargetTimer) {

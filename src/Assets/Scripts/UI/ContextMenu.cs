@@ -76,7 +76,8 @@ public class ContextMenu : MonoBehaviour {
 			instance.NameLabel.text = string.Empty;
 			instance.FactionLabel.text = string.Empty;
 			instance.DescriptionLabel.text = string.Empty;
-			instance._target = null; instance._targetShip = null;
+			instance._target = null;
+			instance._targetShip = null;
 			instance.attachRect.target = null;
             wgSS = null;
 

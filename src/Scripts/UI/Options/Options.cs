@@ -71,6 +71,7 @@ public class Options : MonoBehaviour {
 			return Screen.fullScreen; 
 		}
 		set {
+			Screen.fullScreen = value;
 		}
 	}
 	public int vSync {
