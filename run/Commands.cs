@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public static class Commands
 {
 	public const string Help =
-@"click NAME            left-click the button, toggle or pointer handler named NAME (a name or a path A/B)
+@"click NAME            left-click the button, toggle or pointer handler named NAME (a name, a path A/B, or what is written on it)
 rclick NAME           right-click it
 hover NAME | unhover NAME   move the pointer onto or off it
 type NAME TEXT        type TEXT into the input field NAME (ends the edit)
@@ -181,12 +181,40 @@ quit                  leave";
 		return go;
 	}
 
-	// An active object by name or by the end of its path ("Panel/Button").
+	// A shown object by name or by the end of its path ("Panel/Button"), else by what is written on it: an element whose
+	// labels read NAME, or "LABEL/NAME", NAME inside the entry whose labels read LABEL.
 	public static GameObject FindActive(string name)
 	{
-		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
-			if (go.name == name || Path(go).EndsWith("/" + name)) return go;
-		return null;
+		GameObject[] shown = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(Shown).ToArray();
+		int slash = name.LastIndexOf('/');
+		return shown.FirstOrDefault(go => go.name == name || Path(go).EndsWith("/" + name))
+			?? shown.FirstOrDefault(go => Handler(go) != null && Labels(go).Contains(name))
+			?? shown.FirstOrDefault(go => slash > 0 && go.name == name.Substring(slash + 1) && go.transform.parent
+				&& Labels(go.transform.parent.gameObject).Contains(name.Substring(0, slash)));
+	}
+
+	// Active and under no canvas that is switched off (a closed star map, a panel its animator hides).
+	static bool Shown(GameObject go)
+	{
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			Canvas canvas = t.GetComponent<Canvas>();
+			if (canvas && !canvas.enabled) return false;
+		}
+		return true;
+	}
+
+	// What is written on an element: the texts of its labels and the names of its icons.
+	static IEnumerable<string> Labels(GameObject go)
+	{
+		return go.GetComponentsInChildren<Text>().Where(t => t.enabled && Shown(t.gameObject)).Select(t => t.text)
+			.Concat(go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite).Select(i => i.sprite.name))
+			.Where(l => !string.IsNullOrEmpty(l)).Distinct();
+	}
+
+	static Component Handler(GameObject go)
+	{
+		return go.GetComponents<Component>().FirstOrDefault(c => (c is IEventSystemHandler && !(c is Graphic)) || c is Selectable);
 	}
 
 	static string Path(GameObject go)
@@ -199,17 +227,19 @@ quit                  leave";
 	public static IEnumerable<string> VisibleTexts()
 	{
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-			if (t.enabled && !string.IsNullOrEmpty(t.text)) yield return t.name + ": " + t.text;
+			if (t.enabled && !string.IsNullOrEmpty(t.text) && Shown(t.gameObject)) yield return t.name + ": " + t.text;
 	}
 
+	// The shown elements a player acts on; those that share a name with another also show what is written on them.
 	public static IEnumerable<string> VisibleHandlers()
 	{
-		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+		GameObject[] handlers = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(go => Handler(go) != null && Shown(go)).ToArray();
+		foreach (GameObject go in handlers)
 		{
-			Component handler = go.GetComponents<Component>().FirstOrDefault(c => (c is IEventSystemHandler && !(c is Graphic)) || c is Selectable);
-			if (handler == null) continue;
+			Component handler = Handler(go);
 			Selectable s = handler as Selectable;
-			yield return Path(go).Substring(1) + " [" + handler.GetType().Name + (s != null && !s.interactable ? ", not interactable" : "") + "]";
+			string labels = handlers.Count(other => other.name == go.name) > 1 ? " (" + string.Join(", ", Labels(go)) + ")" : "";
+			yield return Path(go).Substring(1) + " [" + handler.GetType().Name + (s != null && !s.interactable ? ", not interactable" : "") + "]" + labels;
 		}
 	}
 }

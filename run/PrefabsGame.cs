@@ -173,7 +173,7 @@ public static partial class Prefabs
 		preview.SetActive(false);
 
 		// the library's window: its view objects go into a panel shown while the animator's "Visible" is on
-		GameObject panel = Child(t, "Panel");
+		GameObject panel = Wiring.Child(t, "Panel", typeof(RectTransform));
 		List<Transform> others = new List<Transform>();
 		foreach (Transform child in t)
 			others.Add(child);
@@ -182,13 +182,19 @@ public static partial class Prefabs
 		foreach (Transform child in t)
 			if (!others.Contains(child) && child != shipLibrary.animator.transform)
 				child.SetParent(panel.transform, false);
-		shipLibrary.infoPanel = Wiring.Child<ShipInfoPanel>(panel.transform, "Info Panel");
+		// what is shown of the selected design while the animator's "State" is 1 (0: none selected, 2: waiting for Steam)
+		GameObject selection = Wiring.Child(panel.transform, "Selection", typeof(RectTransform));
+		shipLibrary.infoPanel = Wiring.Child<ShipInfoPanel>(selection.transform, "Info Panel");
 		Wiring.FillBlanks(shipLibrary.infoPanel);
+		foreach (Component c in new Component[] { shipLibrary.loadButton, shipLibrary.buildButton, shipLibrary.warpInButton, shipLibrary.SelectedImagePreview,
+			shipLibrary.WorkshopRoot.transform, shipLibrary.WorkshopSubmitButton, shipLibrary.WorkshopDescription })
+			c.transform.SetParent(selection.transform, false);
+		AnimatorPanel.Attach(selection, shipLibrary.animator, "State", 1);
 		shipLibrary.loadButton.onClick.AddListener(shipLibrary.LoadSelected);
 		shipLibrary.buildButton.onClick.AddListener(shipLibrary.BuildSelected);
 		shipLibrary.warpInButton.onClick.AddListener(shipLibrary.WarpInSelected);
 		shipLibrary.WorkshopSubmitButton.onClick.AddListener(shipLibrary.SubmitToSteamWorkshop);
-		Button cancel = (Button)Wiring.Blank(panel.transform, "Cancel", typeof(Button));
+		Button cancel = (Button)Wiring.Blank(selection.transform, "Cancel", typeof(Button));
 		cancel.onClick.AddListener(shipLibrary.Cancel);
 		// the source filters (ShipLibraryEntry.Source, COUNT = all), the ships / stations toggles and closing the window
 		string[] filters = { "Default Creations", "My Creations", "Downloaded Creations", "All Creations" };
@@ -211,10 +217,7 @@ public static partial class Prefabs
 		Caption(cancel, "Cancel");
 		Caption(shipLibrary.ShowShipsToggle, "Ships");
 		Caption(shipLibrary.ShowStationsToggle, "Stations");
-		AnimatorPanel show = shipLibrary.gameObject.AddComponent<AnimatorPanel>();
-		show.animator = shipLibrary.animator;
-		show.panel = panel;
-		panel.SetActive(false);
+		AnimatorPanel.Attach(panel, shipLibrary.animator, "Visible", 1);
 	}
 
 	static void Caption(Component c, string text)

@@ -1,16 +1,47 @@
 // What the ship side's animations did, which the stand-in has no clips for. Kept minimal.
+using System;
 using UnityEngine;
 
-// Stands for a window's show/hide animation (the ship library's): the panel is shown while the animator's "Visible" is on.
+// Stands for a panel's show/hide animation: the panel's canvas is on while the animator's parameter has one of the values
+// in which the scene's animator shows it (a bool counts as 1 while on). With a hide trigger, the parameter is the show
+// trigger, and each trigger is taken as the animator's transition takes it.
 public class AnimatorPanel : MonoBehaviour
 {
 	public Animator animator;
-	public GameObject panel;
+	public string parameter = "Visible";
+	public int[] values = { 1 };
+	public string hideTrigger;
+	public Canvas panel;
+
+	// Shows PANEL while ANIMATOR's PARAMETER has one of VALUES; hidden until then.
+	public static AnimatorPanel Attach(GameObject panel, Animator animator, string parameter, params int[] values)
+	{
+		AnimatorPanel show = panel.AddComponent<AnimatorPanel>();
+		show.animator = animator;
+		show.parameter = parameter;
+		show.values = values;
+		show.panel = panel.GetComponent<Canvas>() ?? panel.AddComponent<Canvas>();
+		show.panel.enabled = false;
+		return show;
+	}
 
 	void LateUpdate()
 	{
-		bool visible = animator.GetBool("Visible");
-		if (panel.activeSelf != visible)
-			panel.SetActive(visible);
+		if (!string.IsNullOrEmpty(hideTrigger))
+		{
+			if (animator.GetBool(hideTrigger))
+			{
+				animator.ResetTrigger(hideTrigger);
+				panel.enabled = false;
+			}
+			if (animator.GetBool(parameter))
+			{
+				animator.ResetTrigger(parameter);
+				panel.enabled = true;
+			}
+			return;
+		}
+		int value = animator.GetBool(parameter) ? 1 : animator.GetInteger(parameter);
+		panel.enabled = Array.IndexOf(values, value) >= 0;
 	}
 }

@@ -28,6 +28,7 @@ public static partial class Prefabs
 		turretGroupWidget.attachRect = go.AddComponent<AttachRect>();
 		turretGroupWidget.t2cPrefab = turretLine;
 		Wiring.FillBlanks(turretGroupWidget);
+		AnimatorPanel.Attach(go, (Animator)turretGroupWidget.Get("animator"), "Visible", 1);	// shown while its group is selected
 
 		go = UIPrefab("Create Turret Button");
 		createTurretButton = go.AddComponent<CreateTurretButton>();

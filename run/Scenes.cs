@@ -228,7 +228,7 @@ public static partial class Scenes
 	static GameObject BuildOptions(bool canSave, bool canLeave)
 	{
 		GameObject root = Root("Options Menu");
-		root.AddComponent<Animator>();
+		AnimatorPanel.Attach(root, root.AddComponent<Animator>(), "Show").hideTrigger = "Hide";
 		Options options = root.AddComponent<Options>();
 		Transform t = root.transform;
 		options.mixer = mixer;
@@ -256,9 +256,12 @@ public static partial class Scenes
 		options.fxVolumeSlider = Sld(t, "Sound Effects Volume", 0f, 1f, v => options.fxVolume = v);
 		options.uiVolumeSlider = Sld(t, "Interface Volume", 0f, 1f, v => options.uiVolume = v);
 		Btn(t, "Save Options", options.Save);
-		Btn(t, "Close Options", options.Hide);
+		Button close = Btn(t, "Close Options", options.Hide);
 		if (canSave)
+		{
+			close.onClick.AddListener(() => Player.ui.visible = true);	// in a game the player UI that Options hid comes back
 			Btn(t, "Save", options.SaveHelper);
+		}
 		if (canLeave)
 			Btn(t, "Main Menu", options.ToMainMenu);
 		return root;

@@ -19,13 +19,18 @@ public static partial class Scenes
 
 	// The ship editor (off until Begin): block and equipment placement, selection tools, paint palette, transform
 	// handles, subsystem slots, turret groups, costs and mass, save / new / library, and the checks' error label.
+	// Its animator shows it while "Visible"; "Main State" 0 and 1 (placing, a selection) show the editing panels,
+	// 2 the save confirmation, 3 the library (its own window), 4 the new ship confirmation.
 	static GameObject BuildShipEditor()
 	{
 		GameObject root = Root("Ship Editor");
-		Transform t = root.transform;
 		ShipEditor editor = root.AddComponent<ShipEditor>();
 		editor.enabled = false;
 		editor.animator = root.AddComponent<Animator>();
+		AnimatorPanel.Attach(root, editor.animator, "Visible", 1);
+		GameObject editing = Panel(root.transform, "Editing");
+		AnimatorPanel.Attach(editing, editor.animator, "Main State", 0, 1);
+		Transform t = editing.transform;
 		editor.Set("PLACE_LAYERMASK", (LayerMask)(1 << ShipPart.SHIP_LAYER)); // blocks are placed on the ship's blocks
 		ShipEditor.ShipEditorUI ui = editor.ui;
 
@@ -81,7 +86,7 @@ public static partial class Scenes
 		editor.matEditor = palette;
 
 		// Transform handles: move, rotate and scale along each axis
-		TransformEditor handles = Wiring.Child(t, "Transform Editor").AddComponent<TransformEditor>();
+		TransformEditor handles = Wiring.Child(root.transform, "Transform Editor").AddComponent<TransformEditor>();
 		handles.layermask = 1 << HandleLayer;
 		Vector3[] axes = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
 		string[] axisNames = { "+X", "-X", "+Y", "-Y", "+Z", "-Z" };
@@ -153,10 +158,16 @@ public static partial class Scenes
 		Btn(t, "Save Ship", editor.ToSave);
 		Btn(t, "New Ship", editor.ToNew);
 		Btn(t, "Open Library", () => editor.ShowLibraryHelper(true));
-		ui.SaveConfirmationText = Label(t, "Save Confirmation");
-		Btn(t, "Confirm Save", editor.Save);
-		Btn(t, "Confirm New", editor.NewShip);
-		Btn(t, "Back To Editor", () => editor.uiMainState = 0);
+		GameObject confirm = Panel(root.transform, "Confirmation");
+		AnimatorPanel.Attach(confirm, editor.animator, "Main State", 2, 4);
+		GameObject save = Panel(confirm.transform, "Save Dialog");
+		AnimatorPanel.Attach(save, editor.animator, "Main State", 2);
+		ui.SaveConfirmationText = Label(save.transform, "Save Confirmation");
+		Btn(save.transform, "Confirm Save", editor.Save);
+		GameObject newShip = Panel(confirm.transform, "New Ship Dialog");
+		AnimatorPanel.Attach(newShip, editor.animator, "Main State", 4);
+		Btn(newShip.transform, "Confirm New", editor.NewShip);
+		Btn(confirm.transform, "Back To Editor", () => editor.uiMainState = 0);
 
 		Wiring.FillBlanks(editor);
 		return root;

@@ -95,24 +95,34 @@ public static partial class Scenes
 
 	// The player's UI: HUD (credits, engine and crew, turret groups and subsystems), context menu, modal dialog, loot
 	// dialog, sector intro, warp panel, info tabs (ship, fleet, faction, expertise, station), shop, recruitment,
-	// mission builder, tutorial.
+	// mission builder, tutorial. Its animator shows it while "Visible", and each panel in the states of "State" that
+	// PlayerUI.animState's callers give it: 0 flying, 1 shop, 2 recruitment, 3 info, 4 dialog, 5 dead, 8 mission builder,
+	// 9 loot, 10 sector intro, 11 warp charging.
 	static GameObject BuildPlayerUI()
 	{
 		GameObject root = Root("Player UI");
 		Transform t = root.transform;
 		PlayerUI ui = root.AddComponent<PlayerUI>();
 		root.AddComponent<SectorIntroEvent>();
-		ui.Set("animator", root.AddComponent<Animator>());
+		Animator animator = root.AddComponent<Animator>();
+		ui.Set("animator", animator);
+		AnimatorPanel.Attach(root, animator, "Visible", 1);
 
 		ui.Set("_contextMenu", BuildContextMenu(t));
-		ui.Set("_modalDialog", BuildModalDialog(t));
-		ui.Set("_lootDialog", BuildLootDialog(t));
+		ModalDialog dialog = BuildModalDialog(t);
+		AnimatorPanel.Attach(dialog.gameObject, animator, "State", 4);
+		ui.Set("_modalDialog", dialog);
+		LootDialog loot = BuildLootDialog(t);
+		AnimatorPanel.Attach(loot.gameObject, animator, "State", 9);
+		ui.Set("_lootDialog", loot);
 		SectorIntroPanel intro = Panel(t, "Sector Intro").AddComponent<SectorIntroPanel>();
 		Wiring.FillBlanks(intro);
+		AnimatorPanel.Attach(intro.gameObject, animator, "State", 10);
 		ui.Set("_sectorIntroPanel", intro);
 
-		// HUD
+		// HUD: while flying, with the info panel open and while the warp charges
 		RectTransform hud = Rect(t, "HUD");
+		AnimatorPanel.Attach(hud.gameObject, animator, "State", 0, 3, 11);
 		Btn(hud, "Quick Save", ui.SaveHelper);
 		Btn(hud, "Options", ui.OptionsHelper);
 		Btn(hud, "Map", ui.OpenMap);
@@ -127,12 +137,16 @@ public static partial class Scenes
 		ui.Set("CreditsLabel", Label(hud, "Credits"));
 		ui.Set("CrewValue", Label(hud, "Crew"));
 		RectTransform warp = Rect(t, "Warp Panel");
+		AnimatorPanel.Attach(warp.gameObject, animator, "State", 11);
 		ui.WarpingToLabel = Label(warp, "Warping To");
 		Btn(warp, "Cancel Warp", ui.CancelWarp);
-		Btn(Rect(t, "Dead"), "Back to Main Menu", ui.MainMenuHelper);
+		RectTransform dead = Rect(t, "Dead");
+		AnimatorPanel.Attach(dead.gameObject, animator, "State", 5);
+		Btn(dead, "Back to Main Menu", ui.MainMenuHelper);
 
-		// Info tabs
+		// Info tabs: open on their own, and beside the shop and the recruitment (which open it on Expertise); "Info Tab" shows one
 		RectTransform info = Rect(t, "Info");
+		AnimatorPanel.Attach(info.gameObject, animator, "State", 1, 2, 3);
 		Toggle[] tabs = Radio(info, "Info Tabs", new[] { "My Ship", "My Fleet", "My Faction", "Expertise", "My Station" }, i => ui.infoTab = i);
 		ui.MyShipToggle = tabs[0];
 		ui.MyFleetToggle = tabs[1];
@@ -141,35 +155,56 @@ public static partial class Scenes
 		ui.MyStationToggle = tabs[4];
 		ui.MyShipInfoPanel = Panel(info, "Ship Info").AddComponent<ShipInfoPanel>();
 		Wiring.FillBlanks(ui.MyShipInfoPanel);
+		AnimatorPanel.Attach(ui.MyShipInfoPanel.gameObject, animator, "Info Tab", 0);
 		ui.fleetEntryRoot = Rect(info, "Fleet");
+		AnimatorPanel.Attach(ui.fleetEntryRoot.gameObject, animator, "Info Tab", 1);
 		ui.fleetEntryPrefab = fleetEntryPrefab;
+		GameObject faction = Panel(info, "Faction");
+		AnimatorPanel.Attach(faction, animator, "Info Tab", 2);
+		ui.factionHeader = Label(faction.transform, "Faction Name");
+		ui.factionDescription = Label(faction.transform, "Faction Description");
 		ui.expEntryRoot = Rect(info, "Expertise Entries");
+		AnimatorPanel.Attach(ui.expEntryRoot.gameObject, animator, "Info Tab", 3);
 		ui.expEntryPrefab = expertiseEntryPrefab;
-		ui.factionHeader = Label(info, "Faction Name");
-		ui.factionDescription = Label(info, "Faction Description");
 		Btn(info, "Close Info", () => ui.animState = 0);
 
-		// Home station tab
+		// Home station tab: "Station Info Tab" 0 without a station, else 1 overview, 2 stored ships, 3 missions
 		RectTransform station = Rect(info, "Station");
+		AnimatorPanel.Attach(station.gameObject, animator, "Info Tab", 4);
 		ui.listPrefab = storedShipPrefab;
 		ui.missionViewPrefab = missionViewPrefab;
 		ui.boardingPrefab = Prefabs.boardingCraft;
-		ui.sendCrewHomeInput = Field(station, "Crew To Send Home");
-		Btn(station, "Send Crew Home", ui.SendCrewHome);
-		ui.takeCrewInput = Field(station, "Crew To Take Out");
-		ui.takeCrewButtons = new[] { Btn(station, "Take Out Crew", ui.TakeOutCrew), Btn(station, "Take Out Max Crew", ui.MaxTakeOutCrew) };
-		ui.warpHomeButton = Btn(station, "Warp Home", ui.WarpHome);
-		ui.buildShipyardButton = Btn(station, "Build Shipyard", ui.BuildShipyard).gameObject;
-		ui.toBuildShipsButton = Btn(station, "Build Ships", ui.ToBuildShips).gameObject;
-		Btn(station, "Move Station", ui.MoveStation);
-		Btn(station, "Station Overview", () => ui.stationInfoTab = 1);
-		Btn(station, "Stored Ships", () => ui.stationInfoTab = 2);
-		Btn(station, "Missions", () => ui.stationInfoTab = 3);
-		Btn(station, "New Research Mission", ui.NewResearchMission);
-		Btn(station, "New Exploration Mission", ui.NewExplorationMission);
+		RectTransform tabButtons = Rect(station, "Station Tabs");
+		AnimatorPanel.Attach(tabButtons.gameObject, animator, "Station Info Tab", 1, 2, 3);
+		Btn(tabButtons, "Station Overview", () => ui.stationInfoTab = 1);
+		Btn(tabButtons, "Stored Ships", () => ui.stationInfoTab = 2);
+		Btn(tabButtons, "Missions", () => ui.stationInfoTab = 3);
+		RectTransform overview = Rect(station, "Overview");
+		AnimatorPanel.Attach(overview.gameObject, animator, "Station Info Tab", 1);
+		ui.HomeSectorLabel = Label(overview, "HomeSectorLabel");
+		ui.CurrentCrewLabel = Label(overview, "CurrentCrewLabel");
+		ui.CurrentMissionsLabel = Label(overview, "CurrentMissionsLabel");
+		ui.CurrentShipsLabel = Label(overview, "CurrentShipsLabel");
+		ui.StationCostLabel = Label(overview, "StationCostLabel");
+		ui.sendCrewHomeInput = Field(overview, "Crew To Send Home");
+		Btn(overview, "Send Crew Home", ui.SendCrewHome);
+		ui.takeCrewInput = Field(overview, "Crew To Take Out");
+		ui.takeCrewButtons = new[] { Btn(overview, "Take Out Crew", ui.TakeOutCrew), Btn(overview, "Take Out Max Crew", ui.MaxTakeOutCrew) };
+		ui.warpHomeButton = Btn(overview, "Warp Home", ui.WarpHome);
+		ui.buildShipyardButton = Btn(overview, "Build Shipyard", ui.BuildShipyard).gameObject;
+		ui.toBuildShipsButton = Btn(overview, "Build Ships", ui.ToBuildShips).gameObject;
+		Btn(overview, "Move Station", ui.MoveStation);
+		ui.AvailableShipsRoot = Rect(station, "AvailableShipsRoot");
+		AnimatorPanel.Attach(ui.AvailableShipsRoot.gameObject, animator, "Station Info Tab", 2);
+		RectTransform missionsTab = Rect(station, "Missions Tab");
+		AnimatorPanel.Attach(missionsTab.gameObject, animator, "Station Info Tab", 3);
+		ui.ActiveMissionsRoot = Rect(missionsTab, "ActiveMissionsRoot");
+		Btn(missionsTab, "New Research Mission", ui.NewResearchMission);
+		Btn(missionsTab, "New Exploration Mission", ui.NewExplorationMission);
 
 		// Shop, recruitment, missions
 		Shop shop = Panel(t, "Shop").AddComponent<Shop>();
+		AnimatorPanel.Attach(shop.gameObject, animator, "State", 1);
 		shop.animator = shop.gameObject.AddComponent<Animator>();
 		shop.entryPrefab = shopEntryPrefab;
 		shop.entryRoot = Rect(shop.transform, "Shop Entries");
@@ -179,6 +214,7 @@ public static partial class Scenes
 		ui.shop = shop;
 
 		RecruitmentUI recruitment = Panel(t, "Recruitment").AddComponent<RecruitmentUI>();
+		AnimatorPanel.Attach(recruitment.gameObject, animator, "State", 2);
 		recruitment.Slider = Sld(recruitment.transform, "Crew To Hire", 0f, 1f, v => recruitment.crewf = v);
 		recruitment.recruitSound = Sound(recruitment.transform, "Recruit Sound");
 		Btn(recruitment.transform, "Hire", recruitment.Hire);
@@ -187,6 +223,7 @@ public static partial class Scenes
 		ui.recruitment = recruitment;
 
 		MissionBuilder missions = Panel(t, "Mission Builder").AddComponent<MissionBuilder>();
+		AnimatorPanel.Attach(missions.gameObject, animator, "State", 8);
 		missions.listPrefab = missionShipPrefab;
 		missions.startMissionButton = Btn(missions.transform, "Start Mission", missions.StartMission);
 		Btn(missions.transform, "Cancel New Mission", missions.Cancel);
@@ -203,41 +240,64 @@ public static partial class Scenes
 		return root;
 	}
 
+	// The context menu, shown while its animator's "Visible" is on: the target's header and labels, and the buttons that
+	// ContextMenu sets up for the target's type ("Tgt", ContextMenu.TargetType), each group shown for its own type.
 	static ContextMenu BuildContextMenu(Transform parent)
 	{
 		GameObject go = Panel(parent, "Context Menu");
 		ContextMenu menu = go.AddComponent<ContextMenu>();
 		Transform t = go.transform;
 		menu.animator = go.AddComponent<Animator>();
+		AnimatorPanel.Attach(go, menu.animator, "Visible", 1);
 		menu.layerMask = WorldLayers;
 		GameObject target = Panel(t, "Target");
+		AnimatorPanel.Attach(target, menu.animator, "Tgt", 1, 2, 3, 4, 5, 6, 7, 8, 9, 10);
 		menu.targetAnimator = target.AddComponent<Animator>();
 		menu.attachRect = target.AddComponent<AttachRect>();
 		Transform tt = target.transform;
 		menu.HeaderLabel = Btn(tt, "Header", menu.OnHeaderClick).GetComponentInChildren<Text>(true);
+		menu.NameLabel = Label(tt, "NameLabel");
+		menu.FactionLabel = Label(tt, "FactionLabel");
+		menu.DescriptionLabel = Label(tt, "DescriptionLabel");
+		menu.DistanceLabel = Label(tt, "DistanceLabel");
 		menu.attachRect.cam = sceneCamera;
-		menu.ssRoot = Rect(tt, "Target Subsystems");
+
+		Transform ship = TargetGroup(menu, "Ship", ContextMenu.TargetType.Ship);
+		menu.ssRoot = Rect(ship, "Target Subsystems");
 		menu.ssTargeterPrefab = subsystemTargeterPrefab;
-		Btn(tt, "Focus Fire", menu.FocusFire);
-		Btn(tt, "Ignore", menu.ToggleIgnore);
-		Btn(tt, "Stop Attack", menu.Stop);
-		Btn(tt, "Stop Ally", menu.StopAlly);
-		Btn(tt, "Stop All", menu.StopAll);
-		Btn(tt, "Salvage", menu.Salvage);
-		menu.SendHomeButton = Btn(tt, "Send Home", menu.SendAllyHome);
-		menu.EditShipButton = Btn(tt, "Edit Ship", menu.EditShip);
-		menu.BuildShipButton = Btn(tt, "Build Ship", menu.BuildShip);
-		menu.OpenShopButton = Btn(tt, "Open Shop", menu.OpenShop);
-		menu.OpenRecruitButton = Btn(tt, "Recruit Crew", menu.OpenRecruitment);
-		menu.SystemWarpButton = Btn(tt, "System Warp", menu.SystemWarp);
+		menu.targetCrewFill = Picture(ship, "targetCrewFill");
+		menu.targetCrewValue = Label(ship, "targetCrewValue");
+		Btn(ship, "Focus Fire", menu.FocusFire);
+		Btn(ship, "Ignore", menu.ToggleIgnore);
+		Btn(ship, "Stop Attack", menu.Stop);
+		Btn(ship, "Stop All", menu.StopAll);
+		Btn(ship, "Salvage", menu.Salvage);
+		Transform ally = TargetGroup(menu, "Ally Ship", ContextMenu.TargetType.Ally);
+		menu.AllyBehaviourLabel = Label(ally, "AllyBehaviourLabel");
+		Btn(ally, "Stop Ally", menu.StopAlly);
+		menu.SendHomeButton = Btn(ally, "Send Home", menu.SendAllyHome);
+		Transform shipyard = TargetGroup(menu, "Shipyard", ContextMenu.TargetType.Shipyard);
+		menu.EditShipButton = Btn(shipyard, "Edit Ship", menu.EditShip);
+		menu.BuildShipButton = Btn(shipyard, "Build Ship", menu.BuildShip);
+		menu.OpenShopButton = Btn(TargetGroup(menu, "Shop", ContextMenu.TargetType.Shop), "Open Shop", menu.OpenShop);
+		menu.OpenRecruitButton = Btn(TargetGroup(menu, "Recruit", ContextMenu.TargetType.Recruit), "Recruit Crew", menu.OpenRecruitment);
+		menu.SystemWarpButton = Btn(TargetGroup(menu, "Warpgate", ContextMenu.TargetType.Warpgate), "System Warp", menu.SystemWarp);
 		menu.SystemWarpLabel = menu.SystemWarpButton.GetComponentInChildren<Text>(true);
-		menu.AttackModuleButton = Btn(tt, "Attack Module", menu.AttackModule);
-		menu.FocusFireModuleButton = Btn(tt, "Focus Fire Module", menu.FocusFireModule);
-		Btn(tt, "Edit Station", menu.EditStation);
-		Btn(tt, "Start Mining Mission", menu.StartMiningMission);
-		Btn(tt, "Salvage Wreck", menu.SalvageShipWreck);
+		Transform module = TargetGroup(menu, "Module", ContextMenu.TargetType.Module);
+		menu.AttackModuleButton = Btn(module, "Attack Module", menu.AttackModule);
+		menu.FocusFireModuleButton = Btn(module, "Focus Fire Module", menu.FocusFireModule);
+		Btn(TargetGroup(menu, "Station", ContextMenu.TargetType.Station), "Edit Station", menu.EditStation);
+		Btn(TargetGroup(menu, "Asteroid", ContextMenu.TargetType.Asteroid), "Start Mining Mission", menu.StartMiningMission);
+		Btn(TargetGroup(menu, "Ship Wreck", ContextMenu.TargetType.ShipWreck), "Salvage Wreck", menu.SalvageShipWreck);
 		Wiring.FillBlanks(menu);
 		return menu;
+	}
+
+	static Transform TargetGroup(ContextMenu menu, string name, ContextMenu.TargetType type)
+	{
+		GameObject group = Panel(menu.attachRect.transform, name);
+		AnimatorPanel.Attach(group, menu.animator, "Tgt", (int)type);
+		return group.transform;
 	}
 
 	static ModalDialog BuildModalDialog(Transform parent)
@@ -280,7 +340,7 @@ public static partial class Scenes
 		map.enabled = false;
 
 		GameObject targeterGO = Panel(t, "Warp Targeter");
-		targeterGO.AddComponent<Animator>();
+		AnimatorPanel.Attach(targeterGO, targeterGO.AddComponent<Animator>(), "Show", 1);
 		WarpTargeter targeter = targeterGO.AddComponent<WarpTargeter>();
 		targeter.rect = (RectTransform)targeterGO.transform;
 		targeter.infoRect = Rect(targeterGO.transform, "Sector Info");

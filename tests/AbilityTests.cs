@@ -14,17 +14,24 @@ public class AbilityTests
 		Assert.Equal(1f, Time.timeScale);
 	}
 
-	// Unlocks the subsystems (as loot does) and equips them in the editor's slots, in this order.
+	// Unlocks the subsystems (as loot does) and puts them in the ship's slots, in this order, as a saved ship holds them
+	// (equipping at a shipyard's editor is played in ShipEditorTests and AlliesTests).
 	internal static void Equip(params string[] names)
 	{
-		foreach (string name in names)
-			Player.playerFaction.Unlock(Game.lootManager.GetItem(name), false);
-		Playing.Play("click Edit Ship", "click Unequip All");
-		for (int i = 0; i < names.Length; i++)
-			Playing.Play("click Slot " + (i + 1), "click Available Subsystems/" + names[i]);
-		Playing.Play("click Finish");
-		Assert.False(ShipEditor.instance.enabled, ShipEditor.instance.ui.ErrorLabel.text);
-		Assert.Equal(names, Player.playerShip.optionalSubsystems.Where(s => s).Select(s => s.name));
+		Ship ship = Player.playerShip;
+		for (int i = 0; i < ship.optionalSubsystems.Length; i++)
+			if (ship.optionalSubsystems[i]) {
+				Object.Destroy(ship.optionalSubsystems[i].gameObject);
+				ship.optionalSubsystems[i] = null;
+			}
+		for (int i = 0; i < names.Length; i++) {
+			Item item = Game.lootManager.GetItem(names[i]);
+			Player.playerFaction.Unlock(item, false);
+			ship.Equip(item.subsystem, i);
+		}
+		ship.OnEditEnd();
+		Playing.Play("wait");
+		Assert.Equal(names, ship.optionalSubsystems.Where(s => s).Select(s => s.name));
 	}
 
 	// Left click on the subsystem's HUD button, then a frame for the cast.
@@ -106,7 +113,8 @@ public class AbilityTests
 		Assert.Same(raptor.hull, missile.target);
 		Assert.Equal(ship, missile.sourceShip);
 
-		// flares: decoys thrown around the ship draw the next missile
+		// flares: decoys thrown around the ship draw the next missile (once the first has hit its ship)
+		Playing.StepUntil(() => !missile.gameObject.activeSelf, 10f);
 		Equip("Flare Launcher");
 		missile = Missile(raptor);
 		RigidbodyLauncher flares = (RigidbodyLauncher)Use("Flare Launcher");

@@ -38,8 +38,7 @@ public class AlliesTests
 	{
 		StartPlaying("Admiral");
 		Player player = Player.instance;
-		Player.playerFaction.Unlock(Game.lootManager.GetItem("Boarding Bay"), false);
-		Playing.Play("click Edit Ship", "click Unequip All", "click Slot 1", "click Available Subsystems/Boarding Bay", "click Finish");
+		AbilityTests.Equip("Boarding Bay");
 		Ship trader = WarpInFleet(300).Single();
 		Assert.Equal("Trader", trader.name);
 

@@ -68,6 +68,7 @@ public class CombatTests
 			Playing.Play("mousedown 1", "axis Mouse X 1", "seconds 0.36", "axis Mouse X 0", "mouseup 1", "seconds 0.5");   // a quarter turn of the camera
 		Assert.NotNull(target);
 		Assert.Contains("NameLabel: " + target.name, Commands.VisibleTexts());
+		Assert.Null(Commands.FindActive("System Warp"));   // the menu shows a ship's buttons only
 
 		// key 1 selects the autocannons (key 2: there is no second group); a click on the target's warp core sets them on it
 		TurretGroup cannons = me.turretGroups.Find(g => g.turretType == ETurretType.Cannon);

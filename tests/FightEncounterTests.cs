@@ -19,6 +19,7 @@ public class FightEncounterTests
 		Playing.Play("click Warp", "wait");
 		Game.cheats.gameObject.SetActive(false);
 		StoryTests.Arrive(sector);
+		Playing.StepUntil(() => Player.ui.animState != 10, 5f);   // the intro, under a dialog that came with the warp
 		return encounter;
 	}
 

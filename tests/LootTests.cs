@@ -37,7 +37,7 @@ public class LootTests
 
 		// the sector's intro ends though the dialog holds the game; the finds are shown one by one, then play goes on
 		Playing.StepUntil(() => Player.ui.animState != 10, 10f);
-		Assert.Equal(0, Player.ui.animState);
+		Assert.Equal(9, Player.ui.animState);
 		Assert.Equal(0f, Time.timeScale);
 		Item[] found = loot.itemQueue.ToArray();
 		Assert.InRange(found.Length, 2, 3);

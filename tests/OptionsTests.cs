@@ -24,6 +24,7 @@ public class OptionsTests
 		Assert.False(Effect<VignetteAndChromaticAberration>().enabled);
 		Assert.False(options.autosave);
 
+		Assert.Null(Commands.FindActive("Vignette"));   // the panel is shown only once opened
 		Playing.Play("click Options");
 		Assert.Equal(0f, Time.timeScale);
 		Playing.Play("toggle Anti-aliasing on", "click Shadows High", "click VSync Every Frame", "click Bloom Cheap",
@@ -47,6 +48,7 @@ public class OptionsTests
 		Assert.Equal(0f, options.uiVolume);          // the slider keeps 7 to its maximum
 		Playing.Play("click Save Options", "click Close Options");
 		Assert.Equal(1f, Time.timeScale);
+		Assert.Null(Commands.FindActive("Vignette"));
 		Assert.Equal(3, PlayerPrefs.GetInt("Shadows"));
 		Assert.Equal(0, PlayerPrefs.GetInt("Fullsreen"));
 		Assert.Equal(0f, PlayerPrefs.GetFloat("Music Volume", 1f));

@@ -31,12 +31,14 @@ public class PlayerModesTests
 		Assert.Equal(player.transform, Cameras.mouseOrbit.target);
 		Assert.NotEqual(heading, player.transform.rotation);
 
-		// hide UI, and back
+		// hide UI, and back: the HUD goes from the screen and comes back
 		Playing.Play("press Hide UI");
 		Assert.False(Player.ui.visible);
 		Assert.False(ContextMenu.instance.visible);
+		Assert.Null(Commands.FindActive("HUD/Quick Save"));
 		Playing.Play("press Hide UI");
 		Assert.True(Player.ui.visible);
+		Assert.NotNull(Commands.FindActive("HUD/Quick Save"));
 
 		// pause: time stands still (the ship too) until Pause is pressed again
 		Playing.Play("axis Engine Force 1", "seconds 1");

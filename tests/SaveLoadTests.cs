@@ -32,12 +32,14 @@ public class SaveLoadTests
 		Playing.Play("click Choice 1");
 		Assert.Contains("Main Encounter Fleet Remnants A", Read("Carol.world"));
 
-		// on the map that opened, warp to another sector of the system (a number key picks it), the quietest first
+		// on the map that opened, warp to another sector of the system (a number key picks it), the quietest first: the
+		// system's neutral hub
 		Sector target = StarMap.system.sectors.Take(9).Where(s => s != StarMap.sector && !s.GetComponentInChildren<MainEncounterFleetRemnantsA>())
 			.OrderBy(s => s.encounters.Length).First();
 		Playing.Play("key " + (StarMap.system.sectors.IndexOf(target) + 1), "wait 2", "key Return");
 		Playing.StepUntil(() => !StarMap.warping && StarMap.instance.mapSpaceIndicator.currentSector == target, 40f);
 		Assert.Equal(target, StarMap.sector);
+		Playing.StepUntil(() => Player.ui.animState != 10, 5f);   // the sector's intro
 
 		// a looted upgrade turned off in the expertise tab, a captured ship, repair and autofire flags
 		Item upgrade = Game.lootManager.items.Find(x => x.upgrade);
@@ -55,8 +57,8 @@ public class SaveLoadTests
 		Playing.Play("click Build Station");
 		Game.cheats.gameObject.SetActive(false);
 		StationEncounter home = Player.stationEncounter;
-		// a subsystem equipped in the third slot from the ship editor
-		Playing.Play("click Edit Ship", "click Slot 3", "click Available Subsystems/Shield Generator", "click Finish");
+		// a subsystem equipped in the third slot from the ship editor, at the shipyard of the hub there
+		Playing.Play("click Access Shipyard", "click Edit Ship", "click Slot 3", "click Available Subsystems/Shield Generator", "click Finish");
 		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
 		Playing.Play("rclick HUD/Subsystems/Life Support", "rclick Turret Group Control(Clone)",
 			"click Info", "click Expertise", "click Expertise Entries/" + upgrade.name,
@@ -67,11 +69,12 @@ public class SaveLoadTests
 		int saves = 0;
 		Application.LogCallback onSave = (text, stack, type) => { if (text.EndsWith(" as deactivated")) saves++; };
 		Application.logMessageReceived += onSave;
-		foreach (string save in new[] { "click Options Menu/Save", "click HUD/Quick Save", "holdbutton Quick Save" })
+		foreach (string[] save in new[] { new[] { "click Options", "click Options Menu/Save", "click Close Options" }, new[] { "click HUD/Quick Save" }, new[] { "holdbutton Quick Save" } })
 		{
 			File.Delete(Game.instance.savePath + "Carol/Carol.save");
 			File.Delete(Game.instance.savePath + "Carol/Img.png");
-			Playing.Play(save, "wait 6", "releasebutton Quick Save");
+			Playing.Play(save);
+			Playing.Play("wait 6", "releasebutton Quick Save");
 			Assert.True(File.Exists(Game.instance.savePath + "Carol/Img.png"));
 			Assert.Contains("<DeactivatedUpgrade name=\"" + upgrade.name + "\"", Read("Carol.save"));
 		}
@@ -116,6 +119,8 @@ public class SaveLoadTests
 		Assert.Equal(traps, Traps());
 		Assert.Equal(repairs, Repairs());
 		Assert.Equal("Shield Generator", Player.playerShip.optionalSubsystems[2].name);
+		Playing.StepUntil(() => Player.ui.animState == 4, 10f);   // the intro, then the hub's dialog
+		Playing.Play("click Leave");
 		Assert.NotNull(Commands.FindActive("HUD/Subsystems/Shield Generator"));
 		Assert.Equal(autofire, Player.playerShip.turretGroups.Select(t => t.autoFire));
 		Assert.Contains(Player.playerFaction.GetUnlockedUpgrades(), u => u.name == upgrade.name);

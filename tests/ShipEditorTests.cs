@@ -109,12 +109,13 @@ public class ShipEditorTests
 		Playing.Play("click Delete", "wait");
 		Assert.Equal(4, ship.hullParts.Count);
 
-		// two autocannons on the side blocks' sterns, merged into one group and split again
-		Playing.Play("key Escape", "click Create Turret Button(Clone)");
+		// two lasers (their button named by its label) on the side blocks' sterns, merged into one group and split again
+		Playing.Play("key Escape", "click Laser");
 		ClickAt(Stern(starboard));
 		ClickAt(Stern(port));
 		Playing.Play("key Escape", "wait");
 		Assert.Equal(5, ship.turrets.Count);
+		Assert.All(ship.turrets.Skip(3), t => Assert.Equal("Laser", t.turret.name));
 		Assert.Equal(ship.cost.ToString(), editor.ui.CostLabel.text);
 		Assert.Equal("5/4 turret slots used - Ship Efficiency Reduced", editor.ui.WeaponSlotWarning.text);
 		TurretPart a = ship.turrets[3], b = ship.turrets[4];

@@ -69,7 +69,7 @@ public class ShipLibraryTests
 		Assert.True(raptor.transform.position.magnitude < 100f);
 
 		// at the next start the published design is listed as downloaded, and subscribed
-		Playing.Play("click Main Menu", "wait 3");
+		Playing.Play("click Options", "click Main Menu", "wait 3");
 		OpenBuilder();
 		Playing.Play("click Open Library", "wait", "click Downloaded Creations");
 		Assert.Equal(new[] { "Hawk/Download" }, Shown());
@@ -83,7 +83,11 @@ public class ShipLibraryTests
 		Faction faction = Player.playerFaction;
 		Assert.Equal(1000, faction.credits);
 
-		// editing refunds the ship's cost; a ship without engines is refused, with its reason; Finish charges the new cost
+		// at the shipyard of the system's neutral hub, editing refunds the ship's cost; a ship without engines is refused,
+		// with its reason; Finish charges the new cost
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		Playing.Play("click Choice 1", "click Close Map");
+		Playing.AtShipyard();
 		Playing.Play("click Edit Ship", "wait");
 		Ship ship = editor.ship;
 		Assert.Equal(1257, faction.credits);
@@ -100,6 +104,7 @@ public class ShipLibraryTests
 		int credits = faction.credits;
 
 		// the library shows the player's own designs; building needs a home station
+		Playing.AtShipyard();
 		Playing.Play("click Build Ship", "wait");
 		Assert.Equal(new[] { "Hawk/User" }, Shown());
 		Playing.Play("click entryRoot/Hawk", "click buildButton", "click Close Library");

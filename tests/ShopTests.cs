@@ -50,12 +50,11 @@ public class ShopTests
 		Playing.Play("click Close Shop", "wait");
 		Assert.Equal(0, Player.ui.animState);
 
-		// recruitment (credits from the Cheats panel): its station targeted; 5 crew hired at 25 credits each
+		// recruitment (credits from the Cheats panel): its station clicked; 5 crew hired at 25 credits each
 		Game.cheats.gameObject.SetActive(true);
 		Playing.Play("click Add Credits");
 		Game.cheats.gameObject.SetActive(false);
-		for (int i = 0; i < 8 && !(ContextMenu.target && ContextMenu.target.GetComponent<Recruitment>()); i++)
-			Playing.Play("press Next Target", "wait");
+		Playing.ClickOn(t => t.GetComponent<Recruitment>(), Object.FindObjectOfType<Recruitment>().GetComponent<Ship>().GetAimPoint());
 		Playing.Play("click Recruit Crew", "wait");
 		Assert.Equal(2, Player.ui.animState);
 		RecruitmentUI recruitment = Player.ui.recruitment;

@@ -25,9 +25,11 @@ public class StartAndMenusTests
 		foreach (string file in new[] { "ship.ship", "Alice.faction", "Alice.save", "Alice.world", "Img.png" })
 			Assert.True(File.Exists(save + file), file + " not written");
 
-		// back in the main menu the game is listed (a folder that holds no game is not)
+		// back in the main menu (from the HUD's Options, once the story's first dialog is answered) the game is listed (a
+		// folder that holds no game is not)
 		Directory.CreateDirectory(Game.instance.savePath + "Not A Game");
-		Playing.Play("click Options", "click Main Menu", "wait 3");
+		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+		Playing.Play("click Choice 1", "click Close Map", "click Options", "click Main Menu", "wait 3");
 		Assert.Equal("Menu", SceneManager.GetActiveScene().name);
 		Assert.Single(MainMenu.instance.entryRoot.GetComponentsInChildren<GameEntry>());
 		Playing.Play("click Alice");

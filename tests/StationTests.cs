@@ -14,9 +14,13 @@ public class StationTests
 
 	// A new game with a home station built here (Cheats panel), and a random pirate fleet worth VALUE captured and sent home
 	// from the fleet panel: their designs stored, their crew added to the station's.
-	static StationEncounter HomeWithStoredShips(string name, int value)
+	static StationEncounter HomeWithStoredShips(string name, int value, bool asteroids = false)
 	{
 		AlliesTests.StartPlaying(name);
+		if (asteroids) {   // at the system's sector with an asteroid field, to mine: its neutral hub, left at once
+			StoryTests.Arrive(StarMap.system.sectors.First(s => s.orbit.asteroidType != EAsteroidType.None));
+			Playing.Play("click Leave");
+		}
 		Game.cheats.gameObject.SetActive(true);
 		Playing.Play("click Build Station", "wait");
 		StationEncounter home = Player.stationEncounter;
@@ -73,7 +77,7 @@ public class StationTests
 		// home and 5 come back; taking out more than the ship holds is refused
 		crew = home.station.GetCrew();
 		int aboard = ship.GetCrew();
-		Playing.Play("type Crew To Send Home " + aboard, "click Send Crew Home");
+		Playing.Play("click Station Overview", "type Crew To Send Home " + aboard, "click Send Crew Home");
 		Assert.Equal(aboard, ship.GetCrew());
 		Assert.Equal((aboard - ship.minCrew - 1).ToString(), Player.ui.sendCrewHomeInput.text);
 		Playing.Play("type Crew To Send Home 10", "click Send Crew Home", "type Crew To Take Out 5", "click Take Out Crew", "wait");
@@ -99,7 +103,7 @@ public class StationTests
 
 		// the station can't move onto its own sector; from a clear one it is moved there (10 s, no warping meanwhile)
 		Sector old = home.sector;
-		Playing.Play("click Move Station", "wait");
+		Playing.Play("click Station Overview", "click Move Station", "wait");
 		Assert.True(Logged("Cannot place station"));
 		Sector there = ToClearedSector(old);
 		credits = player.credits;
@@ -127,7 +131,7 @@ public class StationTests
 	[Fact]
 	public void MissionsTakeStoredShipsAndCrewRunOneStepPerWarpAndCompleteOrAreCancelled()
 	{
-		StationEncounter home = HomeWithStoredShips("Prospector", 3000);
+		StationEncounter home = HomeWithStoredShips("Prospector", 3000, true);
 		int stored = home.shipCount;
 		Assert.True(stored >= 3);
 		MissionBuilder builder = Player.ui.missionBuilder;
@@ -161,7 +165,9 @@ public class StationTests
 		// exploration: two ships picked, one taken back; then mining (the asteroid's menu) with the next stored ship
 		Playing.Play("click Info", "click My Station", "click Missions", "click New Exploration Mission", available, "wait", available, "wait");
 		Assert.Equal(2, builder.sentShipsRoot.childCount);
-		Playing.Play("click Mission Builder/sentShipsRoot/Mission Ship(Clone)", "wait", "click Start Mission", "click Start Mining Mission", available, "wait", "click Start Mission", "wait");
+		Playing.Play("click Mission Builder/sentShipsRoot/Mission Ship(Clone)", "wait", "click Start Mission");
+		Playing.ClickOn(t => t.GetComponent<Asteroid>(), Object.FindObjectsOfType<Asteroid>().Select(a => a.transform.position).ToArray());
+		Playing.Play("click Start Mining Mission", available, "wait", "click Start Mission", "wait");
 		Assert.Equal(3, home.missionCount);
 		Assert.Equal(stored - 3, home.shipCount);
 

@@ -85,8 +85,9 @@ public class UpgradeTests
 		Assert.False(ship.HasUpgrade(upgrades.Find(u => u.name == "Close Combat Rounds")));
 		Assert.Equal(1f, First(ship, "Autocannon").damageBonusAtMinRange);
 
-		// editing the ship takes the upgrades off and puts them back once
+		// editing the ship (at the hub's shipyard) takes the upgrades off and puts them back once
 		string applied = Values(ship);
+		Playing.AtShipyard();
 		Playing.Play("click Edit Ship");
 		Assert.Equal(before, Values(ship));
 		Playing.Play("click Finish");
