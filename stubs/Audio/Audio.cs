@@ -6,8 +6,6 @@ namespace UnityEngine {
 		float _length;
 		AudioClip() { }
 
-		public float length { get { return _length; } }
-
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
 			AudioClip clip = new AudioClip();
 			clip.name = name;

@@ -19,9 +19,6 @@ namespace UnityEngine {
 		public void SetTrigger(string name) { Bools[name] = true; }
 		public void ResetTrigger(string name) { Bools[name] = false; }
 
-		// The state last asked for by Play or CrossFade.
-		public string currentState { get { return state; } }
-		public void Play(string stateName) { state = stateName; }
 		public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
 	}
 }

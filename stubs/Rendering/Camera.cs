@@ -24,8 +24,6 @@ namespace UnityEngine {
 
 		float targetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		float targetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-		public int pixelWidth { get { return (int)(rect.width * targetWidth); } }
-		public int pixelHeight { get { return (int)(rect.height * targetHeight); } }
 		public float aspect {
 			get { return aspectSet ? _aspect : (rect.width * targetWidth) / (rect.height * targetHeight); }
 			set { _aspect = value; aspectSet = true; }

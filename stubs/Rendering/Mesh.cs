@@ -24,13 +24,6 @@ namespace UnityEngine {
 		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
 		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 
-		public int subMeshCount {
-			get { return _subMeshes.Count; }
-			set {
-				while (_subMeshes.Count < value) _subMeshes.Add(new int[0]);
-				if (value >= 1 && _subMeshes.Count > value) _subMeshes.RemoveRange(value, _subMeshes.Count - value);
-			}
-		}
 		public int[] triangles {
 			get { return _subMeshes.SelectMany(t => t).ToArray(); }
 			set {
@@ -39,11 +32,6 @@ namespace UnityEngine {
 			}
 		}
 		public int[] GetTriangles(int submesh) { return (int[])_subMeshes[submesh].Clone(); }
-		public void SetTriangles(int[] triangles, int submesh) {
-			if (submesh >= _subMeshes.Count) subMeshCount = submesh + 1;
-			_subMeshes[submesh] = triangles != null ? (int[])triangles.Clone() : new int[0];
-			RecalculateBounds();
-		}
 
 		public Bounds bounds { get { return _bounds; } set { _bounds = value; } }
 		public void RecalculateBounds() {
@@ -64,11 +52,6 @@ namespace UnityEngine {
 			}
 			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
 			_normals = n;
-		}
-
-		public void Clear() {
-			_vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _colors = new Color[0];
-			_subMeshes = new List<int[]> { new int[0] };
 		}
 
 		internal override Object CloneObject() {

@@ -16,7 +16,6 @@ namespace UnityEngine {
 		bool playing;
 		int count;
 
-		public bool isPlaying { get { return playing; } }
 		// Particles emitted since the last Clear, up to maxParticles (they never die: nothing is simulated).
 		public int particleCount { get { return count; } }
 
@@ -27,7 +26,6 @@ namespace UnityEngine {
 		public void Play(bool withChildren) { Each(withChildren, ps => ps.playing = true); }
 		public void Stop() { Stop(true); }
 		public void Stop(bool withChildren) { Each(withChildren, ps => ps.playing = false); }
-		public void Clear() { Clear(true); }
 		public void Clear(bool withChildren) { Each(withChildren, ps => ps.count = 0); }
 
 		public void Emit(int count) { this.count = Math.Min(maxParticles, this.count + Math.Max(0, count)); }

@@ -33,13 +33,11 @@ namespace UnityEngine {
 		public float startWidth = 1f;
 		public float endWidth = 1f;
 
-		public int positionCount { get { return positions.Length; } }
 		public void SetVertexCount(int count) { Array.Resize(ref positions, Math.Max(0, count)); }
 		public void SetPosition(int index, Vector3 position) {
 			if (index < 0 || index >= positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
 			positions[index] = position;
 		}
-		public Vector3 GetPosition(int index) { return positions[index]; }
 		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 	}
@@ -62,7 +60,6 @@ namespace UnityEngine {
 	public class LODGroup : Component {
 		LOD[] lods = new LOD[0];
 		public void SetLODs(LOD[] scriptingLODs) { lods = (LOD[])scriptingLODs.Clone(); }
-		public LOD[] GetLODs() { return (LOD[])lods.Clone(); }
 		public void RecalculateBounds() { }
 	}
 }

@@ -32,18 +32,10 @@ namespace UnityEngine {
 			pixels = new Color[width * height];
 		}
 
-		public TextureFormat format { get { return _format; } }
-
-		public Color GetPixel(int x, int y) {
-			if (wrapMode == TextureWrapMode.Clamp) { x = Mathf.Clamp(x, 0, _width - 1); y = Mathf.Clamp(y, 0, _height - 1); }
-			else { x = ((x % _width) + _width) % _width; y = ((y % _height) + _height) % _height; }
-			return pixels[y * _width + x];
-		}
 		public void SetPixel(int x, int y, Color color) {
 			if (x < 0 || y < 0 || x >= _width || y >= _height) return;
 			pixels[y * _width + x] = color;
 		}
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public void SetPixels(Color[] colors) {
 			if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("Texture2D.SetPixels: array size must be at least width*height");
 			Array.Copy(colors, pixels, pixels.Length);
@@ -58,11 +50,6 @@ namespace UnityEngine {
 		}
 
 		public byte[] EncodeToPNG() { return EncodePng(_width, _height, pixels, _format != TextureFormat.RGB24); }
-
-		// A black PNG of the given size: what a screenshot of the stand-in's screen looks like.
-		public static void WriteBlankPng(string path, int width, int height) {
-			File.WriteAllBytes(path, EncodePng(width, height, null, false));
-		}
 
 		// PNG, 8 bits per channel, RGB or RGBA; rows written top first (Unity's y runs bottom-up). No pixels = black.
 		internal static byte[] EncodePng(int width, int height, Color[] colors, bool alpha) {
@@ -148,9 +135,6 @@ namespace UnityEngine {
 		Rect _rect;
 
 		Sprite() { }
-
-		public Texture2D texture { get { return _texture; } }
-		public Rect rect { get { return _rect; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
 			Sprite s = new Sprite();

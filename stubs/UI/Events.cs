@@ -34,20 +34,10 @@ namespace UnityEngine.Events
             m_Calls.Add(new Call { target = call.Target as Object, method = call });
         }
 
-        protected void RemoveCall(Delegate call)
-        {
-            Calls().RemoveAll(c => c.method.Equals(call));
-        }
-
         // A copy, so listeners may add or remove listeners while the event runs, as in Unity.
         protected List<Delegate> PrepareInvoke()
         {
             return Calls().ConvertAll(c => c.method);
-        }
-
-        public void RemoveAllListeners()
-        {
-            m_Calls.Clear();
         }
     }
 
@@ -55,7 +45,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
         public void Invoke()
         {
@@ -68,7 +57,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 
         public void Invoke(T0 arg0)
         {

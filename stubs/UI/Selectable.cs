@@ -236,7 +236,6 @@ namespace UnityEngine.UI
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         // Setting the text shows it in textComponent and fires onValueChanged; onEndEdit fires only when the player ends the edit.
         public string text

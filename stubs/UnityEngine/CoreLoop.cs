@@ -17,9 +17,6 @@ namespace UnityEngine {
 		public static float timeScale = 1f;
 		public static float maximumDeltaTime = 0.3333333f;
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time - EngineLoop.levelLoadTime; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 	}
 
 	public class YieldInstruction { }
@@ -37,21 +34,9 @@ namespace UnityEngine {
 		public WaitForSecondsRealtime(float time) { until = Time.unscaledTime + time; }
 		public override bool keepWaiting { get { return Time.unscaledTime < until; } }
 	}
-	public sealed class WaitUntil : CustomYieldInstruction {
-		Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction {
-		Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0.9f; } }
 		public bool allowSceneActivation = true;
-		public int priority;
 	}
 
 	public sealed class Coroutine : YieldInstruction {
@@ -168,7 +153,6 @@ namespace UnityEngine {
 			sceneBuilders[name] = build;
 		}
 		internal static int SceneIndex(string name) { return sceneNames.IndexOf(name); }
-		internal static string SceneName(int index) { return index >= 0 && index < sceneNames.Count ? sceneNames[index] : null; }
 
 		internal static void RequestScene(string name, AsyncOperation op) {
 			if (!sceneBuilders.ContainsKey(name)) {
@@ -303,19 +287,15 @@ namespace UnityEngine.SceneManagement {
 		internal Scene(string name, int index) { _name = name; _index = index; }
 		public string name { get { return _name; } }
 		public int buildIndex { get { return _index; } }
-		public bool isLoaded { get { return _name != null; } }
-		public bool IsValid() { return _name != null; }
 	}
 
 	public static class SceneManager {
 		public static Scene GetActiveScene() { return EngineLoop.activeScene; }
 		public static void LoadScene(string sceneName) { EngineLoop.RequestScene(sceneName, null); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(EngineLoop.SceneName(sceneBuildIndex)); }
 		public static AsyncOperation LoadSceneAsync(string sceneName) {
 			AsyncOperation op = new AsyncOperation();
 			EngineLoop.RequestScene(sceneName, op);
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(EngineLoop.SceneName(sceneBuildIndex)); }
 	}
 }

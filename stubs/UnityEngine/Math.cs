@@ -22,13 +22,6 @@ namespace UnityEngine
 		public static int Abs(int value) { return Math.Abs(value); }
 
 		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0) return 0;
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-			return m;
-		}
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static int Min(params int[] values)
 		{
@@ -46,18 +39,10 @@ namespace UnityEngine
 			return m;
 		}
 		public static int Max(int a, int b) { return a > b ? a : b; }
-		public static int Max(params int[] values)
-		{
-			if (values.Length == 0) return 0;
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-			return m;
-		}
 
 		public static float Sign(float f) { return f >= 0F ? 1F : -1F; }
 		public static float Round(float f) { return (float)Math.Round(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f); }
-		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 
 		public static float Clamp(float value, float min, float max)
@@ -80,12 +65,6 @@ namespace UnityEngine
 		}
 
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-		public static float LerpAngle(float a, float b, float t)
-		{
-			float delta = Repeat(b - a, 360);
-			if (delta > 180) delta -= 360;
-			return a + delta * Clamp01(t);
-		}
 		public static float InverseLerp(float a, float b, float value)
 		{
 			if (a != b) return Clamp01((value - a) / (b - a));
@@ -95,13 +74,6 @@ namespace UnityEngine
 		{
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
-		}
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float deltaAngle = DeltaAngle(current, target);
-			if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
-			target = current + deltaAngle;
-			return MoveTowards(current, target, maxDelta);
 		}
 		public static float DeltaAngle(float current, float target)
 		{
@@ -117,20 +89,7 @@ namespace UnityEngine
 		{
 			return Clamp(t - MathF.Floor(t / length) * length, 0.0f, length);
 		}
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2F);
-			return length - Abs(t - length);
-		}
 
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-		}
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
 			// Game Programming Gems 4, chapter 1.10, as in Unity
@@ -250,7 +209,6 @@ namespace UnityEngine
 		}
 
 		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
 		{
 			Vector2 toVector = target - current;
@@ -263,10 +221,6 @@ namespace UnityEngine
 		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime)
 		{
 			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-		}
-		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 		}
 		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
@@ -403,38 +357,9 @@ namespace UnityEngine
 			return current + toVector / dist * maxDistanceDelta;
 		}
 
-		static float ClampedMove(float lhs, float rhs, float clampedDelta)
-		{
-			float delta = rhs - lhs;
-			if (delta > 0.0F) return lhs + Mathf.Min(delta, clampedDelta);
-			return lhs - Mathf.Min(-delta, clampedDelta);
-		}
-		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float aMag = current.magnitude;
-			float bMag = target.magnitude;
-			if (aMag > kEpsilon && bMag > kEpsilon)
-			{
-				Vector3 aNorm = current / aMag;
-				Vector3 bNorm = target / bMag;
-				float dot = Dot(aNorm, bNorm);
-				if (dot > 1.0F - kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
-				if (dot < -1.0F + kEpsilon)
-					return RotateAbout(aNorm, OrthoNormal(aNorm), maxRadiansDelta) * ClampedMove(aMag, bMag, maxMagnitudeDelta);
-				float angle = MathF.Acos(dot);
-				Vector3 axis = Normalize(Cross(aNorm, bNorm));
-				return RotateAbout(aNorm, axis, Mathf.Min(maxRadiansDelta, angle)) * ClampedMove(aMag, bMag, maxMagnitudeDelta);
-			}
-			return MoveTowards(current, target, maxMagnitudeDelta);
-		}
-
 		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
 		{
 			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-		}
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 		}
 		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
@@ -475,10 +400,6 @@ namespace UnityEngine
 			float sqrMag = Dot(planeNormal, planeNormal);
 			if (sqrMag < Mathf.Epsilon) return vector;
 			return vector - planeNormal * Dot(vector, planeNormal) / sqrMag;
-		}
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-		{
-			return -2F * Dot(inNormal, inDirection) * inNormal + inDirection;
 		}
 		public static float Angle(Vector3 from, Vector3 to)
 		{

@@ -160,7 +160,6 @@ namespace UnityEngine
 			return AngleAxis(MathF.Atan2(sin, dot) * Mathf.Rad2Deg, axis);
 		}
 
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 		static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			if (Dot(a, b) < 0F) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
@@ -308,16 +307,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = 1F; m.m11 = 1F; m.m22 = 1F; m.m33 = 1F;
-				return m;
-			}
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			float x = q.x * 2F, y = q.y * 2F, z = q.z * 2F;
@@ -377,22 +366,6 @@ namespace UnityEngine
 			res.x *= w;
 			res.y *= w;
 			res.z *= w;
-			return res;
-		}
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			Vector3 res;
-			res.x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			res.y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			res.z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			return res;
-		}
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			Vector3 res;
-			res.x = m00 * vector.x + m01 * vector.y + m02 * vector.z;
-			res.y = m10 * vector.x + m11 * vector.y + m12 * vector.z;
-			res.z = m20 * vector.x + m21 * vector.y + m22 * vector.z;
 			return res;
 		}
 

@@ -20,11 +20,6 @@ namespace UnityEngine
 		public static Color white { get { return new Color(1F, 1F, 1F, 1F); } }
 		public static Color black { get { return new Color(0F, 0F, 0F, 1F); } }
 		public static Color yellow { get { return new Color(1F, 235F / 255F, 4F / 255F, 1F); } }
-		public static Color cyan { get { return new Color(0F, 1F, 1F, 1F); } }
-		public static Color magenta { get { return new Color(1F, 0F, 1F, 1F); } }
-		public static Color gray { get { return new Color(.5F, .5F, .5F, 1F); } }
-		public static Color grey { get { return new Color(.5F, .5F, .5F, 1F); } }
-		public static Color clear { get { return new Color(0F, 0F, 0F, 0F); } }
 
 		public static Color Lerp(Color a, Color b, float t)
 		{
@@ -96,31 +91,11 @@ namespace UnityEngine
 		public float width { get { return m_Width; } set { m_Width = value; } }
 		public float height { get { return m_Height; } set { m_Height = value; } }
 
-		public Vector2 position
-		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set { m_XMin = value.x; m_YMin = value.y; }
-		}
-		public Vector2 center
-		{
-			get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-		}
-		public Vector2 size
-		{
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
-		}
-
 		public float xMin { get { return m_XMin; } set { float oldxmax = xMax; m_XMin = value; m_Width = oldxmax - m_XMin; } }
 		public float yMin { get { return m_YMin; } set { float oldymax = yMax; m_YMin = value; m_Height = oldymax - m_YMin; } }
 		public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
 		public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
 
-		public bool Contains(Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
 		public bool Contains(Vector3 point)
 		{
 			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
@@ -163,28 +138,7 @@ namespace UnityEngine
 		}
 
 		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.center - bounds.extents);
-			Encapsulate(bounds.center + bounds.extents);
-		}
 
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-		public bool Intersects(Bounds bounds)
-		{
-			return (min.x <= bounds.max.x) && (max.x >= bounds.min.x) &&
-				(min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
-				(min.z <= bounds.max.z) && (max.z >= bounds.min.z);
-		}
-		public bool IntersectRay(Ray ray)
-		{
-			float dist;
-			return IntersectRay(ray, out dist);
-		}
 		// The distance is negative when the ray starts inside the box.
 		public bool IntersectRay(Ray ray, out float distance)
 		{
@@ -248,11 +202,6 @@ namespace UnityEngine
 		Vector3 m_Normal;
 		float m_Distance;
 
-		public Plane(Vector3 inNormal, Vector3 inPoint)
-		{
-			m_Normal = Vector3.Normalize(inNormal);
-			m_Distance = -Vector3.Dot(m_Normal, inPoint);
-		}
 		public Plane(Vector3 inNormal, float d)
 		{
 			m_Normal = Vector3.Normalize(inNormal);
@@ -261,8 +210,6 @@ namespace UnityEngine
 
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-
-		public bool GetSide(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance > 0.0F; }
 
 		public bool Raycast(Ray ray, out float enter)
 		{
@@ -344,16 +291,6 @@ namespace UnityEngine
 				float angle = Range(0F, 2F * Mathf.PI);
 				float r = MathF.Sqrt(value);
 				return new Vector2(r * MathF.Cos(angle), r * MathF.Sin(angle));
-			}
-		}
-		public static Quaternion rotation
-		{
-			get
-			{
-				// uniform over rotations (Shoemake)
-				float u1 = value, u2 = Range(0F, 2F * Mathf.PI), u3 = Range(0F, 2F * Mathf.PI);
-				float a = MathF.Sqrt(1F - u1), b = MathF.Sqrt(u1);
-				return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3));
 			}
 		}
 	}
