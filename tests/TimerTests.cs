@@ -14,6 +14,7 @@ public class TimerTests
 	[Fact]
 	public void TimerSendsOnTimerEndWhenItsTimeIsUp()
 	{
+		EngineLoop.Reset();   // whatever the test before left (a paused game)
 		GameObject go = new GameObject("Timer");
 		Timer timer = go.AddComponent<Timer>();
 		Receiver receiver = go.AddComponent<Receiver>();

@@ -68,10 +68,6 @@ namespace UnityEngine {
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentInternal) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
-		public int GetSiblingIndex() { return parentInternal != null ? parentInternal.children.IndexOf(this) : 0; }
 		public void SetSiblingIndex(int index) {
 			if (parentInternal == null) return;
 			List<Transform> list = parentInternal.children;
@@ -79,7 +75,6 @@ namespace UnityEngine {
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { if (parentInternal != null) SetSiblingIndex(parentInternal.children.Count); }
 
 		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; hasChanged = true; _moved = ++changes; } }
 		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = Normalize(value); hasChanged = true; _moved = ++changes; } }
