@@ -181,13 +181,13 @@ quit                  leave";
 		return go;
 	}
 
-	// A shown object by name or by the end of its path ("Panel/Button"), else by what is written on it: an element whose
+	// A shown UI object by name or by the end of its path ("Panel/Button"), else by what is written on it: an element whose
 	// labels read NAME, or "LABEL/NAME", NAME inside the entry whose labels read LABEL.
 	public static GameObject FindActive(string name)
 	{
 		GameObject[] shown = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(Shown).ToArray();
 		int slash = name.LastIndexOf('/');
-		return shown.FirstOrDefault(go => go.name == name || Path(go).EndsWith("/" + name))
+		return shown.FirstOrDefault(go => go.transform is RectTransform && (go.name == name || Path(go).EndsWith("/" + name)))
 			?? shown.FirstOrDefault(go => Handler(go) != null && Labels(go).Contains(name))
 			?? shown.FirstOrDefault(go => slash > 0 && go.name == name.Substring(slash + 1) && go.transform.parent
 				&& Labels(go.transform.parent.gameObject).Contains(name.Substring(0, slash)));
