@@ -238,7 +238,8 @@ quit                  leave";
 		{
 			Component handler = Handler(go);
 			Selectable s = handler as Selectable;
-			string labels = handlers.Count(other => other.name == go.name) > 1 ? " (" + string.Join(", ", Labels(go)) + ")" : "";
+			string labels = handlers.Count(other => other.name == go.name) > 1 ? string.Join(", ", Labels(go)) : "";
+			if (labels.Length > 0) labels = " (" + labels + ")";
 			yield return Path(go).Substring(1) + " [" + handler.GetType().Name + (s != null && !s.interactable ? ", not interactable" : "") + "]" + labels;
 		}
 	}
