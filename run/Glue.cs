@@ -6,7 +6,8 @@ using UnityEngine.UI;
 // Stands for the animation event at the end of the player UI's sector intro clip (State 10): PlayerUI.PlayerReady,
 // which tells the sector's encounters that the player has arrived (OnPlayerReady). The UI's animator runs on unscaled time
 // (its dialogs play while the game is paused), so the intro also ends under a dialog that arrived with the warp (a
-// mission's finds, State 9, or an encounter's choices, State 4, before the intro took over): that dialog is shown then.
+// mission's finds, State 9, or an encounter's choices, State 4, before the intro took over): that dialog is shown then,
+// the finds whatever state PlayerReady left (the home station's, 3).
 public class SectorIntroEvent : MonoBehaviour
 {
 	public float introDuration = 3f;
@@ -30,7 +31,7 @@ public class SectorIntroEvent : MonoBehaviour
 		{
 			time = 0f;
 			SendMessage("PlayerReady");
-			if (ui.animState == 0 && ui.lootDialog.itemQueue.Count > 0)
+			if (ui.lootDialog.itemQueue.Count > 0)
 				ui.animState = 9;
 			else if (ui.animState == 0 && ui.modalDialog.buttonRoot.GetComponentsInChildren<Button>().Any(b => b.interactable))
 				ui.animState = 4;

@@ -13,7 +13,8 @@ public static partial class Prefabs
 		railSlug.deathFX = hitFX;
 		railSlug.explodeOnRemove = false;
 
-		laserBeam = MakeProjectile<ProjectileLaser>("Laser Beam", 10, 0.5f);
+		// a beam goes at the speed of light: the turret groups lead it by nothing
+		laserBeam = MakeProjectile<ProjectileLaser>("Laser Beam", 299792458f, 0.5f);
 		LineRenderer line = Child(laserBeam.transform, "Beam").AddComponent<LineRenderer>();
 		line.sharedMaterial = fxMaterial;
 		((ProjectileLaser)laserBeam).line = line;

@@ -7,9 +7,9 @@ using Xunit;
 public class AlliesTests
 {
 	// A new game past its first dialog, the map closed: time runs.
-	internal static void StartPlaying(string name)
+	internal static void StartPlaying(string name, string seed = null)
 	{
-		Playing.NewGame(name);
+		Playing.NewGame(name, seed);
 		Playing.StepUntil(() => Player.ui.animState == 4, 20f);
 		Playing.Play("click Choice 1", "click Close Map", "wait");
 	}

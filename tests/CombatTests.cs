@@ -123,6 +123,24 @@ public class CombatTests
 		Assert.Contains("Ships Destroyed</b> 1", Player.playerFaction.GetMetadataDescription());
 	}
 
+	// A beam hits at once where it is aimed, so its group leads a moving target by nothing: the lasers alone, on
+	// autofire, hit a pirate Raptor while it closes in.
+	[Fact]
+	public void LasersHitAShipThatMoves()
+	{
+		seen.Clear();
+		FlightTests.ToTheSector("Lasers");
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("type Load Ship Name Tempest", "click Load Ship", "type Warp In Fleet Value 400", "click Warp In Random Fleet");
+		Ship raptor = Ship.allShips.Single(x => x != Player.playerShip);
+		Playing.StepUntil(() => raptor.shipState == EShipState.Idle, 20f);
+		Playing.Play("press Next Target", "key 2", "rclick Laser", "click Target Subsystems/Hull");
+		Assert.Equal(ETurretType.Laser, Player.instance.selectedGroups.Single().turretType);
+		Watch(() => Seen("Raptor <b>Hull</b> takes", "Thermal"), 30f);
+		Assert.True(Seen("Raptor <b>Hull</b> takes", "Thermal"));
+		Assert.True(raptor.body.velocity.magnitude > 10f);
+	}
+
 	[Fact]
 	public void SubsystemsShareDamageRepairAndKeepTheCrewAlive()
 	{

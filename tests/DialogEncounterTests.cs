@@ -170,7 +170,10 @@ public class DialogEncounterTests
 		Assert.Single(Player.instance.allies);
 		Assert.Contains(sold, faction.availableShips);
 
-		// Nothing cheaper is left to sell: no salesman comes
+		// Every design known (the cheat panel's Fill Ship Library), nothing cheaper is left to sell: no salesman comes
+		Game.cheats.gameObject.SetActive(true);
+		Playing.Play("click Fill Ship Library");
+		Game.cheats.gameObject.SetActive(false);
 		Assert.False(Sectors.Place<ShipSalesmanEncounter>(b));
 
 		// The trader takes the ally for blueprints, unlocked and shown

@@ -61,6 +61,19 @@ public class FightEncounterTests
 		Playing.StepUntil(() => Time.timeScale == 0f, 10f);
 		Playing.Play("click Choice 1", "click Close Map", "wait");
 
+		// the distress beacon: an ambush worth the starting ship alone warps in once the player is there
+		DistressTrap trap = Place<DistressTrap>();
+		Ship[] ambush = Enemies();
+		Assert.NotEmpty(ambush);
+		Assert.All(ambush, s => Assert.Equal(EShipState.Warping, s.shipState));
+		Assert.True(ambush.Sum(s => s.cost) <= Player.instance.fleet.GetCost());
+		Sector beacon = trap.sector;
+		foreach (Ship ship in ambush) Kill(ship);
+		Playing.Play("wait", "click Map", "key " + (StarMap.system.sectors.IndexOf(beacon) + 1));
+		Assert.True(trap == null);
+		Assert.DoesNotContain("Distress beacon", StarMap.instance.warpTargeter.Description.text);
+		Playing.Play("click Close Map");
+
 		// a fleet: its ships as described; one captured, the rest killed; then it is gone
 		FleetEncounter fleet = Place<FleetEncounter>();
 		Assert.Equal(fleet.prefabs.Count, fleet.fleet.Count);
@@ -71,15 +84,6 @@ public class FightEncounterTests
 		Playing.Play("wait");
 		Assert.True(fleet == null);
 		Assert.True(Game.musicManager.ambient.isPlaying);
-
-		// the distress beacon: an ambush worth the player's fleet warps in once the player is there
-		DistressTrap trap = Place<DistressTrap>();
-		Ship[] ambush = Enemies();
-		Assert.NotEmpty(ambush);
-		Assert.All(ambush, s => Assert.Equal(EShipState.Warping, s.shipState));
-		Assert.True(ambush.Sum(s => s.cost) <= Player.instance.fleet.GetCost());
-		foreach (Ship ship in ambush) Kill(ship);
-		Assert.True(trap == null);
 
 		// a battle: the two fleets fight each other, then are fought down
 		BattleEncounter battle = Place<BattleEncounter>();

@@ -18,7 +18,8 @@ public class LootTests
 		Game.cheats.gameObject.SetActive(false);
 		StationEncounter home = Player.stationEncounter;
 
-		// an exploration mission of a loaded game, home at the next jump with two finds, credits and recruits
+		// away from home, an exploration mission of a loaded game, done at the next jump (home) with two finds, credits and recruits
+		Sector away = StationTests.ToClearedSector(home.sector);
 		XmlDocument doc = new XmlDocument();
 		doc.LoadXml("<Mission prefabName='Exploration Mission' stepsLeft='1' stepsMax='5' itemCount='2' creditReward='300' crewReward='4'>"
 			+ "<Ships><StoredShip entryName='Trader' config='Combat'/></Ships></Mission>");
@@ -27,7 +28,7 @@ public class LootTests
 		Assert.Equal(4, mission.crewReward);
 		home.AddMission(mission);
 		int locked = faction.GetLockedItems().Count, credits = Player.instance.credits, crew = home.station.GetCrew();
-		StationTests.ToClearedSector(home.sector);
+		StoryTests.Arrive(home.sector);
 		// (the last step may add to the finds before they come home)
 		Assert.Equal(0, home.missionCount);
 		Assert.True(mission.creditReward >= 300 && mission.crewReward >= 4);
@@ -35,7 +36,8 @@ public class LootTests
 		Assert.Equal(crew + mission.crewReward + mission.GetShips().Sum(s => s.entry.minCrew), home.station.GetCrew());
 		Assert.True(StationTests.Logged("Exploration Mission has returned with new technological discoveries"));
 
-		// the sector's intro ends though the dialog holds the game; the finds are shown one by one, then play goes on
+		// the sector's intro ends though the dialog holds the game, and the station's welcome (State 3) gives way to the finds,
+		// shown one by one; then play goes on
 		Playing.StepUntil(() => Player.ui.animState != 10, 10f);
 		Assert.Equal(9, Player.ui.animState);
 		Assert.Equal(0f, Time.timeScale);
@@ -54,6 +56,7 @@ public class LootTests
 		Assert.Empty(loot.itemQueue);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(0, Player.ui.animState);
+		StoryTests.Arrive(away);
 
 		// everything unlocked (Cheats panel): a reward is paid in credits, with no dialog
 		Game.cheats.gameObject.SetActive(true);

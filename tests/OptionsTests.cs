@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
@@ -83,5 +86,16 @@ public class OptionsTests
 		Assert.Equal(-99999f, options.musicVolume);
 		Assert.Equal(0f, options.uiVolume);
 		Assert.Equal(0f, options.fxVolume);
+
+		// a new run of the start program keeps the window mode: its Options, saved as they show, still say no full screen
+		string script = Path.Combine(Application.persistentDataPath, "options.txt");
+		File.WriteAllLines(script, new[] { "click Options", "click Save Options", "quit" });
+		Process run = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Warfleet.Run.dll") + "\" \"" + script + "\"") { RedirectStandardOutput = true });
+		string output = run.StandardOutput.ReadToEnd();
+		run.WaitForExit();
+		Assert.Contains("> click Save Options", output);
+		Assert.DoesNotContain("Nothing visible", output);
+		PlayerPrefs.Reload();
+		Assert.Equal(0, PlayerPrefs.GetInt("Fullsreen"));
 	}
 }

@@ -77,11 +77,15 @@ public static class Playing
 		Assert.True(ContextMenu.target.GetComponent<Shipyard>());
 	}
 
-	// Boots and starts a new game named NAME, played from the main menu, until the player is in the world.
-	public static void NewGame(string name)
+	// Boots and starts a new game named NAME (of the world SEED, if given), played from the main menu, until the player is
+	// in the world.
+	public static void NewGame(string name, string seed = null)
 	{
 		BootInTempHome();
-		Play("type Game Name " + name, "click New Game");
+		Play("type Game Name " + name);
+		if (seed != null)
+			Play("type Seed " + seed);
+		Play("click New Game");
 		StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
 		Assert.True(Player.playerShip);
 	}

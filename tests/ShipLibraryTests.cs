@@ -44,9 +44,9 @@ public class ShipLibraryTests
 		Playing.Play("click Open Library", "wait 40", "click My Creations");
 		Assert.Equal(new[] { "Hawk/User" }, Shown());
 		Playing.Play("click Default Creations");
-		Assert.Equal(9, Shown().Length);
+		Assert.Equal(10, Shown().Length);
 		Playing.Play("click All Creations", "toggle ShowStationsToggle off");
-		Assert.Equal(8, Shown().Length);
+		Assert.Equal(9, Shown().Length);
 		Playing.Play("toggle ShowStationsToggle on", "click entryRoot/Hawk");
 		Assert.Equal("Hawk", library.infoPanel.libraryTarget.name);
 		Assert.NotNull(library.SelectedImagePreview.texture);

@@ -78,8 +78,8 @@ public class StarMapTests
 		Playing.Play("key 9", "wait");
 		Assert.Equal(sectors.Count >= 9 ? sectors[8] : sectors[0], targeter.sector);
 
-		// a click on a sector of the map
-		Playing.Play("wait 60");
+		// a click on a sector of the map, looked at from above (right drag: the map starts edge-on, its sectors in a row)
+		Playing.Play("mousedown 1", "axis Mouse Y -1", "wait 40", "axis Mouse Y 0", "mouseup 1", "wait 60");
 		Sector clicked = sectors.First(s => s != targeter.sector && OnScreen(s.transform));
 		ClickAt(Cameras.starMap, clicked.transform.position);
 		Assert.Equal(clicked, targeter.sector);

@@ -16,8 +16,8 @@ public class StationTests
 	// from the fleet panel: their designs stored, their crew added to the station's.
 	static StationEncounter HomeWithStoredShips(string name, int value, bool asteroids = false)
 	{
-		AlliesTests.StartPlaying(name);
-		if (asteroids) {   // at the system's sector with an asteroid field, to mine: its neutral hub, left at once
+		AlliesTests.StartPlaying(name, asteroids ? "3" : null);
+		if (asteroids) {   // at the system's sector with an asteroid field, to mine (world 3: its neutral hub, left at once)
 			StoryTests.Arrive(StarMap.system.sectors.First(s => s.orbit.asteroidType != EAsteroidType.None));
 			Playing.Play("click Leave");
 		}

@@ -85,14 +85,6 @@ public class UpgradeTests
 		Assert.False(ship.HasUpgrade(upgrades.Find(u => u.name == "Close Combat Rounds")));
 		Assert.Equal(1f, First(ship, "Autocannon").damageBonusAtMinRange);
 
-		// editing the ship (at the hub's shipyard) takes the upgrades off and puts them back once
-		string applied = Values(ship);
-		Playing.AtShipyard();
-		Playing.Play("click Edit Ship");
-		Assert.Equal(before, Values(ship));
-		Playing.Play("click Finish");
-		Assert.Equal(applied, Values(ship));
-
 		// Warp Jump links the warp core's jump: from its HUD button onto the target, where Core Piercer makes it ram the
 		// target's warp core; the kill reloads the turrets (Kill Reload), the damage pays credits (Salvage Tap); the jump's
 		// cooldown is shortened by Fast Capacitors
@@ -106,6 +98,14 @@ public class UpgradeTests
 		Assert.True(First(ship, "Railgun").loaded);
 		Assert.True(Player.instance.credits > credits);
 		Assert.Equal(ship.warpCore.ability.cooldown * 0.75f, ship.warpCore.ability.cooldownTimer.duration, 3);
+
+		// editing the ship (at the hub's shipyard) takes the upgrades off and puts them back once
+		string applied = Values(ship);
+		Playing.AtShipyard();
+		Playing.Play("click Edit Ship");
+		Assert.Equal(before, Values(ship));
+		Playing.Play("click Finish");
+		Assert.Equal(applied, Values(ship));
 
 		// the expertise panel: each active upgrade clicked off, and all is as before
 		Playing.Play("click Info", "toggle Expertise on");

@@ -89,17 +89,17 @@ public class WarpTests
 		List<string> log = Record();
 		StarMapTests.WaitForStoryDialog();
 		Playing.Play("click Choice 1", "wait", "key Escape");
-		// a sector of the start system with a warp gate: the start sector, else the hub's, else any
+		// another sector of the start system with a warp gate, the hub's else any, with a minefield laid there (its mines'
+		// triggers, all around the ship, take no clicks)
 		Sector start = StarMap.sector;
 		Sector hub = StarMap.system.sectors.First(s => s.GetComponentInChildren<NeutralHubEncounter>());
-		Sector gateSector = new[] { start, hub }.Concat(StarMap.system.sectors).First(s => s.warpGateTargets.Count > 0);
-		if (gateSector != start)
-		{
-			WarpTo(gateSector);
-			Playing.StepUntil(() => Player.ui.animState != 10, 5f);
-			if (Time.timeScale == 0f)
-				Playing.Play("click Choice " + ModalDialog.instance.buttonRoot.GetComponentsInChildren<Button>().Count(b => b.interactable));
-		}
+		Sector gateSector = new[] { hub }.Concat(StarMap.system.sectors).First(s => s != start && s.warpGateTargets.Count > 0);
+		Sectors.Place<MinefieldEncounter>(gateSector, false);
+		WarpTo(gateSector);
+		Playing.StepUntil(() => Player.ui.animState != 10, 5f);
+		if (Time.timeScale == 0f)
+			Playing.Play("click Choice " + ModalDialog.instance.buttonRoot.GetComponentsInChildren<Button>().Count(b => b.interactable));
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Mine>());
 		int jumps = Player.playerFaction.nbJumps;
 		SolarSystem home = StarMap.system;
 		Sun homeSun = StarMap.sun;

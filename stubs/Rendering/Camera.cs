@@ -71,7 +71,11 @@ namespace UnityEngine {
 	public static class Screen {
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
+		// kept across starts, as the player keeps its window mode: an entry of its own in the PlayerPrefs file
+		public static bool fullScreen {
+			get { return PlayerPrefs.GetInt("Screen fullScreen", 1) == 1; }
+			set { PlayerPrefs.SetInt("Screen fullScreen", value ? 1 : 0); }
+		}
 	}
 
 	public static class Cursor {
