@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -103,5 +104,28 @@ public class AlliesTests
 		Assert.Equal(stationCrew + trader.minCrew, station.station.GetCrew());
 		Playing.StepUntil(() => !trader, 10f);
 		Assert.False(trader);
+	}
+
+	// Jobs 4 and 16: a ship captured in the sector a saved game loaded into stays an ally through the first warp.
+	[Fact]
+	public void AShipCapturedAfterALoadStaysThroughTheFirstWarp()
+	{
+		StartPlaying("Zed");
+		Playing.Play("click HUD/Quick Save", "wait 6", "click Options", "click Main Menu", "wait 3", "click Zed", "click Load");
+		Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 150f);
+		Playing.StepUntil(() => Player.ui.animState != 10, 5f);   // the sector's intro
+		Ship trader = WarpInFleet(300).Single();
+		Target(trader);
+		Playing.Play("click Capture Target", "wait");
+		Assert.Equal(new[] { trader }, Player.instance.allies);
+
+		List<string> log = WarpTests.Record();
+		Sector target = StarMap.system.sectors.Take(9).Where(s => s != StarMap.sector).OrderBy(s => s.encounters.Length).First();
+		Playing.Play("click Map", "key " + (StarMap.system.sectors.IndexOf(target) + 1), "click Warp");
+		Playing.StepUntil(() => StarMap.sector == target && !StarMap.warping, 60f);
+		Assert.Equal(target, StarMap.sector);
+		Assert.True(trader);   // not left behind in the old sector, which the warp destroyed
+		Assert.Equal(new[] { trader }, Player.instance.allies);
+		Assert.DoesNotContain(log, line => line.StartsWith("Exception") || line.StartsWith("Error"));
 	}
 }

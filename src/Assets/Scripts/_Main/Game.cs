@@ -480,6 +480,7 @@ public class Game : MonoBehaviour
 
         Sector startingSector = StarMap.GetSector(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("sector"));
         StarMap.instance.Init(startingSector, false);
+        Player.playerShip.transform.SetParent(StarMap.sectorRoot);
         StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
 		
 		difficulty = (Difficulty)int.Parse(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("difficulty"));
