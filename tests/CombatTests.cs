@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -224,5 +226,22 @@ public class CombatTests
 		Assert.Equal(EShipState.Dying, me.shipState);
 		Assert.False(Player.instance.enabled);
 		Assert.Empty(me.allParts);
+	}
+
+	// a design without blocks (the Raptor's file with its blocks taken out) dies and explodes; the game runs on
+	[Fact]
+	public void AShipWithoutBlocksDiesAndExplodes()
+	{
+		AbilityTests.NewGameInFlight("Breaker");
+		Ship raptor = AbilityTests.WarpInRaptor();
+		XmlDocument doc = new XmlDocument();
+		doc.Load("Data/ShipLibrary/Corvettes/Raptor.ship");
+		doc.SelectSingleNode("Ship/Parts").InnerXml = string.Empty;
+		raptor.LoadFromXml(doc.DocumentElement);
+		Assert.Empty(raptor.hullParts);
+		CombatManager.Damage(null, raptor.warpCore, 1e6f, EDmgType.True, Vector3.forward);   // the hull, above half, takes it
+		Assert.True(Task.Run(() => CombatManager.Damage(null, raptor.warpCore, 1e6f, EDmgType.True, Vector3.forward)).Wait(20000));
+		Playing.StepUntil(() => !raptor, 15f);
+		Assert.False(raptor);
 	}
 }

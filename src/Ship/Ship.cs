@@ -710,10 +710,10 @@ public class Ship : MonoBehaviour {
                         sound.Play();
                     }
                 }
-                float delay = UnityEngine.Random.Range(0.025f, 0.3f);
-                yield return new WaitForSeconds(delay);
-                time += delay;
             }
+            float delay = UnityEngine.Random.Range(0.025f, 0.3f);
+            yield return new WaitForSeconds(delay);
+            time += delay;
         }
         OnExplode();
     }
