@@ -123,4 +123,22 @@ public class UpgradeTests
 		Assert.Equal(new[] { "Fast Capacitors", "Long Range Optics" }, ship.upgrades.Select(u => u.name));
 		Assert.Equal(1f, First(ship, "Autocannon").damageBonusAtMinRange);
 	}
+
+	// the shield upgrades pass over a subsystem whose ability is locked (unlinked, as Warp Jump's is before its upgrade)
+	[Fact]
+	public void ShieldUpgradesSkipASubsystemWithALockedAbility()
+	{
+		AbilityTests.NewGameInFlight("Ida");
+		Ship ship = Player.playerShip;
+		AbilityTests.Equip("EMP", "Shield Generator");
+		ship.optionalSubsystems[0].ability = null;
+		ShieldGenerator shield = ship.GetComponentInChildren<ShieldGenerator>();
+		Game.cheats.AddUpgrade(Game.lootManager.GetItem("Shield Capacitors").upgrade);
+		Game.cheats.AddUpgrade(Game.lootManager.GetItem("Shield Regenerators").upgrade);
+		Assert.Equal(0.2f, shield.hullHPFactorBonus);
+		Assert.Equal(5f, shield.HPRegen);
+		Playing.Play("click Info", "toggle Expertise on", "click Expertise Entries/Shield Capacitors", "click Expertise Entries/Shield Regenerators");
+		Assert.Empty(ship.upgrades);
+		Assert.Equal(0f, shield.hullHPFactorBonus);
+	}
 }

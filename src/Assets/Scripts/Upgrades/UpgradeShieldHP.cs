@@ -17,7 +17,7 @@ public class UpgradeShieldHP : Upgrade
         base.Apply(ship);
         foreach (var sub in ship.optionalSubsystems)
         {
-            if (sub && sub.ability.GetType() == typeof(ShieldGenerator))
+            if (sub && sub.ability && sub.ability.GetType() == typeof(ShieldGenerator))
             {
                 (sub.ability as ShieldGenerator).hullHPFactorBonus += multHPBonus;
             }
@@ -30,7 +30,7 @@ public class UpgradeShieldHP : Upgrade
 
         foreach (var sub in ship.optionalSubsystems)
         {
-            if (sub && sub.ability.GetType() == typeof(ShieldGenerator))
+            if (sub && sub.ability && sub.ability.GetType() == typeof(ShieldGenerator))
             {
                 (sub.ability as ShieldGenerator).hullHPFactorBonus -= multHPBonus;
             }

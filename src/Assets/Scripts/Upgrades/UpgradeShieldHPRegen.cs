@@ -18,7 +18,7 @@ public class UpgradeShieldHPRegen : Upgrade
         base.Apply(ship);
         foreach (var sub in ship.optionalSubsystems)
         {
-            if (sub && sub.ability.GetType() == typeof(ShieldGenerator))
+            if (sub && sub.ability && sub.ability.GetType() == typeof(ShieldGenerator))
             {
                 oldHPRegen = (sub.ability as ShieldGenerator).HPRegen;
                 (sub.ability as ShieldGenerator).HPRegen = HPRegen;
@@ -32,7 +32,7 @@ public class UpgradeShieldHPRegen : Upgrade
 
         foreach (var sub in ship.optionalSubsystems)
         {
-            if (sub && sub.ability.GetType() == typeof(ShieldGenerator))
+            if (sub && sub.ability && sub.ability.GetType() == typeof(ShieldGenerator))
             {
                 (sub.ability as ShieldGenerator).HPRegen = oldHPRegen;
             }
