@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 using System.Collections.Generic;
 
 public class Engine : ShipPart
@@ -196,14 +197,14 @@ public class Engine : ShipPart
 
         //POSITIONS
         XmlElement starElem = root.AppendChild(doc.CreateElement("start")) as XmlElement;
-        starElem.SetAttribute("x", start.x.ToString());
-        starElem.SetAttribute("y", start.y.ToString());
-        starElem.SetAttribute("z", start.z.ToString());
+        starElem.SetAttribute("x", start.x.ToString(CultureInfo.InvariantCulture));
+        starElem.SetAttribute("y", start.y.ToString(CultureInfo.InvariantCulture));
+        starElem.SetAttribute("z", start.z.ToString(CultureInfo.InvariantCulture));
 
         XmlElement endElem = root.AppendChild(doc.CreateElement("end")) as XmlElement;
-        endElem.SetAttribute("x", end.x.ToString());
-        endElem.SetAttribute("y", end.y.ToString());
-        endElem.SetAttribute("z", end.z.ToString());
+        endElem.SetAttribute("x", end.x.ToString(CultureInfo.InvariantCulture));
+        endElem.SetAttribute("y", end.y.ToString(CultureInfo.InvariantCulture));
+        endElem.SetAttribute("z", end.z.ToString(CultureInfo.InvariantCulture));
 
         return curBlock;
     }
@@ -212,33 +213,33 @@ public class Engine : ShipPart
     {
         //POSITIONS
         transform.localPosition = new Vector3(
-            float.Parse(node.FirstChild.Attributes["x"].Value),
-            float.Parse(node.FirstChild.Attributes["y"].Value),
-            float.Parse(node.FirstChild.Attributes["z"].Value));
+            float.Parse(node.FirstChild.Attributes["x"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.FirstChild.Attributes["y"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.FirstChild.Attributes["z"].Value, CultureInfo.InvariantCulture));
 
         transform.localRotation = new Quaternion(
-            float.Parse(node.ChildNodes[1].Attributes["x"].Value),
-            float.Parse(node.ChildNodes[1].Attributes["y"].Value),
-            float.Parse(node.ChildNodes[1].Attributes["z"].Value),
-            float.Parse(node.ChildNodes[1].Attributes["w"].Value));
+            float.Parse(node.ChildNodes[1].Attributes["x"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[1].Attributes["y"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[1].Attributes["z"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[1].Attributes["w"].Value, CultureInfo.InvariantCulture));
 
         maxPadding = int.Parse(node.Attributes["padding"].Value);
 
         start = new Vector3(
-            float.Parse(node.ChildNodes[4].Attributes["x"].Value),
-            float.Parse(node.ChildNodes[4].Attributes["y"].Value),
-            float.Parse(node.ChildNodes[4].Attributes["z"].Value));
+            float.Parse(node.ChildNodes[4].Attributes["x"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[4].Attributes["y"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[4].Attributes["z"].Value, CultureInfo.InvariantCulture));
 
         end = new Vector3(
-            float.Parse(node.ChildNodes[5].Attributes["x"].Value),
-            float.Parse(node.ChildNodes[5].Attributes["y"].Value),
-            float.Parse(node.ChildNodes[5].Attributes["z"].Value));
+            float.Parse(node.ChildNodes[5].Attributes["x"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[5].Attributes["y"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[5].Attributes["z"].Value, CultureInfo.InvariantCulture));
 
         Set(transform.localPosition, start, end, maxPadding);
 
-        color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value),
-            float.Parse(node.ChildNodes[3].Attributes["g"].Value),
-            float.Parse(node.ChildNodes[3].Attributes["b"].Value));
+        color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[3].Attributes["g"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[3].Attributes["b"].Value, CultureInfo.InvariantCulture));
 
         CalculateCombinedMesh();
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.IComparable
 {
@@ -264,25 +265,25 @@ public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.ICompara
         XmlElement elem;
 
         elem = (XmlElement)curBlock.AppendChild(doc.CreateElement("position"));
-        elem.SetAttribute("x", transform.localPosition.x.ToString());
-        elem.SetAttribute("y", transform.localPosition.y.ToString());
-        elem.SetAttribute("z", transform.localPosition.z.ToString());
+        elem.SetAttribute("x", transform.localPosition.x.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("y", transform.localPosition.y.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("z", transform.localPosition.z.ToString(CultureInfo.InvariantCulture));
 
         elem = (XmlElement)curBlock.AppendChild(doc.CreateElement("rotation"));
-        elem.SetAttribute("x", transform.localRotation.x.ToString());
-        elem.SetAttribute("y", transform.localRotation.y.ToString());
-        elem.SetAttribute("z", transform.localRotation.z.ToString());
-        elem.SetAttribute("w", transform.localRotation.w.ToString());
+        elem.SetAttribute("x", transform.localRotation.x.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("y", transform.localRotation.y.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("z", transform.localRotation.z.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("w", transform.localRotation.w.ToString(CultureInfo.InvariantCulture));
 
         elem = (XmlElement)curBlock.AppendChild(doc.CreateElement("scale"));
-        elem.SetAttribute("x", transform.localScale.x.ToString());
-        elem.SetAttribute("y", transform.localScale.y.ToString());
-        elem.SetAttribute("z", transform.localScale.z.ToString());
+        elem.SetAttribute("x", transform.localScale.x.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("y", transform.localScale.y.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("z", transform.localScale.z.ToString(CultureInfo.InvariantCulture));
 
         elem = (XmlElement)curBlock.AppendChild(doc.CreateElement("color"));
-        elem.SetAttribute("r", color.r.ToString());
-        elem.SetAttribute("g", color.g.ToString());
-        elem.SetAttribute("b", color.b.ToString());
+        elem.SetAttribute("r", color.r.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("g", color.g.ToString(CultureInfo.InvariantCulture));
+        elem.SetAttribute("b", color.b.ToString(CultureInfo.InvariantCulture));
 
         return curBlock;
     }
@@ -291,26 +292,26 @@ public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.ICompara
     {
         transform.localPosition =
             new Vector3(
-                float.Parse(node.FirstChild.Attributes["x"].Value),
-                float.Parse(node.FirstChild.Attributes["y"].Value),
-                float.Parse(node.FirstChild.Attributes["z"].Value));
+                float.Parse(node.FirstChild.Attributes["x"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.FirstChild.Attributes["y"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.FirstChild.Attributes["z"].Value, CultureInfo.InvariantCulture));
 
         transform.localRotation =
             new Quaternion(
-                float.Parse(node.ChildNodes[1].Attributes["x"].Value),
-                float.Parse(node.ChildNodes[1].Attributes["y"].Value),
-                float.Parse(node.ChildNodes[1].Attributes["z"].Value),
-                float.Parse(node.ChildNodes[1].Attributes["w"].Value));
+                float.Parse(node.ChildNodes[1].Attributes["x"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.ChildNodes[1].Attributes["y"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.ChildNodes[1].Attributes["z"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.ChildNodes[1].Attributes["w"].Value, CultureInfo.InvariantCulture));
 
         transform.localScale =
             new Vector3(
-                float.Parse(node.ChildNodes[2].Attributes["x"].Value),
-                float.Parse(node.ChildNodes[2].Attributes["y"].Value),
-                float.Parse(node.ChildNodes[2].Attributes["z"].Value));
+                float.Parse(node.ChildNodes[2].Attributes["x"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.ChildNodes[2].Attributes["y"].Value, CultureInfo.InvariantCulture),
+                float.Parse(node.ChildNodes[2].Attributes["z"].Value, CultureInfo.InvariantCulture));
 
-        color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value),
-            float.Parse(node.ChildNodes[3].Attributes["g"].Value),
-            float.Parse(node.ChildNodes[3].Attributes["b"].Value));
+        color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[3].Attributes["g"].Value, CultureInfo.InvariantCulture),
+            float.Parse(node.ChildNodes[3].Attributes["b"].Value, CultureInfo.InvariantCulture));
 
         text = (node as XmlElement).GetAttribute("text");
         name = name.Replace("(Clone)", string.Empty);

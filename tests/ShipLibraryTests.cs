@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -122,5 +123,25 @@ public class ShipLibraryTests
 		int built = credits / cost;
 		Assert.Equal(Enumerable.Repeat("Hawk", built), station.GetStoredShips().Select(s => s.entry.name));
 		Assert.Equal(credits - built * cost, faction.credits);
+	}
+
+	// the Raptor loaded in the editor and saved, once as a player with a comma-decimal language does: the same file
+	[Fact]
+	public void ADesignLoadsAndSavesTheSameUnderACommaDecimalLanguage()
+	{
+		Playing.BootInTempHome();
+		OpenBuilder();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try {
+			foreach (string name in new[] { "Raptor A", "Raptor B" }) {
+				Playing.Play("click Open Library", "wait 40", "click entryRoot/Raptor", "click loadButton", "wait");
+				Playing.Play("type Ship Name " + name, "click Save Ship", "click Confirm Save", "wait");
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			}
+		}
+		finally {
+			CultureInfo.CurrentCulture = culture;
+		}
+		Assert.Equal(File.ReadAllText(library.directoryUser + "Raptor A/Raptor A.ship").Replace("Raptor A", "Raptor B"), File.ReadAllText(library.directoryUser + "Raptor B/Raptor B.ship"));
 	}
 }

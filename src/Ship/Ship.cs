@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -1218,9 +1219,9 @@ public class Ship : MonoBehaviour {
 
         //Engine color is stored in Misc node
         XmlElement color = (XmlElement)miscNode.AppendChild(doc.CreateElement("EngineColor"));
-        color.SetAttribute("r", engineColor.r.ToString());
-        color.SetAttribute("g", engineColor.g.ToString());
-        color.SetAttribute("b", engineColor.b.ToString());
+        color.SetAttribute("r", engineColor.r.ToString(CultureInfo.InvariantCulture));
+        color.SetAttribute("g", engineColor.g.ToString(CultureInfo.InvariantCulture));
+        color.SetAttribute("b", engineColor.b.ToString(CultureInfo.InvariantCulture));
 
         return root;
     }
@@ -1287,7 +1288,7 @@ public class Ship : MonoBehaviour {
         //read the engine color from the Misc node
         XmlNode miscNode = rootNode.SelectSingleNode("Misc/EngineColor");
         if (miscNode != null) {
-            engineCore.SetTrailColor(new Color(float.Parse(miscNode.Attributes["r"].Value), float.Parse(miscNode.Attributes["g"].Value), float.Parse(miscNode.Attributes["b"].Value), 1));
+            engineCore.SetTrailColor(new Color(float.Parse(miscNode.Attributes["r"].Value, CultureInfo.InvariantCulture), float.Parse(miscNode.Attributes["g"].Value, CultureInfo.InvariantCulture), float.Parse(miscNode.Attributes["b"].Value, CultureInfo.InvariantCulture), 1));
         }
         else {
             Debug.LogError("Misc Node was not found.");

@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Globalization;
 using UnityEngine;
 
 //New turret part object used to store turret info for saving and equipping.
@@ -158,9 +159,9 @@ public class TurretPart : ShipPart {
 
 	public override void LoadFromXml(XmlNode node) {
 		//assumes ship/itemID are already loaded in (ie. using(XmlNode... = part.LoadFromXml(node) { part.LoadFromXML(node) })
-		transform.localPosition = new Vector3(float.Parse(node.FirstChild.Attributes["x"].Value), float.Parse(node.FirstChild.Attributes["y"].Value), float.Parse(node.FirstChild.Attributes["z"].Value));
-		transform.localRotation = new Quaternion(float.Parse(node.ChildNodes[1].Attributes["x"].Value), float.Parse(node.ChildNodes[1].Attributes["y"].Value), float.Parse(node.ChildNodes[1].Attributes["z"].Value), float.Parse(node.ChildNodes[1].Attributes["w"].Value));
-		color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value), float.Parse(node.ChildNodes[3].Attributes["g"].Value), float.Parse(node.ChildNodes[3].Attributes["b"].Value), 1);
+		transform.localPosition = new Vector3(float.Parse(node.FirstChild.Attributes["x"].Value, CultureInfo.InvariantCulture), float.Parse(node.FirstChild.Attributes["y"].Value, CultureInfo.InvariantCulture), float.Parse(node.FirstChild.Attributes["z"].Value, CultureInfo.InvariantCulture));
+		transform.localRotation = new Quaternion(float.Parse(node.ChildNodes[1].Attributes["x"].Value, CultureInfo.InvariantCulture), float.Parse(node.ChildNodes[1].Attributes["y"].Value, CultureInfo.InvariantCulture), float.Parse(node.ChildNodes[1].Attributes["z"].Value, CultureInfo.InvariantCulture), float.Parse(node.ChildNodes[1].Attributes["w"].Value, CultureInfo.InvariantCulture));
+		color = new Color(float.Parse(node.ChildNodes[3].Attributes["r"].Value, CultureInfo.InvariantCulture), float.Parse(node.ChildNodes[3].Attributes["g"].Value, CultureInfo.InvariantCulture), float.Parse(node.ChildNodes[3].Attributes["b"].Value, CultureInfo.InvariantCulture), 1);
 		name = name.Replace("(Clone)", string.Empty);
 	}
 
