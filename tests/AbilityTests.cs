@@ -187,4 +187,37 @@ public class AbilityTests
 		Playing.Play("wait 2");
 		Assert.Empty(Object.FindObjectsOfType<Drone>());
 	}
+
+	// Mines dropped next to an enemy fleet, one of its ships captured: the mines spare the ally. Ram Plating given a cooldown
+	// shorter than its effect, used again while it lasts: its bonus counts once and is gone when it ends.
+	[Fact]
+	public void MinesSpareAlliesAndRamPlatingUsedAgainAddsOnce()
+	{
+		NewGameInFlight("Eve");
+		Ship ship = Player.playerShip;
+		Equip("Jump Drive", "Mine Layer", "Ram Plating");
+		Ship[] enemies = AlliesTests.WarpInFleet(1900);
+		Ship ally = enemies[1], enemy = enemies[0];
+		AlliesTests.Target(ally);
+		Playing.Play("click Capture Target", "wait");
+		Assert.Equal(new[] { ally }, Player.instance.allies);
+		AlliesTests.Target(enemy);
+		Use("Jump Drive");
+		float hull = enemy.hull.HP, allyHull = ally.hull.HP;
+		Use("Mine Layer");
+		Playing.StepUntil(() => Object.FindObjectsOfType<Mine>().Length == 0, 6f);
+		Assert.True(enemy.hull.HP < hull - enemy.hull.HPMax * 0.2f);
+		Assert.Equal(allyHull, ally.hull.HP);
+
+		Ramming ram = (Ramming)ship.optionalSubsystems[2].ability;
+		ram.cooldown = 4f;
+		Use("Ram Plating");
+		Playing.Play("seconds 5");
+		Use("Ram Plating");
+		Assert.Equal(1f + ram.ramDmg, ship.statBonus.ramDmg);
+		Assert.Equal(0.5f, ship.statBonus.ramDef);
+		Playing.Play("seconds " + (ram.duration + 0.5f));
+		Assert.Equal(1f, ship.statBonus.ramDmg);
+		Assert.Equal(0f, ship.statBonus.ramDef);
+	}
 }

@@ -150,11 +150,11 @@ public class Mine : MonoBehaviour {
 		//inflict massive damage
 		foreach(Collider c in Physics.OverlapSphere(transform.position, trigger.radius, layerMask)) {
 			Ship s = c.GetComponentInParent<Ship>();
-			if(s && !hits.Contains(s) && s != caster) {
+			if(s && !hits.Contains(s) && s != caster && (!faction || s.controller.faction != faction)) {
 				hits.Add(s);
 				//need a valid damage source, use placeholder if mine has no owner
 				IDamageSource source = caster ? (IDamageSource)caster.controller : e;
-				CombatManager.Damage(source, s.hull, s.hull.HPMax * 0.2f, EDmgType.Explosive, Vector3.Normalize(s.transform.position - transform.position));
+				CombatManager.Damage(source, s.hull, s.hull.HPMax * 0.2f, damageType, Vector3.Normalize(s.transform.position - transform.position));
 			}
 		}
 		//pool me

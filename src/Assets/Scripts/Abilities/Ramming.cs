@@ -20,6 +20,9 @@ public class Ramming : Ability {
 	internal override void Cast() {
 		base.Cast();
 		CancelInvoke();
+		if(ramActive) {
+			Cancel();
+		}
 		caster.statBonus.ramDmg += ramDmg;
 		caster.statBonus.ramDef += 0.5f;
 		ramActive = true;
