@@ -160,13 +160,16 @@ public class Fleet
             var npc = Utility.GetOrAddComponent<NPC>(ship);
             npc.fleet = this;
 
-            if (faction)
+            if (ship.engineCore)
             {
-                ship.engineCore.SetTrailColor(faction.color);
-            }
-            else
-            {
-                ship.engineCore.SetTrailColor(Color.red);
+                if (faction)
+                {
+                    ship.engineCore.SetTrailColor(faction.color);
+                }
+                else
+                {
+                    ship.engineCore.SetTrailColor(Color.red);
+                }
             }
 
             Add(ship);
