@@ -74,6 +74,12 @@ public class CombatTests
 		TurretGroup cannons = me.turretGroups.Find(g => g.turretType == ETurretType.Cannon);
 		Playing.Play("key 1", "key 2");
 		Assert.Equal(new[] { cannons }, Player.instance.selectedGroups);
+		// with Left Ctrl held, 1 is the eleventh group's key: there is none, so the selection stays as it is
+		Commands.Listen();
+		int shortcutLogged = Commands.Log.Count();
+		Playing.Play("hold LeftControl", "key 1", "release LeftControl");
+		Assert.DoesNotContain(Commands.Log.Skip(shortcutLogged), x => x.StartsWith("Exception"));
+		Assert.Equal(new[] { cannons }, Player.instance.selectedGroups);
 		Playing.Play("click Target Subsystems/Warp Core");
 		Assert.Same(target.warpCore, cannons.target);
 		Playing.Play("click Stop Attack");

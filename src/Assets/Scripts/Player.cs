@@ -771,7 +771,7 @@ public class Player : ShipController {
                     Game.library.confirm.Play();
                 }
 
-                else if (Input.GetKeyDown((i + 1).ToString()))
+                else if (i + 10 < ui.turretControls.Count && Input.GetKeyDown((i + 1).ToString()))
                 {
                     ui.turretControls[i + 10].selected = !ui.turretControls[i + 10].selected;
                     Game.library.confirm.Play();
