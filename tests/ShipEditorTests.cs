@@ -160,4 +160,38 @@ public class ShipEditorTests
 		Playing.Play("click Warp In Ships", "wait");
 		Assert.Equal(ShipLibrary.ShipLibraryOp.WarpIn, Game.shipLibrary.op);
 	}
+
+	[Fact]
+	public void ACopyPastedAtATurnedShipyardFreeCameraAndEmptySlots()
+	{
+		Playing.BootInTempHome();
+		Playing.Play("click Ship Builder");
+		Playing.StepUntil(() => Game.level == Level.Editor && editor && editor.enabled && !Game.instance.loadingScreenActive, 30f);
+		Ship ship = editor.ship;
+
+		// the shipyard rolled a quarter turn (the ship with it): a copy of the starboard block is pasted on the port block's stern
+		editor.shipyard.transform.rotation = Quaternion.Euler(0, 0, 90);
+		ShipPart starboard = ship.hullParts.Find(p => p.transform.localPosition.x > 2), port = ship.hullParts.Find(p => p.transform.localPosition.x < -2);
+		ClickAt(Stern(starboard));
+		Playing.Play("hold LeftShift", "key C", "release LeftShift", "wait");
+		ClickAt(Stern(port));
+		Vector3 copy = editor.selectedParts.Single().transform.localPosition;
+		Assert.Equal(5, ship.hullParts.Count);
+		Assert.InRange(copy.x, -3f, -1f);
+		Assert.Equal(0f, copy.y, 3);
+		Assert.Equal(-4f, copy.z, 3);
+
+		// Free Camera lets go of the ship, and takes it back when unticked
+		Playing.Play("toggle Free Camera on", "wait");
+		Assert.True(editor.freeCam);
+		Assert.Null(Cameras.mouseOrbit.target);
+		Playing.Play("toggle Free Camera off", "wait");
+		Assert.Equal(ship.transform, Cameras.mouseOrbit.target);
+
+		// a right click on an empty subsystem slot has nothing to mark for repair
+		Commands.Listen();
+		int logged = Commands.Log.Count();
+		Playing.Play("click Unequip All", "wait", "rclick Slot 1/NONE", "wait");
+		Assert.DoesNotContain(Commands.Log.Skip(logged), x => x.StartsWith("Exception"));
+	}
 }

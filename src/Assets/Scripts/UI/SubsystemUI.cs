@@ -114,7 +114,7 @@ public class SubsystemUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
 				break;
 			}
 		} else if (eventData.button == PointerEventData.InputButton.Right) {
-			if (RepairIcon) {
+			if (RepairIcon && subsystem) {
 				subsystem.repair = !subsystem.repair;
 				RepairIcon.enabled = subsystem.repair;
 			}

@@ -553,7 +553,7 @@ public class ShipEditor : MonoBehaviour
     private void OnCopying()
     {
         if (lastHitPart) {
-            copyRoot.localPosition = (shipyard.transform.InverseTransformVector(rayhit.point + rayhit.normal / 2f)).Snap();
+            copyRoot.position = shipyard.transform.TransformPoint((shipyard.transform.InverseTransformPoint(rayhit.point + rayhit.normal / 2f)).Snap());
         }
         else {
             copyRoot.localPosition = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 20));
@@ -1018,10 +1018,10 @@ public class ShipEditor : MonoBehaviour
         set
         {
             if (value) {
-                Cameras.mouseOrbit.target = ship.transform;
+                Cameras.mouseOrbit.target = null;
             }
             else {
-                Cameras.mouseOrbit.target = null;
+                Cameras.mouseOrbit.target = ship.transform;
             }
             ResetCamera();
         }
