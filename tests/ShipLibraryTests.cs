@@ -123,4 +123,27 @@ public class ShipLibraryTests
 		Assert.Equal(Enumerable.Repeat("Hawk", built), station.GetStoredShips().Select(s => s.entry.name));
 		Assert.Equal(credits - built * cost, faction.credits);
 	}
+
+	[Fact]
+	public void AStationPublishedTwiceFromTheWorkshopIsTakenIntoTheGame()
+	{
+		// two public workshop items of one title (a station design, Outpost as Depot, published twice), there at the next start:
+		// both are listed as published, and the downloaded station is subscribed, so it is in the game
+		Playing.BootInTempHome();
+		string workshop = Application.persistentDataPath + "/workshop/";
+		for (int id = 1; id <= 2; id++)
+		{
+			Directory.CreateDirectory(workshop + "content/548020/" + id);
+			File.WriteAllText(workshop + "content/548020/" + id + "/Depot.ship", File.ReadAllText("Data/ShipLibrary/Stations/Outpost.ship").Replace("\"Outpost\"", "\"Depot\""));
+			Directory.CreateDirectory(workshop + "items/548020");
+			File.WriteAllLines(workshop + "items/548020/" + id + ".txt", new[] { "Depot", "0", "A depot" });
+		}
+		Commands.Listen();
+		int logged = Commands.Log.Count();
+		Start.Boot();
+		Playing.Play("wait 2");
+		Assert.DoesNotContain(Commands.Log.Skip(logged), x => x.StartsWith("Exception"));
+		Assert.Equal("A depot", library.publishedItems["Depot"].m_rgchDescription);
+		Assert.Equal(new[] { "Depot" }, library.GetAllStations(true).Where(e => e.source == ShipLibraryEntry.Source.Download).Select(e => e.name));
+	}
 }

@@ -121,7 +121,7 @@ public class ShipLibrary : MonoBehaviour
             if (pDetails.m_eVisibility == Steamworks.ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic)
             {
                 Debug.Log("Added " + pDetails.m_rgchTitle + " to published list");
-                publishedItems.Add(pDetails.m_rgchTitle, pDetails);
+                publishedItems[pDetails.m_rgchTitle] = pDetails;
             }
         }
 
@@ -167,12 +167,12 @@ public class ShipLibrary : MonoBehaviour
                 Debug.Log("Added " + pDetails.m_rgchTitle + " to subscribed list with pfid " + pDetails.m_nPublishedFileId.m_PublishedFileId);
                 susbcribedItems.Add(pDetails.m_nPublishedFileId.m_PublishedFileId, pDetails);
 
-                ShipLibraryEntry entry = ships.Find(x => x.steamid == pDetails.m_nPublishedFileId.m_PublishedFileId);
+                ShipLibraryEntry entry = ships.Find(x => x.steamid == pDetails.m_nPublishedFileId.m_PublishedFileId) ?? stations.Find(x => x.steamid == pDetails.m_nPublishedFileId.m_PublishedFileId);
 
                 if (entry)
                 {
                     entry.includeInGame = true;
-                    Debug.Log("Found in Downloads section with id " + ships.Find(x => x.steamid == pDetails.m_nPublishedFileId.m_PublishedFileId));
+                    Debug.Log("Found in Downloads section with id " + entry);
                 }
                 else
                 {
