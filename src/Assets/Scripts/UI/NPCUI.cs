@@ -19,10 +19,10 @@ public class NPCUI : MonoBehaviour
 
 		set {
 			_npc = value;
-			_npc.widget = this;
-			nameLabel.text = _npc.name.Replace ("(Clone)", string.Empty);
 
 			if (value != null) {
+				_npc.widget = this;
+				nameLabel.text = _npc.name.Replace ("(Clone)", string.Empty);
 				attachRect.target = value.transform;
 
 			}
