@@ -14,7 +14,7 @@ public class PlayerModesTests
 		Playing.Play("click Choice 1", "click Close Map", "wait");
 		Player player = Player.instance;
 
-		// a screenshot: Saves/<faction>/Screenshots/Warfleet dd-MM-yyyy hh-mm-ss.png, told in the combat log
+		// a screenshot: Saves/<faction>/Screenshots/Warfleet dd-MM-yyyy HH-mm-ss.png, told in the combat log
 		Playing.Play("press Screenshot", "wait");
 		string shot = Assert.Single(Directory.GetFiles(Game.instance.savePath + "Snapper/Screenshots"));
 		Assert.Matches(@"/Snapper/Screenshots/Warfleet \d\d-\d\d-\d{4} \d\d-\d\d-\d\d\.png$", shot);

@@ -125,6 +125,7 @@ public class ShipLibrary : MonoBehaviour
             }
         }
 
+        Steamworks.SteamUGC.ReleaseQueryUGCRequest(cb.m_handle);
         waiting = false;
     }
 
@@ -181,6 +182,7 @@ public class ShipLibrary : MonoBehaviour
             }            
         }
 
+        Steamworks.SteamUGC.ReleaseQueryUGCRequest(cb.m_handle);
         waiting = false;
     }
 

@@ -167,5 +167,10 @@ namespace Steamworks
 			pDetails = queries[handle.m_UGCQueryHandle][(int)index];
 			return true;
 		}
+
+		public static bool ReleaseQueryUGCRequest(UGCQueryHandle_t handle)
+		{
+			return queries.Remove(handle.m_UGCQueryHandle);
+		}
 	}
 }

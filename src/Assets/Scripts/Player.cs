@@ -347,9 +347,10 @@ public class Player : ShipController {
             if (!Directory.Exists(path))
             {
                 Debug.LogError(path + " could not be found");
+                Directory.CreateDirectory(path);
             }
 
-            var filePath = path + "/Warfleet " + System.DateTime.Now.ToString("dd-MM-yyyy hh-mm-ss") + ".png";
+            var filePath = path + "/Warfleet " + System.DateTime.Now.ToString("dd-MM-yyyy HH-mm-ss") + ".png";
 
 
 
@@ -377,7 +378,7 @@ public class Player : ShipController {
 
         if (!StarMap.open)
         {
-            ship.maxSpeedFactor += Input.GetAxis("Engine Force") * Time.fixedDeltaTime;
+            ship.maxSpeedFactor += Input.GetAxis("Engine Force") * Time.deltaTime;
 
             if (Input.GetButtonDown("Stop"))
             {

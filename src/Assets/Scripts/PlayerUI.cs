@@ -374,6 +374,7 @@ public class PlayerUI : MonoBehaviour {
                     craft.target = Utility.GetRandom(Player.playerShip.hullParts).transform;
                     Destroy(craft.gameObject, craft.maxTime);
                 }
+                takeCrewInput.text = "0";
             } else {
                 Debug.Log(shouldSend);
                 Debug.Log(needethMu);
@@ -382,7 +383,6 @@ public class PlayerUI : MonoBehaviour {
                 takeCrewInput.text = Mathf.Clamp(shouldSend, 0, maxCanTake).ToString();
                 Game.library.error.Play();
             }
-            takeCrewInput.text = "0";
         }
     }
 

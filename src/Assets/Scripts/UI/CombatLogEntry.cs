@@ -58,7 +58,7 @@ public class CombatLogEntry : MonoBehaviour {
 
     void LateUpdate() {
         var fadeout = Mathf.Lerp(5.0f, 0.0f, timer.percent);
-        if(fadeout > 1.0f) {
+        if(fadeout < 1.0f) {
             TextLabel.color = new Color(1, 1, 1, Mathf.Lerp(5.0f, 0.0f, timer.percent));
         }
     }

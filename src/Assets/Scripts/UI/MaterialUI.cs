@@ -11,7 +11,8 @@ public class MaterialUI : MonoBehaviour
 			return matEditor.selectedMaterial == this;
 		}
 		set {
-			matEditor.selectedMaterial = this;
+			if (value)
+				matEditor.selectedMaterial = this;
 		}
 	}
 
