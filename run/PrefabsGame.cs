@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -179,7 +180,7 @@ public static partial class Prefabs
 			others.Add(child);
 		shipLibrary.animator = Child(t, "Animator").AddComponent<Animator>();
 		Wiring.FillBlanks(shipLibrary);
-		foreach (Transform child in t)
+		foreach (Transform child in t.Cast<Transform>().ToList())
 			if (!others.Contains(child) && child != shipLibrary.animator.transform)
 				child.SetParent(panel.transform, false);
 		// what is shown of the selected design while the animator's "State" is 1 (0: none selected, 2: waiting for Steam)

@@ -20,7 +20,9 @@ public class AnimatorPanel : MonoBehaviour
 		show.animator = animator;
 		show.parameter = parameter;
 		show.values = values;
-		show.panel = panel.GetComponent<Canvas>() ?? panel.AddComponent<Canvas>();
+		show.panel = panel.GetComponent<Canvas>();
+		if (!show.panel)
+			show.panel = panel.AddComponent<Canvas>();
 		show.panel.enabled = false;
 		return show;
 	}
