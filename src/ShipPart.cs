@@ -121,7 +121,7 @@ public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.ICompara
 
     public int CompareTo(object obj)
     {
-        return Mathf.RoundToInt((obj as ShipPart).mass - mass);
+        return (obj as ShipPart).mass.CompareTo(mass);
     }
     
     private void Awake()
@@ -349,7 +349,7 @@ public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.ICompara
         while (volume > 0)
         {
             float randomSize2 = Random.Range(1.5f, 2.5f);
-            Vector3 spawn = new Vector3(Random.value, Random.value, Random.value);
+            Vector3 spawn = new Vector3(Random.Range(-1f, 1f), Random.Range(-1f, 1f), Random.Range(-1f, 1f));
             spawn = transform.TransformPoint(spawn * 0.5f);
             effectParams.position = spawn;
             effectParams.velocity = Random.insideUnitSphere * 3f;

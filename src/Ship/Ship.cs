@@ -195,7 +195,7 @@ public class Ship : MonoBehaviour {
 
     public void SetCrew(int cr) {
         crew = Mathf.Min(maxCrew, cr);
-        recoverableCrew = Mathf.Max(recoverableCrew, cr);
+        recoverableCrew = Mathf.Max(recoverableCrew, crew);
     }
 
     public void SetRecoverableCrew(int cr) {

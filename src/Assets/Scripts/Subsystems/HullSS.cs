@@ -81,20 +81,22 @@ public class HullSS : Subsystem {
 	}
 
 	/// <summary>
-	/// Emit a particle from a random point on the surface of the hull.
+	/// Emit count particles, each from a random point on the surface of the hull.
 	/// </summary>
 	public void EmitParticlesSurface(int count = 1) {
-		Vector3 pos = GetRandomPointOnSurface();
-		if (pos != Vector3.zero) { 
-			EmitParticles(pos);
-			if (Game.level != Level.None && Game.library.shipExplosionSoundB) {
-				AudioSource soundSource = Pool.Pop(Game.library.shipExplosionSoundB.gameObject, pos, Quaternion.identity).GetComponent<AudioSource>();
-				soundSource.pitch = Random.Range(0.75f, 1.25f);
-				soundSource.Play();
+		for (int i = 0; i < count; i++) {
+			Vector3 pos = GetRandomPointOnSurface();
+			if (pos != Vector3.zero) { 
+				EmitParticles(pos);
+				if (Game.level != Level.None && Game.library.shipExplosionSoundB) {
+					AudioSource soundSource = Pool.Pop(Game.library.shipExplosionSoundB.gameObject, pos, Quaternion.identity).GetComponent<AudioSource>();
+					soundSource.pitch = Random.Range(0.75f, 1.25f);
+					soundSource.Play();
 
-				//if in viewScreen, shake camera
-				if (Vector3.Distance(pos, Cameras.main.transform.position) < ship.radius*3)
-					Cameras.mouseOrbit.Shake(100);
+					//if in viewScreen, shake camera
+					if (Vector3.Distance(pos, Cameras.main.transform.position) < ship.radius*3)
+						Cameras.mouseOrbit.Shake(100);
+				}
 			}
 		}
 
@@ -211,7 +213,7 @@ public class HullSS : Subsystem {
 		
 		if (bias > 0.75f) { //colliding with back
 			dmg *= 1-ship.statBonus.backDef;
-		} else if (bias < 0.75f) { //colliding with front
+		} else if (bias < -0.75f) { //colliding with front
 			dmg *= 1-ship.statBonus.frontDef;
 		}
 		
