@@ -239,9 +239,12 @@ public class CombatTests
 		doc.SelectSingleNode("Ship/Parts").InnerXml = string.Empty;
 		raptor.LoadFromXml(doc.DocumentElement);
 		Assert.Empty(raptor.hullParts);
+		Commands.Listen();
+		int logged = Commands.Log.Count();
 		CombatManager.Damage(null, raptor.warpCore, 1e6f, EDmgType.True, Vector3.forward);   // the hull, above half, takes it
 		Assert.True(Task.Run(() => CombatManager.Damage(null, raptor.warpCore, 1e6f, EDmgType.True, Vector3.forward)).Wait(20000));
 		Playing.StepUntil(() => !raptor, 15f);
 		Assert.False(raptor);
+		Assert.DoesNotContain(Commands.Log.Skip(logged), x => x.StartsWith("Exception"));
 	}
 }

@@ -152,7 +152,7 @@ public class HullSS : Subsystem {
 				Vector3 point = Random.onUnitSphere;
 				RaycastHit hit;
 				ShipPart sp = ship.hullParts.GetRandom();
-				if (sp.GetComponent<Collider>().Raycast(new Ray(sp.transform.position + point * ship.radius, -point), out hit, ship.radius * 2f)) {
+				if (sp && sp.GetComponent<Collider>().Raycast(new Ray(sp.transform.position + point * ship.radius, -point), out hit, ship.radius * 2f)) {
 					ParticleSystem newDmgFX = Instantiate(Game.library.shipDamageFX, hit.point, Quaternion.identity) as ParticleSystem;
 					newDmgFX.transform.SetParent(fxRoot);
 					newDmgFX.Play();
