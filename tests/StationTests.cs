@@ -101,18 +101,21 @@ public class StationTests
 		Assert.Equal(new[] { second.entry }, home.GetStoredShips().Select(s => s.entry));
 		Assert.Equal(credits - second.entry.cost, player.credits);
 
-		// the station can't move onto its own sector; from a clear one it is moved there (10 s, no warping meanwhile)
+		// the station can't move onto its own sector; from a clear one it is moved there (10 s, no warping meanwhile, the
+		// engines cut and running again after)
 		Sector old = home.sector;
 		Playing.Play("click Station Overview", "click Move Station", "wait");
 		Assert.True(Logged("Cannot place station"));
 		Sector there = ToClearedSector(old);
 		credits = player.credits;
-		Playing.Play("click Info", "click My Station", "click Move Station", "wait");
+		Playing.Play("press Toggle Engines", "click Info", "click My Station", "click Move Station", "wait");
 		Assert.Equal(credits - Game.gameVars.starterStationCost, player.credits);
 		Assert.False(StarMap.instance.canWarp);
+		Assert.False(ship.enginesActive);
 		Playing.Play("seconds 11");
 		Assert.Equal(there, home.sector);
 		Assert.True(StarMap.instance.canWarp);
+		Assert.True(ship.enginesActive);
 		Assert.True(home.station.gameObject.activeInHierarchy);
 		Assert.True(ShipEditor.instance.shipyard);
 

@@ -366,6 +366,7 @@ public class StationEncounter : Encounter
         StarMap.instance.canWarp = false;
         StarMap.Close();
         Player.instance.enabled = false;
+        var enginesWereActive = Player.playerShip.enginesActive;
         Player.playerShip.enginesActive = false;
         var newStationLocalPos = Player.instance.transform.forward * Mathf.Max(250f, station.radius + Player.playerShip.radius);
         newStationLocalPos = Utility.Snap(newStationLocalPos);
@@ -406,6 +407,7 @@ public class StationEncounter : Encounter
         }
 
         Player.instance.enabled = true;
+        Player.playerShip.enginesActive = enginesWereActive;
         StarMap.instance.canWarp = true;
 
         yield return null;
