@@ -33,7 +33,7 @@ public class SteelGodEncounter : Encounter
 
     bool rewardGiven = false;
     Ship ship;
-    static int level = 0;
+    int level = 0;
 
     public override string description
     {
