@@ -129,6 +129,7 @@ public class StoryTests
 		Playing.Play("click Choice 1", "wait");
 		Assert.All(c.allyShips, s => Assert.Equal(s.hull.HPMax, s.hull.HP));
 		Assert.All(c.allyShips, s => Assert.True(s.hull.HP < 1e5f));
+		Assert.All(c.allyShips, s => Assert.True(s.warpCore.HPMax < 1e5f));
 		MainEncounterStation finale = Handed<MainEncounterStation>();
 
 		// the enemy homeworld: its fleet beaten, its station captured becomes the home station

@@ -97,6 +97,7 @@ public class MainEncounterFleetRemnantsC : Encounter {
 			Game.musicManager.PlayCombat();
 		} else {
 			foreach (Ship ship in allyShips) {
+				ship.warpCore.HPMax /= 10000;
 				foreach (Subsystem subsystem in ship.GetAllSubsystems()) {
 					subsystem.HPMax /= 10000000f;
 					subsystem.HP = subsystem.HPMax;
