@@ -73,7 +73,14 @@ public class MiningColonyEncounter : Encounter {
 			content = content.Replace( "CREW_COST", next.crewCost.ToString() );
 			content = content.Replace( "NEXT_INCOME", next.income.ToString() );
 
-			responses.Add( ESTABLISH );
+			if( Player.instance.credits >= next.cost && Player.playerShip.GetCrew() >= next.crewCost )
+			{
+				responses.Add( ESTABLISH );
+			}
+			else
+			{
+				content += "\n\nYou do not have enough resources to invest in this colony";
+			}
 		}
 		else if( level + 1 < upgrades.Count )
 		{

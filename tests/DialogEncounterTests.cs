@@ -209,6 +209,18 @@ public class DialogEncounterTests
 		Assert.True(StarMap.open);
 		Assert.Contains("Pay: " + job.pay + " credits", StarMap.instance.warpTargeter.Description.text);
 
+		// A mining colony out of reach of too few credits: nothing to pay, only to leave
+		Sector d = Sectors.Free(a, b, c);
+		Sectors.Place<MiningColonyEncounter>(d);
+		credits = Player.instance.credits;
+		Player.instance.credits = 100;
+		Sectors.Enter(d);
+		Assert.Equal(new[] { "Leave" }, StoryTests.Choices());
+		Assert.Contains("You do not have enough resources", Sectors.Text);
+		Sectors.Choose("Leave");
+		Assert.Equal(100, Player.instance.credits);
+		Player.instance.credits = credits;
+
 		// A mining colony established
 		MiningColonyEncounter colony = Sectors.Place<MiningColonyEncounter>(b);
 		Sectors.Enter(b);
@@ -267,5 +279,31 @@ public class DialogEncounterTests
 		Assert.True(faction.IsUnlocked(Game.lootManager.GetItem(Assert.Single(Sectors.Loot()))));
 		Assert.NotEqual(StarMap.system, machine.sector.system);
 		Assert.True(StarMap.instance.canWarp);
+	}
+
+	// The steel god melts a captured ship for its first reward; a new game started from the menu begins at the first again
+	[Fact]
+	public void SteelGodGivesItsFirstRewardInEachNewGame()
+	{
+		AlliesTests.StartPlaying("Smith");
+		for (int round = 0; round < 2; round++)
+		{
+			if (round == 1)
+			{
+				Playing.Play("click Options", "click Main Menu", "wait 3", "type Game Name Smith2", "click New Game");
+				Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 60f);
+				Playing.StepUntil(() => Player.ui.animState == 4, 20f);
+				Playing.Play("click Choice 1", "click Close Map", "wait");
+			}
+			AlliesTests.Target(AlliesTests.WarpInFleet(300)[0]);
+			Playing.Play("click Empty Target", "click Capture Target", "wait");
+			Assert.Single(Player.instance.allies);
+			Sector s = Sectors.Free();
+			SteelGodEncounter god = Sectors.Place<SteelGodEncounter>(s);
+			Sectors.Enter(s);
+			Sectors.Choose("Melt down ship");
+			Sectors.Choose("Leave");
+			Assert.Equal(new[] { god.rewards[0].reward.name }, Sectors.Loot());
+		}
 	}
 }
