@@ -201,11 +201,13 @@ public class NeutralHubEncounter : Encounter {
 		switch( responseString )
 		{
 		case recruitString:
-			ContextMenu.target = recruitStation.gameObject;
+			if( recruitStation )
+				ContextMenu.target = recruitStation.gameObject;
 			break;
 		case shopString:
 
-			ContextMenu.target = shopStation.gameObject;
+			if( shopStation )
+				ContextMenu.target = shopStation.gameObject;
 			break;
 		case editShip:
 			ContextMenu.target = shipyard.gameObject;
@@ -253,7 +255,7 @@ public class NeutralHubEncounter : Encounter {
 
 		if( crew < maxCrew )
 		{
-			crew += (maxCrew / 10);
+			crew = Mathf.Min( maxCrew, crew + Mathf.Max( 1, maxCrew / 10 ) );
 		}
 	}
 }		

@@ -25,7 +25,7 @@ public class ShipTradeEncounter : Encounter {
 			int maxItems = 2;
 
 			List<Item> allItems = Game.lootManager.GetAllItems();
-			while( mult >= 0f && blueprints.Count <= maxItems && allItems.Count > 0 )
+			while( mult >= 0f && blueprints.Count < maxItems && allItems.Count > 0 )
 			{
 				Item item = allItems.GetRandom();
 				if( item.blueprintCost > mult )
@@ -46,9 +46,10 @@ public class ShipTradeEncounter : Encounter {
 			for( int i = 0; i < blueprints.Count; i++ )
 			{
 				msg += "<b>" + blueprints[i].name + "</b>"; 
+				msg += "\n" + blueprints[i].description;
 				if( i+1 < blueprints.Count )
 				{
-					msg += "\n" + blueprints[i].description + "\n\n";
+					msg += "\n\n";
 				}
 			}
 

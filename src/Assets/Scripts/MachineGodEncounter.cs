@@ -13,7 +13,7 @@ public class MachineGodEncounter : Encounter {
 	public List<Item> items = new List<Item>(4);
 	public List<float> budgets = new List<float>(4);
 
-	static int level = 0;
+	int level = 0;
 	
 	public override string description {
 		get {

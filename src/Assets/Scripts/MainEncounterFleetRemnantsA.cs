@@ -24,7 +24,7 @@ public class MainEncounterFleetRemnantsA : Encounter {
 	public override void Load ()
 	{
 		base.Load ();
-		float maxRange = prefabs.OrderByDescending(x => x.prefab.maxRange).First().radius;
+		float maxRange = prefabs.OrderByDescending(x => x.prefab.maxRange).First().prefab.maxRange;
 		maxRange += Player.playerShip.minRange;
 		maxRange += Player.playerShip.maxSpeedAtFullHealth*3f;
 		Vector3 spawnCenter = Utility.OnDisk(maxRange);

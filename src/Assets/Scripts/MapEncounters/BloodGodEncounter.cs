@@ -32,7 +32,7 @@ public class BloodGodEncounter : Encounter
     }
 
     public List<Reward> rewards = new List<Reward>(4);
-    static int level = 0;
+    int level = 0;
     public override void Simulate()
     {
         base.Simulate();

@@ -56,7 +56,7 @@ public class MiningMission : Mission
 
     public override bool CanStart()
     {
-        return Player.stationEncounter.station.GetCrew() > crewCost && ships.Count > 0;
+        return Player.stationEncounter.station.GetCrew() >= crewCost && ships.Count > 0;
     }
 
     public override void Simulate()

@@ -72,7 +72,7 @@ public class ExplorationMission : Mission
 
     public override bool CanStart()
     {
-        return Player.stationEncounter.station.GetCrew() > crewCost && ships.Count >= minShips && ships.Count <= maxShips;
+        return Player.stationEncounter.station.GetCrew() >= crewCost && ships.Count >= minShips && ships.Count <= maxShips;
     }
 
     public override void Simulate()
@@ -107,7 +107,7 @@ public class ExplorationMission : Mission
             {
                 if (Random.value <= addCrewChance)
                 {
-                    crewReward += Random.Range(crewAddedMinPerShip, crewAddedMaxPerShip)*Random.Range(1, ships.Count);
+                    crewReward += Random.Range(crewAddedMinPerShip, crewAddedMaxPerShip + 1)*Random.Range(1, ships.Count + 1);
                 }
                 else
                 {
