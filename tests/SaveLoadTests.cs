@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -142,5 +143,23 @@ public class SaveLoadTests
 		Playing.Play("click Choice 1");
 		Assert.True(StarMap.open);
 		Assert.False(File.Exists(Game.instance.savePath + "Dave/Dave.world"));
+	}
+
+	// On a machine that writes numbers with a decimal comma, a loaded world has its systems and sectors where they were
+	[Fact]
+	public void WorldComesBackInPlaceUnderACommaDecimalCulture()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			FlightTests.ToTheSector("Lena");
+			string[] places = StarMap.world.systems.Concat<Component>(StarMap.world.sectors).Select(c => c.name + c.transform.position).OrderBy(x => x).ToArray();
+			Playing.Play("click Options", "click Main Menu", "wait 3", "click Lena", "click Load");
+			Playing.StepUntil(() => Game.level == Level.Game && !Game.instance.loadingScreenActive, 150f);
+			Assert.Equal(places, StarMap.world.systems.Concat<Component>(StarMap.world.sectors).Select(c => c.name + c.transform.position).OrderBy(x => x));
+		}
+		finally {
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 }

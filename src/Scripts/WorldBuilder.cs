@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -623,8 +624,8 @@ public class WorldBuilder : MonoBehaviour
             XmlElement element = regionNode as XmlElement;
             Region region = CreateRegion(float.Parse(element.Attributes["minAngle"].Value), float.Parse(element.Attributes["maxAngle"].Value) - float.Parse(element.Attributes["minAngle"].Value), float.Parse(element.Attributes["minRange"].Value), float.Parse(element.Attributes["maxRange"].Value), newWorld, regionNode.Attributes["name"].Value);
             region.nebulaFrequency = float.Parse(element.GetAttribute("nebulaFrequency"));
-            region.nebulaColor.back = new Color(float.Parse(element["Back"].GetAttribute("r")), float.Parse(element["Back"].GetAttribute("g")), float.Parse(element["Back"].GetAttribute("b")), float.Parse(element["Back"].GetAttribute("a")));
-            region.nebulaColor.front = new Color(float.Parse(element["Front"].GetAttribute("r")), float.Parse(element["Front"].GetAttribute("g")), float.Parse(element["Front"].GetAttribute("b")), float.Parse(element["Front"].GetAttribute("a")));
+            region.nebulaColor.back = new Color(float.Parse(element["Back"].GetAttribute("r"), CultureInfo.InvariantCulture), float.Parse(element["Back"].GetAttribute("g"), CultureInfo.InvariantCulture), float.Parse(element["Back"].GetAttribute("b"), CultureInfo.InvariantCulture), float.Parse(element["Back"].GetAttribute("a"), CultureInfo.InvariantCulture));
+            region.nebulaColor.front = new Color(float.Parse(element["Front"].GetAttribute("r"), CultureInfo.InvariantCulture), float.Parse(element["Front"].GetAttribute("g"), CultureInfo.InvariantCulture), float.Parse(element["Front"].GetAttribute("b"), CultureInfo.InvariantCulture), float.Parse(element["Front"].GetAttribute("a"), CultureInfo.InvariantCulture));
             region.transform.SetParent(newWorld.regionRoot);
             newWorld.regions.Add(region);
         }
@@ -685,7 +686,7 @@ public class WorldBuilder : MonoBehaviour
 
                     yield return null;
 
-                    sector.AttachTo(orbit, (new Vector3(float.Parse(sectorElement["Position"].GetAttribute("x")), float.Parse(sectorElement["Position"].GetAttribute("y")), float.Parse(sectorElement["Position"].GetAttribute("z"))) - system.transform.position).normalized);
+                    sector.AttachTo(orbit, (new Vector3(float.Parse(sectorElement["Position"].GetAttribute("x"), CultureInfo.InvariantCulture), float.Parse(sectorElement["Position"].GetAttribute("y"), CultureInfo.InvariantCulture), float.Parse(sectorElement["Position"].GetAttribute("z"), CultureInfo.InvariantCulture)) - system.transform.position).normalized);
 
                     foreach (XmlNode planetNode in sectorNode.SelectNodes(".//Planet"))
                     {
@@ -698,7 +699,7 @@ public class WorldBuilder : MonoBehaviour
                         yield return null;
 
                         sector.planetPrefabs.Add(planet);
-                        sector.planetPositions.Add(new Vector3(float.Parse(planetElement["position"].GetAttribute("x")), float.Parse(planetElement["position"].GetAttribute("y")), float.Parse(planetElement["position"].GetAttribute("z"))));
+                        sector.planetPositions.Add(new Vector3(float.Parse(planetElement["position"].GetAttribute("x"), CultureInfo.InvariantCulture), float.Parse(planetElement["position"].GetAttribute("y"), CultureInfo.InvariantCulture), float.Parse(planetElement["position"].GetAttribute("z"), CultureInfo.InvariantCulture)));
                         sector.planetScales.Add(float.Parse(planetElement.Attributes["scale"].Value));
                     }
 

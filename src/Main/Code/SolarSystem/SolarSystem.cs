@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 [DisallowMultipleComponent]
@@ -77,7 +78,7 @@ public class SolarSystem : MonoBehaviour
         faction = Game.instance.enabledFactions.Find( x => x.name == elem.GetAttribute( "faction" ) );
 
         XmlElement position = elem["Position"];
-        transform.position = new Vector3( float.Parse( position.GetAttribute( "x" ) ), float.Parse( position.GetAttribute( "y" ) ), float.Parse( position.GetAttribute( "z" ) ) );
+        transform.position = new Vector3( float.Parse( position.GetAttribute( "x" ), CultureInfo.InvariantCulture ), float.Parse( position.GetAttribute( "y" ), CultureInfo.InvariantCulture ), float.Parse( position.GetAttribute( "z" ), CultureInfo.InvariantCulture ) );
 
         miniSun = Instantiate( sunPrefab.miniPrefab, transform.position, transform.rotation ) as GameObject;
         miniSun.transform.SetParent( transform );
