@@ -146,6 +146,12 @@ public class AbilityTests
 		Assert.All(drones, d => Assert.Equal(raptor, d.targetShip));
 		Playing.StepUntil(() => drones.Any(d => d.reloadTimer.enabled), 5f);
 		Assert.Contains(drones, d => d.reloadTimer.enabled);
+		// a drone that ends, taken back by its pool, lets go of the beam it has just fired
+		Drone shooter = drones.First(d => d.reloadTimer.enabled);
+		Assert.NotNull(shooter.GetComponentInChildren<ProjectileLaser>());
+		shooter.Explode();
+		Playing.Play("wait");
+		Assert.Null(shooter.GetComponentInChildren<ProjectileLaser>(true));
 
 		float reload = raptor.statBonus.reloadSpeed;
 		Hack hack = (Hack)Use("Hacking Array");

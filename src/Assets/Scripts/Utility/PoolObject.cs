@@ -7,9 +7,9 @@ public class PoolObject : MonoBehaviour {
 	public virtual void Pool(){
 
 		if(pool){
+			gameObject.BroadcastMessage("OnPool", SendMessageOptions.DontRequireReceiver);
 			pool.Push(this);
 			transform.SetParent(pool.transform);
-			gameObject.BroadcastMessage("OnPool", SendMessageOptions.DontRequireReceiver);
 		}else{
 			Destroy(gameObject);
 		}
