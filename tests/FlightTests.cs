@@ -56,5 +56,17 @@ public class FlightTests
 		Assert.False(ship.enginesActive);
 		Assert.Equal(0f, engineFill.fillAmount, 2);
 		Assert.True(ship.body.velocity.magnitude < 0.5f);
+
+		// the engine trail kept by the sector root, the root off the origin (as while a warp centres the sector): its last
+		// point is at the engine, and the ship at rest still has its trail behind it
+		Trail trail = ship.GetComponentInChildren<Trail>();
+		trail.root = StarMap.sectorRoot;
+		StarMap.sectorRoot.position = new Vector3(0f, 0f, 300f);
+		Playing.Play("click HUD/Engines", "seconds 2");
+		Vector3[] line = (Vector3[])trail.lineRenderer.Get("positions");
+		Assert.True(Vector3.Distance(trail.transform.position, line[line.Length - 1]) < 0.01f);
+		Playing.Play("click HUD/Engines", "seconds 6");
+		line = (Vector3[])trail.lineRenderer.Get("positions");
+		Assert.True(Vector3.Distance(line[0], line[line.Length - 1]) > 10f);
 	}
 }

@@ -39,11 +39,11 @@ public class Trail : MonoBehaviour {
 
 	void Update(){
 		if(root){
-			positions[count_-1] = transform.position + root.position;
+			positions[count_-1] = transform.position - root.position;
 		}else{
 			positions[count_-1] = transform.position;
 		}
-		lineRenderer.SetPosition(count_-1, positions[count_-1]);
+		lineRenderer.SetPosition(count_-1, transform.position);
 	}
 
 	void FixedUpdate(){
@@ -62,7 +62,7 @@ public class Trail : MonoBehaviour {
 		
 		Vector3 pos = transform.position;
 		if(root){
-			pos += root.position;
+			pos -= root.position;
 		}
 		if(Vector3.Distance(pos,lastEmitPos) > distanceThreshold || forceEmit){
 			Emit();
@@ -86,7 +86,7 @@ public class Trail : MonoBehaviour {
 			positions[i] = positions[i+1];
 		}
 		
-		lastEmitPos = transform.position;
+		lastEmitPos = root ? transform.position - root.position : transform.position;
 	}
 
 	public void Set(Vector3 start, Vector3 end){
