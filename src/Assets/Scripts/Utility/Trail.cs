@@ -99,7 +99,7 @@ public class Trail : MonoBehaviour {
 
 	public void Clear(){
 		for(int i = 0; i < count_; i++){
-			positions[i] = transform.position;
+			positions[i] = root ? transform.position - root.position : transform.position;
 		}
 
 		for(int i = 0; i < count_; i++){
