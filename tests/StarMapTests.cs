@@ -165,5 +165,14 @@ public class StarMapTests
 		Assert.NotEmpty(world.factions);
 		Assert.InRange(world.factions.Count, 1, Mathf.CeilToInt(world.regions.Count * 0.75f));
 		Assert.Equal(world.factions.Count, world.factions.Distinct().Count());
+		// directions drawn on the sphere from the world's random numbers point every way
+		Vector3[] directions = Enumerable.Range(0, 64).Select(i => world.GetNextRandomSphere()).ToArray();
+		Assert.Contains(directions, d => d.x < 0f && d.y < 0f && d.z < 0f);
+		Assert.All(directions, d => Assert.Equal(1f, d.magnitude, 3));
+		// a nebula made with a random frequency keeps the one it drew
+		Nebula nebula = Object.Instantiate(WorldBuilder.prefabs.nebula);
+		nebula.randomFreq = true;
+		Playing.Play("wait");
+		Assert.InRange(nebula.frequency, 0.66f, 2.55f);
 	}
 }

@@ -37,7 +37,7 @@ public class World : MonoBehaviour {
 	}
 
 	public Vector3 GetNextRandomSphere() {
-		return new Vector3(GetNextRandom(), GetNextRandom(), GetNextRandom()).normalized;
+		return (new Vector3(GetNextRandom(), GetNextRandom(), GetNextRandom()) * 2f - Vector3.one).normalized;
 	}
 
 	public Vector3 GetNextRandomCircle() {

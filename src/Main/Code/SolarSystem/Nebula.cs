@@ -76,7 +76,7 @@ public class Nebula : MonoBehaviour
 
         if (randomFreq)
         {
-            frequency = UnityEngine.Random.Range( minFreq, maxFreq );
+            mat.SetFloat( "_Frequency", UnityEngine.Random.Range( minFreq, maxFreq ) );
         }
 
         rend.sharedMaterial = mat;
