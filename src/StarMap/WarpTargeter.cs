@@ -169,7 +169,7 @@ public class WarpTargeter : MonoBehaviour
             if (!isInBlacklist)
             {
                 Vector2 transformTo = new Vector2(Mathf.Max(100, Description.preferredWidth) + 16, Mathf.Max(70 + 20, Description.preferredHeight + 16));
-                infoRect.sizeDelta = Vector2.SmoothDamp(infoRect.sizeDelta, transformTo, ref heightVelocity, 0.5f);
+                infoRect.sizeDelta = Vector2.SmoothDamp(infoRect.sizeDelta, transformTo, ref heightVelocity, smoothTime);
                 Vector3 pos = Vector3.zero;
                 if (sector)
                 {
@@ -199,7 +199,7 @@ public class WarpTargeter : MonoBehaviour
 
         for (int i = 0; i < StarMap.system.sectors.Count && i < 10; i++)
         {
-            if (Input.GetKeyDown(KeyCode.Alpha0 + i + 1))
+            if (Input.GetKeyDown(KeyCode.Alpha0 + (i + 1) % 10))
             {
                 target = StarMap.system.sectors[i].transform;
             }

@@ -59,7 +59,7 @@ public class Asteroid : MonoBehaviour
         if (distance > maxLinkDistance) return;
 
         var start = transform.localPosition + linkvector.normalized * radius;
-        var end = other.transform.localPosition - linkvector.normalized * radius;
+        var end = other.transform.localPosition - linkvector.normalized * other.radius;
 
         var asts = Mathf.RoundToInt(distance * linkAsteroidPerDistanceUnit);
         asts = Mathf.Min(asts, maxLinkAsteroids);
@@ -77,11 +77,11 @@ public class Asteroid : MonoBehaviour
             var point = Vector3.Lerp(start, end, prog);
             if (prog <= 0.5f)
             {
-                point += height * Mathf.Lerp(0f, 1f, prog);
+                point += height * Mathf.Lerp(0f, 1f, prog * 2f);
             }
             else
             {
-                point += height * Mathf.Lerp(1f, 0f, prog - 0.5f);
+                point += height * Mathf.Lerp(1f, 0f, (prog - 0.5f) * 2f);
             }
             point += Random.onUnitSphere * Random.Range(0f, radius * 0.5f);
             var prefab = Instantiate(Utility.GetRandom(linkAsteroidPrefabs));
@@ -93,7 +93,7 @@ public class Asteroid : MonoBehaviour
             prefab.transform.localRotation = Quaternion.LookRotation(Random.onUnitSphere);
             prefab.transform.localScale = Random.Range(1f, 2f) * Vector3.one;
 
-            if (prefab.transform.localPosition.magnitude > minDistFromSectorCenter + prefab.radius)
+            if (prefab.transform.localPosition.magnitude < minDistFromSectorCenter + prefab.radius)
             {
                 prefab.transform.localPosition += prefab.transform.localPosition.normalized * minDistFromSectorCenter;
             }

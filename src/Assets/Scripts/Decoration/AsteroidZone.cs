@@ -46,7 +46,8 @@ public class AsteroidZone : MonoBehaviour
             {
                 var ast = Pool.Pop(Utility.GetRandom(roids).gameObject).GetComponent<Asteroid>();
                 ast.name = ast.name.Replace("(Clone)", string.Empty);
-                ast.transform.localScale = Vector3.one * Random.Range(minScale, maxScale);
+                ast.transform.localScale = Vector3.one * Random.Range(minScale, maxScale + 1);
+                roidVolume -= ast.volume;
                 count++;
                 if (StarMap.warping) ast.OnPlayerWarpBegin();
                 else ast.OnPlayerWarpExit();

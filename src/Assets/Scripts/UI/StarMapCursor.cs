@@ -58,7 +58,7 @@ public class StarMapCursor : MonoBehaviour
 			targetPos = ray.origin + ray.direction.normalized * rdist;
 		}
 
-		transform.position = Vector3.Slerp (transform.position, targetPos, 0.5f);
+		transform.position = Vector3.Lerp (transform.position, targetPos, 0.5f);
 		scaledRoot.localScale = Vector3.SmoothDamp (scaledRoot.localScale, Vector3.one * targetScale, ref scaleSpeed, scaleSmooth);
 	}
 }

@@ -41,6 +41,7 @@ public class MouseOrbit : MonoBehaviour {
                     mode = ECamMode.FollowTarget;
                 }
 
+                _body = value.GetComponent<Rigidbody>();
                 Ship s = value.GetComponent<Ship>();
 
                 if(s){

@@ -37,10 +37,10 @@ public class Pool : MonoBehaviour {
 			int i = 0;
 			switch(op){
 			case EPoolOp.FIFO:
-				i = inactive.Count - 1;
+				i = 0;
 				break;
 			case EPoolOp.FILO:
-				i = 0;
+				i = inactive.Count - 1;
 				break;
 			case EPoolOp.FIRO:
 				i = Random.Range(0, inactive.Count);

@@ -143,7 +143,7 @@ public class SkyboxManager : MonoBehaviour
     {
         instance.targetNebulaBack = back;
         instance.targetNebulaFront = front;
-        instance.targetAmbientColor = front;
+        instance.targetAmbientColor = ambient;
         instance.targetNebulaFrequency = freq;
         instance.nebulaOffset = pos * 0.01f;
     }
