@@ -309,6 +309,8 @@ public class Projectile : MonoBehaviour, IDamageSource
 
 		foreach(ParticleSystem ps in _particles)
 		{
+			ParticleSystem.EmissionModule emiss = ps.emission;
+			emiss.enabled = true;
 			ps.Play();
 		}
 
