@@ -134,6 +134,6 @@ public static partial class Prefabs
 		Particles(f.transform, "Sparks");
 		flare = f.AddComponent<MissileFlare>();
 		flare.trigger = AddSphere(Child(f.transform, "Trigger", 13), 50, true);
-		flare.col = AddSphere(Child(f.transform, "Collider", 13), 1, false);
+		flare.col = AddSphere(Child(f.transform, "Collider", ShipPart.SHIP_LAYER), 1, false);
 	}
 }
