@@ -345,8 +345,10 @@ public class NPC : ShipController {
 
 	// This Timer End function is for getting the fleet a Target
 	public void OnTimerEnd(Timer t) {
-		if (t == aiResetTargetListTimer && targetShip) {
-			Attack(targetShip);
+		if (t == aiResetTargetListTimer) {
+			if (targetShip) {
+				Attack(targetShip);
+			}
 			t.StartTimer();
 		} else if (t == aiChangeTargetTimer) {
 			StopAttack();

@@ -12,7 +12,7 @@ public class MassBomb : Ability {
 		base.Cast();
 
 		if(targetFX) {
-			FX instance = Pool.Pop(targetFX.gameObject, caster.transform.position, caster.transform.rotation).GetComponent<FX>();
+			FX instance = Pool.Pop(targetFX.gameObject, caster.targetShip.transform.position, caster.targetShip.transform.rotation).GetComponent<FX>();
 			instance.transform.SetParent(caster.transform.parent);
 			instance.Play();
 		}

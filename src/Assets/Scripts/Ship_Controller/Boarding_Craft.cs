@@ -14,8 +14,10 @@ public class BoardingCraft : MonoBehaviour {
 			_origin = value;
 
 			if (value) {
-				engGlowMat = Instantiate(Game.library.engineGlow) as Material;
-				engTrailMat = Instantiate(Game.library.engineTrail) as Material;
+				if (!engGlowMat) {
+					engGlowMat = Instantiate(Game.library.engineGlow) as Material;
+					engTrailMat = Instantiate(Game.library.engineTrail) as Material;
+				}
 				Color col = value.engineColor;
 				col.a = 1;
 
@@ -66,7 +68,9 @@ public class BoardingCraft : MonoBehaviour {
 		// just update manualy
 		if (target) {
 			transform.position = Vector3.Slerp(startPos, target.transform.position, time / maxTime);
-			transform.localRotation = Quaternion.LookRotation(transform.position - lastPos);
+			if (transform.position != lastPos) {
+				transform.localRotation = Quaternion.LookRotation(transform.position - lastPos);
+			}
 
 			time += Time.deltaTime;
 		} else if (targetDir.magnitude > 0.1f) {
