@@ -333,7 +333,7 @@ public class NPC : ShipController {
 		Vector3 avoidanceDirection = Vector3.zero;
 		foreach (Ship ship in Ship.allShips) {
 			if (ship != this.ship) {
-				if (Utility.Distance(this.ship, ship) <= this.ship.maxSpeed && targetShip && ship != targetShip) {
+				if (Utility.Distance(this.ship, ship) <= this.ship.maxSpeed && (!targetShip || ship != targetShip)) {
 					avoidanceDirection += (transform.position - ship.transform.position).normalized;
 					shipsInfront++;
 				}
@@ -345,8 +345,10 @@ public class NPC : ShipController {
 
 	// This Timer End function is for getting the fleet a Target
 	public void OnTimerEnd(Timer t) {
-		if (t == aiResetTargetListTimer && targetShip) {
-			Attack(targetShip);
+		if (t == aiResetTargetListTimer) {
+			if (targetShip) {
+				Attack(targetShip);
+			}
 			t.StartTimer();
 		} else if (t == aiChangeTargetTimer) {
 			StopAttack();
