@@ -333,7 +333,7 @@ public class NPC : ShipController {
 		Vector3 avoidanceDirection = Vector3.zero;
 		foreach (Ship ship in Ship.allShips) {
 			if (ship != this.ship) {
-				if (Utility.Distance(this.ship, ship) <= this.ship.maxSpeed && (!targetShip || ship != targetShip)) {
+				if (Utility.Distance(this.ship, ship) <= this.ship.maxSpeed && ship != targetShip) {
 					avoidanceDirection += (transform.position - ship.transform.position).normalized;
 					shipsInfront++;
 				}
