@@ -1116,8 +1116,8 @@ public class ShipEditor : MonoBehaviour
 
     public void BackupCurrentShip()
     {
-        backupPath = Application.temporaryCachePath + ship.name + ".ship";
-        Save(ship.name, Application.temporaryCachePath);
+        backupPath = Application.temporaryCachePath + "/" + ship.name + ".ship";
+        Save(ship.name, Application.temporaryCachePath + "/");
     }
     public void ClearBackup()
     {
