@@ -37,7 +37,7 @@ namespace UnityEngine {
 		public static string persistentDataPath {
 			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Warfleet"); }
 		}
-		public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), "Warfleet"); } }
+		public static string temporaryCachePath { get { return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Warfleet")).FullName; } }
 		public static void Quit() { EngineLoop.quitRequested = true; }
 
 		// There is no renderer: a screenshot is a blank image of the screen's size.
