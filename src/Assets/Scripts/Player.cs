@@ -205,31 +205,31 @@ public class Player : ShipController {
         ui.BuildFleetPanel();
 
     }
-    public override void ToggleIgnore(Ship obj)
+    public override void ToggleIgnore(Ship otherShip)
     {
-        base.ToggleIgnore(obj);
+        base.ToggleIgnore(otherShip);
 
         foreach (var ally in allies)
         {
-            ally.controller.ToggleIgnore(obj);
+            ally.controller.ToggleIgnore(otherShip);
         }
     }
-    public override void WhiteList(Ship obj)
+    public override void WhiteList(Ship otherShip)
     {
-        base.WhiteList(obj);
+        base.WhiteList(otherShip);
 
         foreach (var ally in allies)
         {
-            ally.controller.WhiteList(obj);
+            ally.controller.WhiteList(otherShip);
         }
     }
-    public override void BlackList(Ship obj)
+    public override void BlackList(Ship otherShip)
     {
-        base.BlackList(obj);
+        base.BlackList(otherShip);
 
         foreach (var ally in allies)
         {
-            ally.controller.BlackList(obj);
+            ally.controller.BlackList(otherShip);
         }
     }
 
@@ -459,7 +459,7 @@ public class Player : ShipController {
         }
         else if(ship.shipState == EShipState.Idle && !StarMap.open && !lockControls)
         {
-            var shipInvMass = (ship.boxMax - ship.boxMin).normalized;
+            var shipShape = (ship.boxMax - ship.boxMin).normalized;
 
             if (Options.instance.simpleControls || Input.GetButton("Align ship"))
             {
@@ -471,9 +471,9 @@ public class Player : ShipController {
             }
             else
             {
-                body.AddTorque(ship.transform.right * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipInvMass.x) * Input.GetAxis("Pitch"), ForceMode.Acceleration);
-                body.AddTorque(Vector3.up * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipInvMass.y) * Input.GetAxis("Yaw"), ForceMode.Acceleration);
-                body.AddTorque(ship.transform.forward * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipInvMass.z) * Input.GetAxis("Roll"), ForceMode.Acceleration);
+                body.AddTorque(ship.transform.right * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipShape.x) * Input.GetAxis("Pitch"), ForceMode.Acceleration);
+                body.AddTorque(Vector3.up * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipShape.y) * Input.GetAxis("Yaw"), ForceMode.Acceleration);
+                body.AddTorque(ship.transform.forward * ship.dragControl * Mathf.Max(Game.gameVars.shipMinRotationSpeed, ship.rotationSpeed * shipShape.z) * Input.GetAxis("Roll"), ForceMode.Acceleration);
             }
         }
 
@@ -644,13 +644,13 @@ public class Player : ShipController {
         base.OnKill(dmgEvent);
     }
 
-    public override void Capture(ShipController obj)
+    public override void Capture(ShipController captive)
     {
-        if(obj.ship.isStation)
+        if(captive.ship.isStation)
         {
-            base.Capture(obj);
+            base.Capture(captive);
 
-            var storeEntry = Game.shipLibrary.GetStationEntry(obj.name);
+            var storeEntry = Game.shipLibrary.GetStationEntry(captive.name);
 
             //Allow it to be re-made (it should otherwise only be unlocked through captures)
             if (storeEntry && !faction.availableStations.Contains(storeEntry))
@@ -658,21 +658,21 @@ public class Player : ShipController {
                 faction.availableStations.Add(storeEntry);
             }
 
-            if(ContextMenu.target == obj.gameObject)
+            if(ContextMenu.target == captive.gameObject)
             {
-                ContextMenu.target = obj.gameObject;
+                ContextMenu.target = captive.gameObject;
             }
         }
         else
         {
-            if (this.allies.Contains(obj.ship))
+            if (this.allies.Contains(captive.ship))
             {
                 return;
             }
 
-            base.Capture(obj);
+            base.Capture(captive);
 
-            var storeEntry = Game.shipLibrary.GetShipEntry(obj.name);
+            var storeEntry = Game.shipLibrary.GetShipEntry(captive.name);
 
             //Allow it to be re-made (it should otherwise only be unlocked through captures)
             if (storeEntry && !faction.availableShips.Contains(storeEntry))
@@ -680,55 +680,55 @@ public class Player : ShipController {
                 faction.availableShips.Add(storeEntry);
             }
 
-            Utility.SetTagRecursively(obj.gameObject, "Ally");
-            obj.ship.SetCrew(obj.ship.minCrew);
-            obj.ship.emptyable = false;
-            obj.ship.disableWarpSound = true;
+            Utility.SetTagRecursively(captive.gameObject, "Ally");
+            captive.ship.SetCrew(captive.ship.minCrew);
+            captive.ship.emptyable = false;
+            captive.ship.disableWarpSound = true;
 
-            if(target == obj.gameObject)
+            if(target == captive.gameObject)
             {
                 StopAttack();
             }
 
-            if (ContextMenu.target == obj.gameObject)
+            if (ContextMenu.target == captive.gameObject)
             {
-                ContextMenu.target = obj.gameObject;
+                ContextMenu.target = captive.gameObject;
             }
-            allies.Add(obj.ship);
+            allies.Add(captive.ship);
             RefreshFleet();
         }
 
     }
 
-    public override void Abandon(ShipController obj)
+    public override void Abandon(ShipController ally)
     {
-        base.Abandon(obj);
+        base.Abandon(ally);
 
-        this.ship.AddCrew(obj.ship.minCrew);
+        this.ship.AddCrew(ally.ship.minCrew);
 
-        allies.Remove(obj.ship);
+        allies.Remove(ally.ship);
 
         RefreshFleet();
     }
 
 
 
-    public void SendHome(ShipController obj)
+    public void SendHome(ShipController ally)
     {
         if(stationEncounter != null)
         {
-            obj.fleet = null;
-            obj.ship.selectable = false;
-            obj.ship.killable = false;
-            obj.ship.targetable = false;
+            ally.fleet = null;
+            ally.ship.selectable = false;
+            ally.ship.killable = false;
+            ally.ship.targetable = false;
 
-            allies.Remove(obj.ship);
-            stationEncounter.station.AddCrew(obj.ship.minCrew);
+            allies.Remove(ally.ship);
+            stationEncounter.station.AddCrew(ally.ship.minCrew);
 
-            stationEncounter.StoreShip(obj.ship);
+            stationEncounter.StoreShip(ally.ship);
 
             ui.BuildStationPanel();
-            obj.ship.PlayWarpOut(3f);
+            ally.ship.PlayWarpOut(3f);
 
             ui.BuildFleetPanel();
         }
