@@ -51,7 +51,7 @@ public class PlayerUI : MonoBehaviour {
 
     public bool visible {
         get { return animator.GetBool("Visible"); }
-        set { animator.SetBool("Visible", value); ContextMenu.instance.visible = value; infoTab = infoTab; ; stationInfoTab = stationInfoTab; }
+        set { animator.SetBool("Visible", value); ContextMenu.instance.visible = value; infoTab = infoTab; stationInfoTab = stationInfoTab; }
     }
 
     public int infoTab {
@@ -340,10 +340,10 @@ public class PlayerUI : MonoBehaviour {
         var shouldSend = 0;
         if (int.TryParse(takeCrewInput.text, out shouldSend)) {
             var makeRoom = Player.playerShip.maxCrew - Player.playerShip.GetCrew();
-            var needethMu = Player.stationEncounter.station.GetCrew();
-            if (shouldSend >= 0 && shouldSend <= makeRoom && shouldSend <= needethMu) {
-                var switchShipsFalurplace = Mathf.Max(0, Player.playerShip.GetCrew() + shouldSend - Player.playerShip.maxCrew);
-                Player.playerShip.AddCrew(shouldSend - switchShipsFalurplace);
+            var stationCrew = Player.stationEncounter.station.GetCrew();
+            if (shouldSend >= 0 && shouldSend <= makeRoom && shouldSend <= stationCrew) {
+                var overflow = Mathf.Max(0, Player.playerShip.GetCrew() + shouldSend - Player.playerShip.maxCrew);
+                Player.playerShip.AddCrew(shouldSend - overflow);
                 Player.stationEncounter.station.RemoveCrew(shouldSend);
                 BuildStationPanel();
                 // lots of little boarding crafts for each person heading to the ship
@@ -377,9 +377,9 @@ public class PlayerUI : MonoBehaviour {
                 takeCrewInput.text = "0";
             } else {
                 Debug.Log(shouldSend);
-                Debug.Log(needethMu);
+                Debug.Log(stationCrew);
                 Debug.Log(makeRoom);
-                var maxCanTake = Mathf.Min(makeRoom, needethMu);
+                var maxCanTake = Mathf.Min(makeRoom, stationCrew);
                 takeCrewInput.text = Mathf.Clamp(shouldSend, 0, maxCanTake).ToString();
                 Game.library.error.Play();
             }
@@ -412,16 +412,16 @@ public class PlayerUI : MonoBehaviour {
             Player.instance.credits -= Player.stationEncounter.shipyardCost;
             Player.stationEncounter.shipyard = true;
             if (StarMap.sector == Player.stationEncounter.sector) {
-                var bulby = Instantiate(Game.library.shipyard);
-                bulby.transform.SetParent(StarMap.sectorRoot);
-                bulby.transform.localPosition = Player.stationEncounter.station.transform.localPosition + Player.playerShip.transform.right * (Player.stationEncounter.station.radius + 100f);
-                bulby.transform.localPosition = Utility.Snap(bulby.transform.localPosition);
+                var shipyard = Instantiate(Game.library.shipyard);
+                shipyard.transform.SetParent(StarMap.sectorRoot);
+                shipyard.transform.localPosition = Player.stationEncounter.station.transform.localPosition + Player.playerShip.transform.right * (Player.stationEncounter.station.radius + 100f);
+                shipyard.transform.localPosition = Utility.Snap(shipyard.transform.localPosition);
                 if (StarMap.warping) {
-                    bulby.BroadcastMessage("OnPlayerWarpBegin");
+                    shipyard.BroadcastMessage("OnPlayerWarpBegin");
                 } else {
-                    bulby.BroadcastMessage("OnPlayerWarpExit");
+                    shipyard.BroadcastMessage("OnPlayerWarpExit");
                 }
-                ShipEditor.instance.shipyard = bulby;
+                ShipEditor.instance.shipyard = shipyard;
             }
             BuildStationPanel();
         } else {
@@ -440,20 +440,20 @@ public class PlayerUI : MonoBehaviour {
         var widgetCounter = 0;
         foreach (var turretGroup in ship.turretGroups) {
             if (turretGroup.turrets.Count > 0 && turretGroup.turrets[0].turret.turretType != ETurretType.Anti_Missile) {
-                var endRoot = Instantiate(turretControllerPrefab);
-                endRoot.group = turretGroup;
-                endRoot.transform.SetParent(turretRoot);
-                endRoot.transform.localPosition = new Vector3(turretIndex * 36, turretFlip * 36, 0f);
-                endRoot.transform.localScale = Vector3.one;
-                turretControls.Add(endRoot);
+                var groupUI = Instantiate(turretControllerPrefab);
+                groupUI.group = turretGroup;
+                groupUI.transform.SetParent(turretRoot);
+                groupUI.transform.localPosition = new Vector3(turretIndex * 36, turretFlip * 36, 0f);
+                groupUI.transform.localScale = Vector3.one;
+                turretControls.Add(groupUI);
 
                 var widget = Instantiate(Game.library.turretGroupWidget);
                 widget.group = turretGroup;
                 widget.index = widgetCounter + 1;
                 widget.transform.SetParent(Roots.instance.turretWidgets);
                 widget.transform.localScale = Vector3.one;
-                endRoot.widget = widget;
-                turretGroup.ui = endRoot;
+                groupUI.widget = widget;
+                turretGroup.ui = groupUI;
 
                 turretIndex++;
                 widgetCounter++;
