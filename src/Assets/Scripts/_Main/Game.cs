@@ -197,43 +197,43 @@ public class Game : MonoBehaviour
 		doc.Save(file);
 		file.Close();
 
-		XmlDocument doc2 = new XmlDocument();
-		Player.playerFaction.Save(doc2);
+		XmlDocument factionDoc = new XmlDocument();
+		Player.playerFaction.Save(factionDoc);
 
 		file = XmlWriter.Create(instance.savePath + Player.playerFaction.name + "/" + Player.playerFaction.name + ".faction", settings);
-		doc2.Save(file);
+		factionDoc.Save(file);
 		file.Close();
 
-        XmlDocument doc3 = new XmlDocument();
-        XmlNode docNode3 = doc3.AppendChild(doc3.CreateElement("Root"));
-        XmlElement playerElement = (XmlElement)docNode3.AppendChild(doc3.CreateElement("Player"));
+        XmlDocument saveDoc = new XmlDocument();
+        XmlNode saveRoot = saveDoc.AppendChild(saveDoc.CreateElement("Root"));
+        XmlElement playerElement = (XmlElement)saveRoot.AppendChild(saveDoc.CreateElement("Player"));
 		playerElement.SetAttribute("sector", StarMap.sector.fullName);
 		playerElement.SetAttribute("difficulty", instance.difficultyInt.ToString());
 
 		int i = 0;
-        XmlNode subListNode = playerElement.AppendChild(doc3.CreateElement("Subsystems"));
+        XmlNode subListNode = playerElement.AppendChild(saveDoc.CreateElement("Subsystems"));
 		foreach(Subsystem s in Player.playerShip.optionalSubsystems)
 		{
 			if(s)
 			{
-				XmlElement newSub = (subListNode.AppendChild(doc3.CreateElement("Subsystem")) as XmlElement);
+				XmlElement newSub = (subListNode.AppendChild(saveDoc.CreateElement("Subsystem")) as XmlElement);
 				newSub.SetAttribute("name", s.name);
 				newSub.SetAttribute("slot", i.ToString());
 			}
 			i++;
 		}
 
-        XmlNode repairListNode = playerElement.AppendChild(doc3.CreateElement("RepairList"));
+        XmlNode repairListNode = playerElement.AppendChild(saveDoc.CreateElement("RepairList"));
 		foreach(Subsystem s in Player.playerShip.GetAllSubsystems())
 		{
-			XmlElement repairItem = (repairListNode.AppendChild(doc3.CreateElement("RepairListItem")) as XmlElement);
+			XmlElement repairItem = (repairListNode.AppendChild(saveDoc.CreateElement("RepairListItem")) as XmlElement);
 			repairItem.SetAttribute("repair", s.repair.ToString());
 		}
 
-		XmlNode autofireListNode = playerElement.AppendChild(doc3.CreateElement("AutoFireList"));
+		XmlNode autofireListNode = playerElement.AppendChild(saveDoc.CreateElement("AutoFireList"));
 		foreach(TurretGroup t in Player.playerShip.turretGroups)
 		{
-			XmlElement autofireItem = (autofireListNode.AppendChild(doc3.CreateElement("AutoFireListItem")) as XmlElement);
+			XmlElement autofireItem = (autofireListNode.AppendChild(saveDoc.CreateElement("AutoFireListItem")) as XmlElement);
 			autofireItem.SetAttribute("autofire", t.autoFire.ToString());
 		}
 
@@ -244,23 +244,23 @@ public class Game : MonoBehaviour
 			if(fup)upgrades.Remove(fup);
 		}
 
-        XmlNode deactivatedListNode = playerElement.AppendChild(doc3.CreateElement("DeactivatedUpgradeList"));
+        XmlNode deactivatedListNode = playerElement.AppendChild(saveDoc.CreateElement("DeactivatedUpgradeList"));
 		foreach(Upgrade upg in upgrades)
 		{
 			Debug.Log("Found " + upg.name + " as deactivated");
-			XmlElement upgradeItem = (deactivatedListNode.AppendChild(doc3.CreateElement("DeactivatedUpgrade")) as XmlElement);
+			XmlElement upgradeItem = (deactivatedListNode.AppendChild(saveDoc.CreateElement("DeactivatedUpgrade")) as XmlElement);
 			upgradeItem.SetAttribute("name", upg.name);
 		}
 
-		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedTurrets(doc3));
-		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedSubsystems(doc3));
-		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedUpgrades(doc3));
-		playerElement.AppendChild(StarMap.instance.mapSpaceIndicator.Serialize(doc3));
+		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedTurrets(saveDoc));
+		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedSubsystems(saveDoc));
+		playerElement.AppendChild(Player.playerFaction.SerializeUnlockedUpgrades(saveDoc));
+		playerElement.AppendChild(StarMap.instance.mapSpaceIndicator.Serialize(saveDoc));
 
-        XmlElement fleetListNode = docNode3.AppendChild(doc3.CreateElement("Fleet")) as XmlElement;
+        XmlElement fleetListNode = saveRoot.AppendChild(saveDoc.CreateElement("Fleet")) as XmlElement;
         foreach(Ship s in Player.instance.allies)
         {
-            XmlElement fleetItem = fleetListNode.AppendChild(doc3.CreateElement("Ship")) as XmlElement;
+            XmlElement fleetItem = fleetListNode.AppendChild(saveDoc.CreateElement("Ship")) as XmlElement;
             fleetItem.SetAttribute("prefab", s.name);
         }
 
@@ -268,16 +268,16 @@ public class Game : MonoBehaviour
         playerElement.SetAttribute("crew", Player.instance.ship.GetCrew().ToString());
         playerElement.SetAttribute("recoverableCrew", Player.instance.ship.GetRecoverableCrew().ToString());
 
-		playerElement.AppendChild(Player.playerFaction.SerializeMetadata(doc3));
+		playerElement.AppendChild(Player.playerFaction.SerializeMetadata(saveDoc));
 
 		file = XmlWriter.Create(instance.savePath + Player.playerFaction.name + "/" + Player.playerFaction.name + ".save", settings);
-		doc3.Save(file);
+		saveDoc.Save(file);
 		file.Close();
 
-        XmlDocument doc4 = new XmlDocument();
-        StarMap.world.Save(doc4);
+        XmlDocument worldDoc = new XmlDocument();
+        StarMap.world.Save(worldDoc);
         file = XmlWriter.Create(instance.savePath + Player.playerFaction.name + "/" + Player.playerFaction.name + ".world", settings);
-        doc4.Save(file);
+        worldDoc.Save(file);
         file.Close();
 
 		Cameras.instance.ScreenShot(instance.savePath + Player.playerFaction.name + "/Img.png");
@@ -456,7 +456,7 @@ public class Game : MonoBehaviour
         XmlDocument saveFileDoc = new XmlDocument();
         saveFileDoc.Load(savePath + gameName + "/" + gameName + ".save");
 
-        XmlElement playerElement = (XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player");
+        XmlElement playerElement = (XmlElement)saveFileDoc.DocumentElement.SelectSingleNode("Player");
         newFaction.LoadUnlockedTurrets(playerElement.SelectSingleNode("UnlockedTurrets") as XmlElement);
         newFaction.LoadUnlockedSubsystems(playerElement.SelectSingleNode("UnlockedSubsystems") as XmlElement);
         newFaction.LoadUnlockedUpgrades(playerElement.SelectSingleNode("Upgrades") as XmlElement);
@@ -478,25 +478,23 @@ public class Game : MonoBehaviour
             Player.playerShip.Equip(Game.lootManager.GetItem(subsystemItem.GetAttribute("name")).subsystem, int.Parse(subsystemItem.GetAttribute("slot")));
         Player.playerShip.OnEditEnd();
 
-        Sector startingSector = StarMap.GetSector(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("sector"));
+        Sector startingSector = StarMap.GetSector(((XmlElement)saveFileDoc.DocumentElement.SelectSingleNode("Player")).GetAttribute("sector"));
         StarMap.instance.Init(startingSector, false);
         Player.playerShip.transform.SetParent(StarMap.sectorRoot);
-        StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
+        StarMap.instance.mapSpaceIndicator.LoadFromXml(((XmlElement)saveFileDoc.DocumentElement.SelectSingleNode("Player")).SelectSingleNode("SectorMemory") as XmlElement);
 		
-		difficulty = (Difficulty)int.Parse(((XmlElement)((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Player")).GetAttribute("difficulty"));
+		difficulty = (Difficulty)int.Parse(((XmlElement)saveFileDoc.DocumentElement.SelectSingleNode("Player")).GetAttribute("difficulty"));
         ApplyDifficulty();
 
         XmlElement repairItem;
         int index = 0;
-		bool repair;
         XmlNode repairListNode = playerElement.SelectSingleNode("RepairList");
         foreach(Subsystem s in Player.playerShip.GetAllSubsystems())
         {
             repairItem = repairListNode.ChildNodes[index] as XmlElement;
             try
             {
-                repair = System.Boolean.Parse(repairItem.GetAttribute("repair"));
-                s.repair = repair;
+                s.repair = System.Boolean.Parse(repairItem.GetAttribute("repair"));
             }
             catch
             {
@@ -507,15 +505,13 @@ public class Game : MonoBehaviour
 
         XmlElement autofireItem;
         index = 0;
-		bool autofire;
         XmlNode autofireListNode = playerElement.SelectSingleNode("AutoFireList");
         foreach(TurretGroup t in Player.playerShip.turretGroups)
         {
             autofireItem = autofireListNode.ChildNodes[index] as XmlElement;
             try
             {
-                autofire = System.Boolean.Parse(autofireItem.GetAttribute("autofire"));
-                t.autoFire = autofire;
+                t.autoFire = System.Boolean.Parse(autofireItem.GetAttribute("autofire"));
             }
             catch
             {
@@ -546,7 +542,7 @@ public class Game : MonoBehaviour
         Player.playerShip.SetCrew(int.Parse(playerElement.GetAttribute("crew")));
         Player.playerShip.SetRecoverableCrew(int.Parse(playerElement.GetAttribute("recoverableCrew")));
 
-        XmlNode fleet = ((XmlNode)saveFileDoc.DocumentElement).SelectSingleNode("Fleet");
+        XmlNode fleet = saveFileDoc.DocumentElement.SelectSingleNode("Fleet");
         foreach(XmlNode node in fleet.ChildNodes)
         {
             XmlElement shipElement = (XmlElement)node;
@@ -563,9 +559,9 @@ public class Game : MonoBehaviour
                 fleetShip.LoadFromXml(fleetShipEntry.path);
             }
             fleetShip.OnEditEnd();
-            NPC temp = fleetShip.gameObject.AddComponent<NPC>();
-            Player.instance.Capture(temp);
-            temp.fleet = Player.instance.fleet;
+            NPC npc = fleetShip.gameObject.AddComponent<NPC>();
+            Player.instance.Capture(npc);
+            npc.fleet = Player.instance.fleet;
         }
         newFaction.LoadMetadata(playerElement.SelectSingleNode("Metadata") as XmlElement);
 
