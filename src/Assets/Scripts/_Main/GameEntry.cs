@@ -67,16 +67,16 @@ public class GameEntry : MonoBehaviour
             XmlDocument saveDoc = new XmlDocument();
             saveDoc.Load(path + "/" + name + ".save");
 
-            XmlElement playerElement = ((XmlNode)saveDoc.DocumentElement).SelectSingleNode("Player") as XmlElement;
+            XmlElement playerElement = saveDoc.DocumentElement.SelectSingleNode("Player") as XmlElement;
     
             XmlDocument factionDoc = new XmlDocument();
             factionDoc.Load(path + "/" + name + ".faction");
 			faction = Utility.GetOrAddComponent<Faction>(Utility.AddChild(transform, name));
 			faction.Load(factionDoc);
-			faction.LoadMetadata((((XmlNode)playerElement).SelectSingleNode("Metadata") as XmlElement));
+			faction.LoadMetadata(playerElement.SelectSingleNode("Metadata") as XmlElement);
 
 			shipCount.Clear();
-			XmlNode fleet = ((XmlNode)saveDoc.DocumentElement).SelectSingleNode("Fleet");
+			XmlNode fleet = saveDoc.DocumentElement.SelectSingleNode("Fleet");
 			foreach(XmlNode node in fleet.ChildNodes)
 			{
 				XmlElement fleetItem = node as XmlElement;
@@ -98,9 +98,9 @@ public class GameEntry : MonoBehaviour
 				}
 			}
 			
-			this.unlockedTurretCount = int.Parse((((((XmlNode)playerElement).SelectSingleNode("Metadata") as XmlElement)).GetAttribute("turretsUnlocked")));
-			this.unlockedSubsystemCount = int.Parse((((((XmlNode)playerElement).SelectSingleNode("Metadata") as XmlElement)).GetAttribute("subsystemsUnlocked")));
-			this.unlockedUpgrades = int.Parse((((((XmlNode)playerElement).SelectSingleNode("Metadata") as XmlElement)).GetAttribute("upgradesUnlocked")));
+			this.unlockedTurretCount = int.Parse((playerElement.SelectSingleNode("Metadata") as XmlElement).GetAttribute("turretsUnlocked"));
+			this.unlockedSubsystemCount = int.Parse((playerElement.SelectSingleNode("Metadata") as XmlElement).GetAttribute("subsystemsUnlocked"));
+			this.unlockedUpgrades = int.Parse((playerElement.SelectSingleNode("Metadata") as XmlElement).GetAttribute("upgradesUnlocked"));
 
             return true;
         }
