@@ -111,7 +111,7 @@ public class ContextMenu : MonoBehaviour {
 						}
 						instance._targetShip = s;
 						instance.targetType = TargetType.Ship;
-						instance.animator.SetInteger("Tgt", 1);
+						instance.animator.SetInteger("Tgt", (int)TargetType.Ship);
 					}
 					break;
 				case TargetType.Ally:
@@ -125,7 +125,7 @@ public class ContextMenu : MonoBehaviour {
                         instance.FactionLabel.text = a.faction ? a.faction.name : ("Pirate " + a.ship.category.name);
 						instance.DescriptionLabel.text = a.ship.category.name;
 						instance.targetType = TargetType.Ally;
-						instance.animator.SetInteger("Tgt", 2);
+						instance.animator.SetInteger("Tgt", (int)TargetType.Ally);
 						instance.SendHomeButton.interactable = Player.stationEncounter;
 					}
 					break;
