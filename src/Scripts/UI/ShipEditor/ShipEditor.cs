@@ -593,9 +593,9 @@ public class ShipEditor : MonoBehaviour
         foreach (RectTransform r in ui.selectRect) {
             Vector3[] corners = new Vector3[4];
             r.GetWorldCorners(corners);
-            Rect r2 = new Rect(corners[0].x, corners[0].y, r.rect.width, r.rect.height);
+            Rect screenRect = new Rect(corners[0].x, corners[0].y, r.rect.width, r.rect.height);
 
-            mouseOnPanel = mouseOnPanel || r2.Contains(Input.mousePosition, true);
+            mouseOnPanel = mouseOnPanel || screenRect.Contains(Input.mousePosition, true);
         }
 
         if (mouseOnPanel && !Game.shipLibrary.visible) {
@@ -709,15 +709,15 @@ public class ShipEditor : MonoBehaviour
                 break;
             case ESelectionType.TURRETS:
                 SetState(EEditorState.SELECTION);
-                bool b = true;
+                bool sameTurrets = true;
                 foreach (ShipPart p in selectedParts) {
                     if (p.name != selectedParts[0].name || (p as TurretPart).turret.turretType == ETurretType.Anti_Missile) {
-                        b = false;
+                        sameTurrets = false;
                         break;
                     }
                 }
-                ui.MergeTurretsBtn.interactable = b;
-                ui.SplitTurretsBtn.interactable = b;
+                ui.MergeTurretsBtn.interactable = sameTurrets;
+                ui.SplitTurretsBtn.interactable = sameTurrets;
                 ui.CopyBtn.interactable = false;
                 ui.TextRoot.SetActive(false);
                 ui.EdgeLightRoot.SetActive(false);
@@ -769,7 +769,7 @@ public class ShipEditor : MonoBehaviour
             copyRoot = new GameObject("previewObj").transform;
             copyRoot.position = Utility.Snap(centerOfSelection);
             foreach (ShipPart part in selectedParts) {
-                ShipPart newPart = (Instantiate(part.gameObject, part.transform.position, part.transform.rotation) as GameObject).GetComponent<ShipPart>();
+                ShipPart newPart = Instantiate(part.gameObject, part.transform.position, part.transform.rotation).GetComponent<ShipPart>();
                 newPart.transform.parent = copyRoot;
                 newPart.SetLayer(ShipPart.BUILD_LAYER, false);
                 newPart.SetLayer(ShipPart.SHIP_LAYER, false);
@@ -884,7 +884,7 @@ public class ShipEditor : MonoBehaviour
                 uiMainState = 0;
                 if (ship) {
                     foreach (TurretPart t in ship.turrets) {
-                        t.SetLayer(11, true);
+                        t.SetLayer(ShipPart.SHIP_LAYER, true);
                     }
                 }
                 if (selectedParts.Count == 0) {
@@ -896,7 +896,7 @@ public class ShipEditor : MonoBehaviour
                 layer = PLACE_LAYERMASK;
                 if (ship) {
                     foreach (TurretPart t in ship.turrets) {
-                        t.SetLayer(11, false);
+                        t.SetLayer(ShipPart.SHIP_LAYER, false);
                     }
                 }
                 uiMainState = 0;
@@ -906,7 +906,7 @@ public class ShipEditor : MonoBehaviour
                 uiMainState = 0;
                 if (ship) {
                     foreach (TurretPart t in ship.turrets) {
-                        t.SetLayer(11, false);
+                        t.SetLayer(ShipPart.SHIP_LAYER, false);
                     }
                 }
                 break;
@@ -915,7 +915,7 @@ public class ShipEditor : MonoBehaviour
                 uiMainState = 0;
                 if (ship) {
                     foreach (TurretPart t in ship.turrets) {
-                        t.SetLayer(11, false);
+                        t.SetLayer(ShipPart.SHIP_LAYER, false);
                     }
                 }
                 break;
@@ -996,18 +996,18 @@ public class ShipEditor : MonoBehaviour
         foreach (TurretGroup t in ship.turretGroups) {
             t.Refresh();
             if (t.turrets.Count > 0) {
-                TurretGroupWidget t2 = Instantiate(Game.library.turretGroupWidget);
-                t2.transform.SetParent(ui.TurretWidgetRoot);
-                t2.group = t;
+                TurretGroupWidget widget = Instantiate(Game.library.turretGroupWidget);
+                widget.transform.SetParent(ui.TurretWidgetRoot);
+                widget.group = t;
                 if (t.turretType != ETurretType.Anti_Missile) {
-                    t2.index = i + 1;
+                    widget.index = i + 1;
                     i++;
                 }
                 else {
-                    t2.index = -1;
+                    widget.index = -1;
                 }
-                turretGroupWidgets.Add(t2);
-                t2.selected = true;
+                turretGroupWidgets.Add(widget);
+                widget.selected = true;
             }
         }
     }
@@ -1126,9 +1126,9 @@ public class ShipEditor : MonoBehaviour
 
     #region LoadSaveNew
 
-    public void Begin(Ship obj, bool alreadyInEditor = false)
+    public void Begin(Ship shipToEdit, bool alreadyInEditor = false)
     {
-        Debug.Log("Begin Editing ", obj);
+        Debug.Log("Begin Editing ", shipToEdit);
         Time.timeScale = 0;
         ContextMenu.target = null;
         ContextMenu.instance.enabled = false;
@@ -1146,7 +1146,7 @@ public class ShipEditor : MonoBehaviour
         disabledGates.Clear();
 
         disabledShips = new List< Ship>(Ship.allShips);
-        disabledShips.Remove(obj);
+        disabledShips.Remove(shipToEdit);
         foreach (Ship s in disabledShips) {
             s.gameObject.SetActive(false);
         }
@@ -1156,7 +1156,7 @@ public class ShipEditor : MonoBehaviour
             wg.gameObject.SetActive(false);
         }
 
-        ship = obj;
+        ship = shipToEdit;
         ship.BroadcastMessage("OnEditBegin");
         if (shipyard && !ship.isStation) {
             ship.transform.SetParent(shipyard.transform);
@@ -1166,10 +1166,10 @@ public class ShipEditor : MonoBehaviour
         
         Cameras.mouseOrbit.target = ship.transform;
         ResetCamera();
-        infoPanel.target = obj;
+        infoPanel.target = shipToEdit;
         ui.nameInput.text = ship.name;
         ui.CostLabel.text = ship.cost.ToString();
-        ui.hueSlider.value = new HSBColor(obj.engineColor).h;
+        ui.hueSlider.value = new HSBColor(shipToEdit.engineColor).h;
         matEditor.LoadColorsFromShip(ship);
         RefreshSubsystems();
         RefreshTurretGroupWidgets();
@@ -1383,7 +1383,7 @@ public class ShipEditor : MonoBehaviour
             if (ship.optionalSubsystems[ssToModifyIndex]) {
                 Destroy(ship.optionalSubsystems[ssToModifyIndex].gameObject);
             }
-            ship.optionalSubsystems[ssToModifyIndex] = Instantiate(subsystem, ship.center.position, ship.transform.rotation) as Subsystem;
+            ship.optionalSubsystems[ssToModifyIndex] = Instantiate(subsystem, ship.center.position, ship.transform.rotation);
             ship.optionalSubsystems[ssToModifyIndex].transform.SetParent(ship.controller.subsystemRoot);
             ship.optionalSubsystems[ssToModifyIndex].transform.ResetCoordinates(true, true, true);
             ssToModifyIndex = -1;
