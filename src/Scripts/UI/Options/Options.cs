@@ -335,22 +335,22 @@ public class Options : MonoBehaviour {
 		}
 		PlayerPrefs.SetInt ("AA", AAToggle.isOn == true ? 1 : 0);
 		PlayerPrefs.SetInt("Fullsreen", Screen.fullScreen == true ? 1 : 0);
-		int val = 0;
+		int vSyncIndex = 0;
 		for (int i = 0; i < vSyncToggles.Length; i ++) 
 		{
 			if (vSyncToggles[i].isOn) 
-				val =i;
+				vSyncIndex =i;
 		}
 
-		int val2 = 0;
+		int bloomIndex = 0;
 		for (int i = 0; i < bloomToggles.Length; i ++) 
 		{
 			if (bloomToggles[i].isOn) 
-				val2 =i;
+				bloomIndex =i;
 		}
-		PlayerPrefs.SetInt ("VSync", val);
+		PlayerPrefs.SetInt ("VSync", vSyncIndex);
 		PlayerPrefs.SetInt ("Light Shafts", lightShaftToggle.isOn == true ? 1 : 0);
-		PlayerPrefs.SetInt ("Bloom", val2);
+		PlayerPrefs.SetInt ("Bloom", bloomIndex);
 		PlayerPrefs.SetInt ("SSAO", SSAOToggle.isOn == true ? 1 : 0);
 		PlayerPrefs.SetInt ("Vignette", VignetteToggle.isOn == true ? 1 : 0);
 		PlayerPrefs.SetInt ("Radial Blur", radialToggle.isOn == true ? 1 : 0);
