@@ -393,8 +393,8 @@ public class ShipLibraryEntry : MonoBehaviour
         SteamUGC.SetItemContent(handle, contentfolder); // dir
         SteamUGC.SetItemPreview(handle, previewpath); // image
         SteamUGC.SetItemVisibility(handle, ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic);
-        SteamAPICall_t handle2 = SteamUGC.SubmitItemUpdate(handle, "New Upload");
-        submitItemCallback.Set(handle2, null);
+        SteamAPICall_t submitCall = SteamUGC.SubmitItemUpdate(handle, "New Upload");
+        submitItemCallback.Set(submitCall, null);
     }
                
     private void OnSubmitItem(SubmitItemUpdateResult_t cb, bool bIOFailure)
