@@ -242,7 +242,7 @@ public class ShipInfoPanel : MonoBehaviour
 
 			if (target != Player.playerShip && Distance) {
 				int d = Mathf.RoundToInt (Vector3.Distance (target.body.position, Player.instance.body.position));
-				Distance.text = Distance.text = d+" m";
+				Distance.text = d+" m";
 			}
 			else if (Distance) {
 				Distance.text = string.Empty;

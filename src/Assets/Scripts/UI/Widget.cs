@@ -92,7 +92,7 @@ public class Widget : MonoBehaviour
 					OffScreenImage.rectTransform.rotation = Quaternion.AngleAxis (rotation, Vector3.forward);
 
 
-					pt = pt.normalized * (float)Mathf.Min (Screen.height, Screen.width)*0.4f;
+					pt = pt.normalized * Mathf.Min (Screen.height, Screen.width)*0.4f;
 					pt.x *= Cameras.main.aspect;
 					pt += new Vector3 (Screen.width * 0.5f, Screen.height * 0.5f, 0);
 					transform.position = pt;
