@@ -12,7 +12,7 @@ using UnityStandardAssets.ImageEffects;
 
 public static partial class Scenes
 {
-	// Layer of the ship editor's transform handles (ShipPart: ships on 11, building on 12; star map nodes: R2's map layer).
+	// Layer of the ship editor's transform handles (ShipPart: ships on 11, building on 12; star map nodes: WorldPrefabs.mapLayer).
 	public const int HandleLayer = 14;
 	const int IgnoreRaycast = 1 << 2;
 

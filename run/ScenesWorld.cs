@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-	// The star map's nodes (sectors, systems) are on R2's map layer; world clicks go to everything else but the mines'
+	// The star map's nodes (sectors, systems) are on WorldPrefabs.mapLayer; world clicks go to everything else but the mines'
 	// layer 13, whose triggers would take the clicks meant for what lies behind them.
 	static int StarMapLayers { get { return 1 << WorldPrefabs.mapLayer; } }
 	static int WorldLayers { get { return ~(IgnoreRaycast | StarMapLayers | (1 << ShipPart.BUILD_LAYER) | (1 << HandleLayer) | (1 << 13)); } }
@@ -330,7 +330,7 @@ public static partial class Scenes
 	}
 
 	// The star map (off until a game starts it): warp targeter, map cursor, the sector indicator and the trail of the
-	// sectors visited; R2's WorldPrefabs.ConfigureStarMap adds its effects, sounds,
+	// sectors visited; WorldPrefabs.ConfigureStarMap adds its effects, sounds,
 	// starting sun and world light.
 	static GameObject BuildStarMap()
 	{

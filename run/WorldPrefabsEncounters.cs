@@ -23,7 +23,7 @@ public static partial class WorldPrefabs
 		return (T)allEncounters.Find(x => x.GetType() == typeof(T));
 	}
 
-	// The ship side's mine, explosion and FX come from Prefabs (R1); the world's own props are built here.
+	// The ship side's mine, explosion and FX come from Prefabs; the world's own props are built here.
 	static void BuildEffects()
 	{
 		explosion = Prefabs.mineExplosion;
