@@ -49,7 +49,7 @@ public static partial class Prefabs
 		shipyard.boundsRoot.SetActive(false);
 	}
 
-	// A particle effect: one system per name; the first `bits` of them are its debris systems.
+	// A particle effect: one system per name; with `bits` above 0 the last of them is its debris system.
 	static FX MakeFX(string name, int bits, params string[] systems)
 	{
 		GameObject go = Prefab(name);

@@ -61,7 +61,7 @@ namespace UnityEngine {
 			owner.coroutines.Remove(this);
 		}
 
-		// phase: null = after Update, a WaitForFixedUpdate or WaitForEndOfFrame instance for those phases.
+		// Whether it resumes now, in phase (the part of the frame running: Fixed, Update or EndOfFrame).
 		internal bool Ready(EngineLoop.Phase phase) {
 			if (finished) return false;
 			object w = waitingFor;
