@@ -37,10 +37,7 @@ public static partial class Scenes
 		// Blocks and tools
 		RectTransform tools = Rect(t, "Tools");
 		foreach (string block in new[] { "Cube", "Slope", "Corner In", "Corner Out", "Engine" })
-		{
-			string name = block;
-			Btn(tools, "New " + block, () => editor.NewPart(Game.library.GetBlock(name)));
-		}
+			Btn(tools, "New " + block, () => editor.NewPart(Game.library.GetBlock(block)));
 		ui.CopyBtn = Btn(tools, "Copy", editor.Copy);
 		Btn(tools, "Delete", editor.Delete);
 		Btn(tools, "Hide", editor.Hide);

@@ -110,7 +110,7 @@ namespace UnityEngine {
 		internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3 position, Quaternion rotation, bool setPose) {
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			GameObject go = original as GameObject ?? ((Component)original).gameObject;
-			Object result = Clone(go, parent, worldPositionStays, position, rotation, setPose, map);
+			Clone(go, parent, worldPositionStays, position, rotation, setPose, map);
 			return map[original];
 		}
 

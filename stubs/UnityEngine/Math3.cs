@@ -260,8 +260,7 @@ namespace UnityEngine
 
 		public static float Range(float min, float max)
 		{
-			float t = value;
-			return min + (max - min) * t;
+			return min + (max - min) * value;
 		}
 		public static int Range(int min, int max)
 		{
