@@ -14,7 +14,6 @@ public static partial class Scenes
 {
 	// Layer of the ship editor's transform handles (ShipPart: ships on 11, building on 12; star map nodes: WorldPrefabs.mapLayer).
 	public const int HandleLayer = 14;
-	const int IgnoreRaycast = 1 << 2;
 
 	static AudioMixer mixer;
 	static Camera sceneCamera;

@@ -8,7 +8,7 @@ public static partial class Scenes
 	// The star map's nodes (sectors, systems) are on WorldPrefabs.mapLayer; world clicks go to everything else but the mines'
 	// layer 13, whose triggers would take the clicks meant for what lies behind them.
 	static int StarMapLayers { get { return 1 << WorldPrefabs.mapLayer; } }
-	static int WorldLayers { get { return ~(IgnoreRaycast | StarMapLayers | (1 << ShipPart.BUILD_LAYER) | (1 << HandleLayer) | (1 << 13)); } }
+	static int WorldLayers { get { return ~(Physics.IgnoreRaycastLayer | StarMapLayers | (1 << ShipPart.BUILD_LAYER) | (1 << HandleLayer) | (1 << 13)); } }
 
 	static SubsystemUI subsystemControllerPrefab, subsystemTargeterPrefab;
 	static TurretGroupUI turretControllerPrefab;
