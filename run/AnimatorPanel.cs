@@ -1,4 +1,4 @@
-// What the ship side's animations did, which the stand-in has no clips for. Kept minimal.
+// What the panels' show/hide animations did (in the scenes and the UI prefabs), which the stand-in has no clips for. Kept minimal.
 using System;
 using UnityEngine;
 
