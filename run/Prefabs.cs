@@ -91,9 +91,9 @@ public static partial class Prefabs
 	#region Helpers
 
 	// A prefab root: marked before anything is added, so nothing in it ever wakes.
-	static GameObject Prefab(string name, params Type[] rect)
+	static GameObject Prefab(string name, params Type[] components)
 	{
-		GameObject go = new GameObject(name, rect);
+		GameObject go = new GameObject(name, components);
 		EngineLoop.MakePrefab(go);
 		return go;
 	}
