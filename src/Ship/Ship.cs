@@ -149,10 +149,10 @@ public class Ship : MonoBehaviour {
         }
 
         if (Roots.instance.logEntries && this == Player.playerShip) {
-            CombatLogEntry c1 = Instantiate(Game.library.combatLogEntry);
-            c1.transform.SetParent(Roots.instance.logEntries);
-            c1.transform.SetAsFirstSibling();
-            c1.Init("Gained <b>" + Mathf.Abs(crew - prev) + "</b> crew");
+            CombatLogEntry entry = Instantiate(Game.library.combatLogEntry);
+            entry.transform.SetParent(Roots.instance.logEntries);
+            entry.transform.SetAsFirstSibling();
+            entry.Init("Gained <b>" + Mathf.Abs(crew - prev) + "</b> crew");
         }
         return overflow;
     }
@@ -162,10 +162,10 @@ public class Ship : MonoBehaviour {
         recoverableCrew = Mathf.Max(0, recoverableCrew - dmg);
         crew = Mathf.Max(0, crew - dmg);
         if (Roots.instance.logEntries && this == Player.playerShip) {
-            CombatLogEntry c1 = Instantiate(Game.library.combatLogEntry);
-            c1.transform.SetParent(Roots.instance.logEntries);
-            c1.transform.SetAsFirstSibling();
-            c1.Init("Removed <b>" + Mathf.Abs(prev - crew) + "</b> crew");
+            CombatLogEntry entry = Instantiate(Game.library.combatLogEntry);
+            entry.transform.SetParent(Roots.instance.logEntries);
+            entry.transform.SetAsFirstSibling();
+            entry.Init("Removed <b>" + Mathf.Abs(prev - crew) + "</b> crew");
         }
         return crew;
     }
@@ -184,10 +184,10 @@ public class Ship : MonoBehaviour {
             }
 
             if (dmg > 0 && Roots.instance.logEntries && this == Player.playerShip) {
-                CombatLogEntry c1 = Instantiate(Game.library.combatLogEntry);
-                c1.transform.SetParent(Roots.instance.logEntries);
-                c1.transform.SetAsFirstSibling();
-                c1.Init("<b>" + Mathf.Abs(prev - crew) + "</b> crew incapacitated");
+                CombatLogEntry entry = Instantiate(Game.library.combatLogEntry);
+                entry.transform.SetParent(Roots.instance.logEntries);
+                entry.transform.SetAsFirstSibling();
+                entry.Init("<b>" + Mathf.Abs(prev - crew) + "</b> crew incapacitated");
             }
         }
         return crew;
@@ -207,10 +207,10 @@ public class Ship : MonoBehaviour {
         crew = Mathf.Min(recoverableCrew, crew + heal);
         if (Roots.instance.logEntries && this == Player.playerShip) {
             if (prev - crew != 0) {
-                CombatLogEntry c1 = Instantiate(Game.library.combatLogEntry);
-                c1.transform.SetParent(Roots.instance.logEntries);
-                c1.transform.SetAsFirstSibling();
-                c1.Init("Healed <b>" + Mathf.Abs(prev - crew) + "</b> crew");
+                CombatLogEntry entry = Instantiate(Game.library.combatLogEntry);
+                entry.transform.SetParent(Roots.instance.logEntries);
+                entry.transform.SetAsFirstSibling();
+                entry.Init("Healed <b>" + Mathf.Abs(prev - crew) + "</b> crew");
             }
         }
     }
@@ -866,7 +866,7 @@ public class Ship : MonoBehaviour {
 
         foreach (ShipPart sp in hullParts) {
             if (debrisCount > 0) {
-                ShipDebris sd = Instantiate(Utility.GetRandom(Game.library.debris), sp.transform.position, sp.transform.rotation) as ShipDebris;
+                ShipDebris sd = Instantiate(Utility.GetRandom(Game.library.debris), sp.transform.position, sp.transform.rotation);
                 sd.transform.SetParent(transform.parent);
                 sd.HPMax = Mathf.Log(Utility.Max(sp.transform.localScale) + 1) * 10 + UnityEngine.Random.value * 2;
                 sd.HP = sd.HPMax;
@@ -1069,10 +1069,10 @@ public class Ship : MonoBehaviour {
     }
     yield return null;
 
-    bool tmp_bool = disableWarpSound; //sound is played on spawn animation/overworld
+    bool warpSoundDisabled = disableWarpSound; //sound is played on spawn animation/overworld
     disableWarpSound = false;
     BroadcastMessage("OnWarpExit");
-    disableWarpSound = tmp_bool;
+    disableWarpSound = warpSoundDisabled;
   }
 
   private IEnumerator WarpOutAnimation(float delay = 0) {
@@ -1082,10 +1082,10 @@ public class Ship : MonoBehaviour {
     Vector3 velocity = dir.normalized * 500.0f;
     float maxVelocity = 5000.0f;
 
-    bool tmp_bool = disableWarpSound; //sound is played on spawn animation/overworld
+    bool warpSoundDisabled = disableWarpSound; //sound is played on spawn animation/overworld
     disableWarpSound = false;
     BroadcastMessage("OnWarpBegin");
-    disableWarpSound = tmp_bool;
+    disableWarpSound = warpSoundDisabled;
 
     float t = 0.0f;
     float maxT = 3.0f + UnityEngine.Random.Range(-0.5f, 0.5f);
@@ -1314,12 +1314,12 @@ public class Ship : MonoBehaviour {
         doc.XmlResolver = null;
         doc.Load(path);
 
-        return LoadFromXml((XmlNode)doc.DocumentElement);
+        return LoadFromXml(doc.DocumentElement);
     }
 
     public static Ship Create(XmlDocument doc) {
         Ship ship = Instantiate(Game.library.shipPrefab);
-        ship.LoadFromXml((XmlNode)doc.DocumentElement);
+        ship.LoadFromXml(doc.DocumentElement);
         return ship;
     }
 
