@@ -137,15 +137,15 @@ public class Engine : ShipPart
 
     #region Instantiation
 
-    public override void AttachTo(Ship obj, int index = -1)
+    public override void AttachTo(Ship parentShip, int index = -1)
     {
-        transform.SetParent(obj.engineRoot.transform);
+        transform.SetParent(parentShip.engineRoot.transform);
 
         SetLayer(BUILD_LAYER, true);
 
-        ship = obj;
-        obj.engines.Add(this);
-        obj.allParts.Add(this);
+        ship = parentShip;
+        parentShip.engines.Add(this);
+        parentShip.allParts.Add(this);
 
         ship.engineCore.SetTrailColor(ship.engineColor);
     }

@@ -176,11 +176,11 @@ public class ShipPart : MonoBehaviour, IStretchable, ITransform, System.ICompara
         edgeLightMode = edgeLightMode;
     }
 
-    public virtual void AttachTo(Ship obj, int index = -1)
+    public virtual void AttachTo(Ship parentShip, int index = -1)
     {
-        transform.SetParent(obj.hullRoot.transform);
+        transform.SetParent(parentShip.hullRoot.transform);
 
-        ship = obj;
+        ship = parentShip;
         ship.hullParts.Add(this);
         ship.allParts.Add(this);
     }

@@ -93,11 +93,11 @@ public class ModulePart : ShipPart
 		}
 	}
 
-	public override void AttachTo (Ship obj, int index = -1)
+	public override void AttachTo (Ship parentShip, int index = -1)
 	{
-		ship = obj;
-		transform.SetParent(obj.hullRoot);
-		obj.allParts.Add(this);
+		ship = parentShip;
+		transform.SetParent(parentShip.hullRoot);
+		parentShip.allParts.Add(this);
 		module.OnAttach();
 		SetLayer(SHIP_LAYER, true);
 	}

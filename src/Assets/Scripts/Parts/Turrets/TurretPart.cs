@@ -117,21 +117,21 @@ public class TurretPart : ShipPart {
 		SetLayer(SHIP_LAYER, false);
 	}
 
-	public override void AttachTo(Ship obj, int index = -1) {
-		if (index >= 0 && index < obj.turretGroups.Count)
-			group = obj.turretGroups[index];
+	public override void AttachTo(Ship parentShip, int index = -1) {
+		if (index >= 0 && index < parentShip.turretGroups.Count)
+			group = parentShip.turretGroups[index];
 		else { //dynamically create new turret group from prefab
 			group = new GameObject(name).AddComponent<TurretGroup>();
-			group.transform.SetParent(obj.turretRoot);
+			group.transform.SetParent(parentShip.turretRoot);
 			Utility.ResetCoordinates(group.transform, true, true, true);
-			group.ship = obj;
+			group.ship = parentShip;
 			group.turretType = turret.turretType;
-			obj.turretGroups.Add(group);
-			index = obj.turretGroups.Count - 1;
+			parentShip.turretGroups.Add(group);
+			index = parentShip.turretGroups.Count - 1;
 		}
 		//store index for later - for deleting or new set scripts
 		transform.SetParent(group.transform);
-		ship = obj;
+		ship = parentShip;
 		ship.turrets.Add(this);
 		ship.allParts.Add(this);
 		group.Add(this);
