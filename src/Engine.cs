@@ -196,10 +196,10 @@ public class Engine : ShipPart
         root.SetAttribute("padding", maxPadding.ToString());
 
         //POSITIONS
-        XmlElement starElem = root.AppendChild(doc.CreateElement("start")) as XmlElement;
-        starElem.SetAttribute("x", start.x.ToString(CultureInfo.InvariantCulture));
-        starElem.SetAttribute("y", start.y.ToString(CultureInfo.InvariantCulture));
-        starElem.SetAttribute("z", start.z.ToString(CultureInfo.InvariantCulture));
+        XmlElement startElem = root.AppendChild(doc.CreateElement("start")) as XmlElement;
+        startElem.SetAttribute("x", start.x.ToString(CultureInfo.InvariantCulture));
+        startElem.SetAttribute("y", start.y.ToString(CultureInfo.InvariantCulture));
+        startElem.SetAttribute("z", start.z.ToString(CultureInfo.InvariantCulture));
 
         XmlElement endElem = root.AppendChild(doc.CreateElement("end")) as XmlElement;
         endElem.SetAttribute("x", end.x.ToString(CultureInfo.InvariantCulture));
@@ -506,22 +506,20 @@ public class Engine : ShipPart
 
     private void CalculateCombinedMesh()
     {
-        Mesh r = new Mesh();
         List<MeshCombineUtility.MeshInstance> list = new List<MeshCombineUtility.MeshInstance>();
-        Matrix4x4 matrix4x = transform.worldToLocalMatrix;
+        Matrix4x4 worldToLocal = transform.worldToLocalMatrix;
 
         foreach (MeshRenderer rend in GetStaticMeshes())
         {
             MeshCombineUtility.MeshInstance meshInstance;
             meshInstance = new MeshCombineUtility.MeshInstance();
             meshInstance.mesh = rend.GetComponent<MeshFilter>().sharedMesh;
-            meshInstance.transform = matrix4x * rend.transform.localToWorldMatrix;
+            meshInstance.transform = worldToLocal * rend.transform.localToWorldMatrix;
             meshInstance.subMeshIndex = 0;
             list.Add(meshInstance);
         }
 
-        r = MeshCombineUtility.Combine(list.ToArray());
-        realCollider.sharedMesh = r;
+        realCollider.sharedMesh = MeshCombineUtility.Combine(list.ToArray());
     }
 
     public override ESelectionType GetSelectionType()

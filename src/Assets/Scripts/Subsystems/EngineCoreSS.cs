@@ -93,8 +93,6 @@ public class EngineCoreSS : Subsystem {
 		}
 	}
 	public Mesh BuildCombinedGlowMeshes() {
-		Mesh mesh = new Mesh();
-
 		List<MeshCombineUtility.MeshInstance> combines = new List<MeshCombineUtility.MeshInstance>();
 		Matrix4x4 myTransform = transform.worldToLocalMatrix;
 		//need engines
@@ -121,12 +119,9 @@ public class EngineCoreSS : Subsystem {
 			}
 		}
 
-		mesh = MeshCombineUtility.Combine(combines.ToArray());
-		return mesh;
+		return MeshCombineUtility.Combine(combines.ToArray());
 	}
 	public Mesh BuildCombinedGlowTiledMeshes() {
-		Mesh mesh = new Mesh();
-
 		List<MeshCombineUtility.MeshInstance> combines = new List<MeshCombineUtility.MeshInstance>();
 		Matrix4x4 myTransform = transform.worldToLocalMatrix;
 
@@ -144,8 +139,7 @@ public class EngineCoreSS : Subsystem {
 			}
 		}
 
-		mesh = MeshCombineUtility.Combine(combines.ToArray());
-		return mesh;
+		return MeshCombineUtility.Combine(combines.ToArray());
 	}
 	internal override void OnUpdate ()
 	{
