@@ -153,7 +153,7 @@ public class HullSS : Subsystem {
 				RaycastHit hit;
 				ShipPart sp = ship.hullParts.GetRandom();
 				if (sp && sp.GetComponent<Collider>().Raycast(new Ray(sp.transform.position + point * ship.radius, -point), out hit, ship.radius * 2f)) {
-					ParticleSystem newDmgFX = Instantiate(Game.library.shipDamageFX, hit.point, Quaternion.identity) as ParticleSystem;
+					ParticleSystem newDmgFX = Instantiate(Game.library.shipDamageFX, hit.point, Quaternion.identity);
 					newDmgFX.transform.SetParent(fxRoot);
 					newDmgFX.Play();
 					ParticleSystem.EmissionModule em = newDmgFX.emission;

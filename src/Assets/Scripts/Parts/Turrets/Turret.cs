@@ -131,7 +131,7 @@ public class Turret : MonoBehaviour {
 
 	public IDamageable target {
 		get {
-			if ((object)_target as MonoBehaviour == null)
+			if (_target as MonoBehaviour == null)
 				_target = null;
 			return _target;
 		}

@@ -18,7 +18,7 @@ public class TurretGroup : MonoBehaviour {
 
 	public IDamageable target {
 		get {
-			if ((object)_target as MonoBehaviour == null)
+			if (_target as MonoBehaviour == null)
 				_target = null;
 			return _target;
 		}
