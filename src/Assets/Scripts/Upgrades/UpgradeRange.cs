@@ -19,13 +19,13 @@ public class UpgradeRange : Upgrade
     {
         base.Apply(ship);
 
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.baseRange *= rangeFactor;
+                    tp.turret.baseRange *= rangeFactor;
                 }
             }
         }
@@ -35,13 +35,13 @@ public class UpgradeRange : Upgrade
     {
         base.Revert(ship);
 
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.baseRange /= rangeFactor;
+                    tp.turret.baseRange /= rangeFactor;
                 }
             }
         }

@@ -18,13 +18,13 @@ public class UpgradeReloadSpeed : Upgrade
     public override void Apply(Ship ship)
     {
         base.Apply(ship);
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.reloadSpeedFactor *= reloadFactor;
+                    tp.turret.reloadSpeedFactor *= reloadFactor;
                 }
             }
         }
@@ -34,13 +34,13 @@ public class UpgradeReloadSpeed : Upgrade
     {
         base.Revert(ship);
 
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.reloadSpeedFactor /= reloadFactor;
+                    tp.turret.reloadSpeedFactor /= reloadFactor;
                 }
             }
         }

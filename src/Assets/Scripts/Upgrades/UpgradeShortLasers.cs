@@ -18,14 +18,14 @@ public class UpgradeShortLasers : Upgrade
     {
         base.Apply(ship);
 
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.baseRange *= 0.5f;
-                    pl.turret.damageBonusAtMaxRange++;
+                    tp.turret.baseRange *= 0.5f;
+                    tp.turret.damageBonusAtMaxRange++;
                 }
             }
         }
@@ -35,14 +35,14 @@ public class UpgradeShortLasers : Upgrade
     {
         base.Revert(ship);
 
-        foreach (var pl in ship.turrets)
+        foreach (var tp in ship.turrets)
         {
             foreach (var target in targets)
             {
-                if (pl.name == target.name)
+                if (tp.name == target.name)
                 {
-                    pl.turret.baseRange *= 2;
-                    pl.turret.damageBonusAtMaxRange--;
+                    tp.turret.baseRange *= 2;
+                    tp.turret.damageBonusAtMaxRange--;
                 }
             }
         }
