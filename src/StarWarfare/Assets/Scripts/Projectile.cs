@@ -369,13 +369,13 @@ public class Projectile : MonoBehaviour, IDamageSource
 
 		if(explosionPrefab && playFX)
 		{
-			Explosion XBrokeDaFourthwallHe = Instantiate(explosionPrefab);
-			XBrokeDaFourthwallHe.transform.SetParent(transform.parent);
-			XBrokeDaFourthwallHe.transform.localPosition = transform.localPosition;
+			Explosion explosion = Instantiate(explosionPrefab);
+			explosion.transform.SetParent(transform.parent);
+			explosion.transform.localPosition = transform.localPosition;
 
 			if(sourceShip)
 			{
-				XBrokeDaFourthwallHe.ignoreFaction = sourceShip.controller.faction;
+				explosion.ignoreFaction = sourceShip.controller.faction;
 			}
 		}
 	}
@@ -444,13 +444,13 @@ public class Projectile : MonoBehaviour, IDamageSource
 
 		if(explosionPrefab)
 		{
-			Explosion YouWantAPageOfMe = Instantiate(explosionPrefab);
-			YouWantAPageOfMe.transform.SetParent(transform.parent);
-			YouWantAPageOfMe.transform.localPosition = transform.localPosition;
+			Explosion explosion = Instantiate(explosionPrefab);
+			explosion.transform.SetParent(transform.parent);
+			explosion.transform.localPosition = transform.localPosition;
 
 			if(sourceShip)
 			{
-				YouWantAPageOfMe.ignoreFaction = sourceShip.controller.faction;
+				explosion.ignoreFaction = sourceShip.controller.faction;
 			}
 		}
 	}
@@ -472,13 +472,13 @@ public class Projectile : MonoBehaviour, IDamageSource
 
 		if(explosionPrefab)
 		{
-			Explosion KillTheLight = Instantiate(explosionPrefab);
-			KillTheLight.transform.SetParent(transform.parent);
-			KillTheLight.transform.localPosition = transform.localPosition;
+			Explosion explosion = Instantiate(explosionPrefab);
+			explosion.transform.SetParent(transform.parent);
+			explosion.transform.localPosition = transform.localPosition;
 
 			if(sourceShip)
 			{
-				KillTheLight.ignoreFaction = sourceShip.controller.faction;
+				explosion.ignoreFaction = sourceShip.controller.faction;
 			}
 		}
 	}
