@@ -42,7 +42,7 @@ public class Projectile : MonoBehaviour, IDamageSource
 	public float shieldEffectLifetime = 1.5f;
 	public float shieldEffectIntensity = 2.0f;
 
-	public LayerMask layerMask = 1 << 11;
+	public LayerMask layerMask = 1 << ShipPart.SHIP_LAYER;
 
 	public bool explodeOnRemove = true;
 
