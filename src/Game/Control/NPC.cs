@@ -23,8 +23,8 @@ public class NPC : ShipController {
 			List<Subsystem> availableTargetables = new List<Subsystem>(tgtShip.subsystems);
 			availableTargetables.Remove(tgtShip.warpCore);
 			availableTargetables.Remove(tgtShip.hull);
-			int num = UnityEngine.Random.Range(0, 4);
-			for (int i = 0; i < num && availableTargetables.Count > 0; i++) {
+			int targetCount = UnityEngine.Random.Range(0, 4);
+			for (int i = 0; i < targetCount && availableTargetables.Count > 0; i++) {
 				Subsystem subsys = Utility.GetRandom<Subsystem>(availableTargetables);
 				targetList.Add(subsys);
 				availableTargetables.Remove(subsys);
@@ -153,11 +153,11 @@ public class NPC : ShipController {
 				} else {
 					// we are not attacking but we still want to move in formation
 					if (fleet.Count == 1 || ship != fleet.mainShip) {
-						Vector3 v2 = fleet.mainShip.transform.TransformDirection(fleetPos) + fleet.mainShip.transform.localPosition;
+						Vector3 fPos = fleet.mainShip.transform.TransformDirection(fleetPos) + fleet.mainShip.transform.localPosition;
 						tgtUp = Vector3.up;
-						if (Vector3.Distance(v2, transform.position) > ship.radius + ship.maxSpeed) {
+						if (Vector3.Distance(fPos, transform.position) > ship.radius + ship.maxSpeed) {
 							// point us towards our fleet
-							tgtForward = Vector3.Normalize(v2 - transform.position);
+							tgtForward = Vector3.Normalize(fPos - transform.position);
 							ship.enginesActive = true;
 						} else {
 							// in formation
@@ -175,9 +175,9 @@ public class NPC : ShipController {
 					Attack(fleet.RequestTarget(ship));
 				} else if (target) {
 					// check to see if we should stop attacking our target
-					float d2 = targetShip ? Utility.Distance(ship, targetShip) : Utility.Distance(ship, target.transform.position);
-					float range2 = fleet.mainShip.maxRange + ship.maxRange;
-					if (d2 > range2) {
+					float d = targetShip ? Utility.Distance(ship, targetShip) : Utility.Distance(ship, target.transform.position);
+					float range = fleet.mainShip.maxRange + ship.maxRange;
+					if (d > range) {
 						StopAttack();
 					} else if (targetShip && targetShip.shipState == EShipState.Empty) { // in the event the target is Empty, we want to stop attacking this ship
 						StopAttack();
@@ -200,8 +200,8 @@ public class NPC : ShipController {
 					// default to ORBIT
 					if (targetShip) {
 						// set our appropriate range in our attack vector direction
-						float range2 = Mathf.Lerp((ship.minRange * 0.75f) + targetShip.radius, (ship.radius * 1.5f) + targetShip.radius, ship.hull.HPPercent);
-						tgtForward = Utility.GetOrbitDirection(ship.center, targetShip.center, range2);
+						float range = Mathf.Lerp((ship.minRange * 0.75f) + targetShip.radius, (ship.radius * 1.5f) + targetShip.radius, ship.hull.HPPercent);
+						tgtForward = Utility.GetOrbitDirection(ship.center, targetShip.center, range);
 						// update attack vector of our ship
 						tgtUp = Vector3.Project(transform.TransformDirection(ship.attackVector), (target.transform.position - transform.position));
 
@@ -277,8 +277,8 @@ public class NPC : ShipController {
 					// default to ORBIT
 					if (targetShip) {
 						// set our appropriate range in our attack vector direction
-						float range2 = Mathf.Lerp((ship.minRange * 0.75f) + targetShip.radius, (ship.radius * 1.5f) + targetShip.radius, ship.hull.HPPercent);
-						tgtForward = Utility.GetOrbitDirection(ship.center, targetShip.center, range2);
+						float range = Mathf.Lerp((ship.minRange * 0.75f) + targetShip.radius, (ship.radius * 1.5f) + targetShip.radius, ship.hull.HPPercent);
+						tgtForward = Utility.GetOrbitDirection(ship.center, targetShip.center, range);
 						// update attack vector of our ship
 						tgtUp = Vector3.Project(transform.TransformDirection(ship.attackVector), (target.transform.position - transform.position));
 
