@@ -38,11 +38,11 @@ public class EMP : Ability {
 					part.turret.Unload();
 				}
 				//create effect
-				FX instance2 = Pool.Pop(targetFX.gameObject).GetComponent<FX>();
-				instance2.transform.SetParent(ship.transform);
-				Utility.ResetCoordinates(instance2.transform, true, true, true);
-				instance2.SetShip(ship);
-				instance2.Play();
+				FX fx = Pool.Pop(targetFX.gameObject).GetComponent<FX>();
+				fx.transform.SetParent(ship.transform);
+				Utility.ResetCoordinates(fx.transform, true, true, true);
+				fx.SetShip(ship);
+				fx.Play();
 			}
 		}
 		//find all mines and drones in range
@@ -50,12 +50,12 @@ public class EMP : Ability {
 			Mine mine = col.GetComponentInParent<Mine>();
 			if(mine) {
 				//effect
-				FX instance2 = Pool.Pop(targetFX.gameObject).GetComponent<FX>();
-				instance2.transform.SetParent(mine.transform.root);
-				Utility.ResetCoordinates(instance2.transform, true, true, true);
-				instance2.transform.position = mine.transform.position;
-				instance2.transform.localScale = 10 * Vector3.one;
-				instance2.Play();
+				FX fx = Pool.Pop(targetFX.gameObject).GetComponent<FX>();
+				fx.transform.SetParent(mine.transform.root);
+				Utility.ResetCoordinates(fx.transform, true, true, true);
+				fx.transform.position = mine.transform.position;
+				fx.transform.localScale = 10 * Vector3.one;
+				fx.Play();
 				//destroy mine
 				Object.Destroy(mine.gameObject);
 			} else {
