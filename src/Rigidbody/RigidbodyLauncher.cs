@@ -18,7 +18,7 @@ public class RigidbodyLauncher : Ability {
 			}
 
 			var dir = (pos - caster.transform.position).normalized;
-			var rb = ((Component) Pool.Pop( prefab.gameObject, pos, Quaternion.LookRotation(dir) ) ).GetComponent<Rigidbody>();
+			var rb = Pool.Pop( prefab.gameObject, pos, Quaternion.LookRotation(dir) ).GetComponent<Rigidbody>();
 			
 			rb.velocity = dir.normalized * launchVelocity + caster.body.velocity * inheritVelocity;
 			rb.transform.SetParent(caster.transform.root);

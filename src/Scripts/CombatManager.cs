@@ -18,7 +18,7 @@ public class CombatManager : MonoBehaviour {
 
 		// 2. Apply damage if target is MB
 		if ((target as MonoBehaviour) != null) {
-			var prevHP = (float)target.HP;
+			var prevHP = target.HP;
 			// the victim may be the source of the damage as well, so observe the order of the messages
 			target.OnDamageReceived(dmgEvent);
 			if (prevHP > 0 && target.HP <= 0) {

@@ -135,7 +135,7 @@ public class Mine : MonoBehaviour {
 		instance.transform.localScale = radius * Vector3.one;
 		instance.Play();
 		//show explosion
-		Explosion e = Instantiate(explosionPrefab, transform.position, transform.rotation) as Explosion;
+		Explosion e = Instantiate(explosionPrefab, transform.position, transform.rotation);
 		e.transform.SetParent(transform.parent);
 		e.radius = this.radius * 2.0f;
 		e.force = this.force;

@@ -15,8 +15,8 @@ public class BoardingCraft : MonoBehaviour {
 
 			if (value) {
 				if (!engGlowMat) {
-					engGlowMat = Instantiate(Game.library.engineGlow) as Material;
-					engTrailMat = Instantiate(Game.library.engineTrail) as Material;
+					engGlowMat = Instantiate(Game.library.engineGlow);
+					engTrailMat = Instantiate(Game.library.engineTrail);
 				}
 				Color col = value.engineColor;
 				col.a = 1;
