@@ -711,7 +711,7 @@ public class StarMap : MonoBehaviour
         {
             if (system.sunPrefab.backgroundFX)
             {
-                ClampedParticleSystem cps = (ClampedParticleSystem)Object.Instantiate(system.sunPrefab.backgroundFX);
+                ClampedParticleSystem cps = Object.Instantiate(system.sunPrefab.backgroundFX);
                 cps.transform.SetParent(Roots.instance.backgroundFX);
                 Utility.ResetCoordinates(cps.transform);
                 cps.transform.localPosition = cps.offset;
@@ -719,19 +719,19 @@ public class StarMap : MonoBehaviour
         }
         else if (sector.orbit.asteroidType == EAsteroidType.Rock)
         {
-            ClampedParticleSystem cps = (ClampedParticleSystem)Object.Instantiate(WorldBuilder.prefabs.rockFX);
+            ClampedParticleSystem cps = Object.Instantiate(WorldBuilder.prefabs.rockFX);
             cps.transform.SetParent(Roots.instance.backgroundFX);
             Utility.ResetCoordinates(cps.transform);
             cps.transform.localPosition = cps.offset;
         }
         else if (sector.orbit.asteroidType == EAsteroidType.Ice)
         {
-            ClampedParticleSystem cps = (ClampedParticleSystem)Object.Instantiate(WorldBuilder.prefabs.iceDustFX);
+            ClampedParticleSystem cps = Object.Instantiate(WorldBuilder.prefabs.iceDustFX);
             cps.transform.SetParent(Roots.instance.backgroundFX);
             Utility.ResetCoordinates(cps.transform);
             cps.transform.localPosition = cps.offset;
 
-            cps = (ClampedParticleSystem)Object.Instantiate(WorldBuilder.prefabs.iceFX);
+            cps = Object.Instantiate(WorldBuilder.prefabs.iceFX);
             cps.transform.SetParent(Roots.instance.backgroundFX);
             Utility.ResetCoordinates(cps.transform);
             cps.transform.localPosition = cps.offset;

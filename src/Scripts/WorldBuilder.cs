@@ -232,7 +232,7 @@ public class WorldBuilder : MonoBehaviour
                     float maxDist = constants.chunkCount * constants.chunkSize * 0.5f;
                     system.transform.localPosition += Vector3.up * UnityEngine.Random.Range(-constants.maxY, constants.maxY) * Mathf.Lerp(0f, 1f, 1f - (dist / maxDist));
 
-                    system.miniSun = Instantiate(system.sunPrefab.miniPrefab, system.transform.position, system.transform.rotation) as GameObject;
+                    system.miniSun = Instantiate(system.sunPrefab.miniPrefab, system.transform.position, system.transform.rotation);
                     system.miniSun.transform.SetParent(system.transform);
 
                     foreach (Region region in newWorld.regions)
@@ -358,18 +358,18 @@ public class WorldBuilder : MonoBehaviour
             float size = constants.chunkSize;
             if (regionCount == 1)
             {
-                float max = size + constants.chunkSize * ((float)constants.chunkCount / 2f + 5f);
+                float max = size + constants.chunkSize * (constants.chunkCount / 2f + 5f);
 
                 regions.Add(CreateRegion(angle, angleSize, size, max, world));
             }
             else if (regionCount == 2)
             {
-                float max = size + UnityEngine.Random.Range(0.25f, 0.75f) * (constants.chunkSize * ((float)constants.chunkCount / 2f + 5f));
+                float max = size + UnityEngine.Random.Range(0.25f, 0.75f) * (constants.chunkSize * (constants.chunkCount / 2f + 5f));
 
                 regions.Add(CreateRegion(angle, angleSize, size, max, world));
                 size += max - constants.chunkSize;
 
-                max = constants.chunkSize * ((float)constants.chunkCount / 2f + 6f);
+                max = constants.chunkSize * (constants.chunkCount / 2f + 6f);
                 regions.Add(CreateRegion(angle, angleSize, size, max, world));
             }
 
@@ -613,7 +613,7 @@ public class WorldBuilder : MonoBehaviour
         World newWorld = new GameObject("World").AddComponent<World>();
 
         XmlNode node = doc.SelectSingleNode("//World");
-        newWorld.seed = (int.Parse(node.Attributes["seed"].Value));
+        newWorld.seed = int.Parse(node.Attributes["seed"].Value);
 
         yield return null;
 
@@ -682,7 +682,7 @@ public class WorldBuilder : MonoBehaviour
 
                     yield return null;
 
-                    sector.Load(sectorNode as XmlElement);
+                    sector.Load(sectorElement);
 
                     yield return null;
 

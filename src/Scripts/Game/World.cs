@@ -63,7 +63,7 @@ public class World : MonoBehaviour {
 		if (factionName != "None") {
 			fac = factions.Find(x => x.name == factionName);
 			if (!fac && Game.library.factions.ContainsKey(factionName)) {
-				fac = Game.library.factions[factionName] as Faction;
+				fac = Game.library.factions[factionName];
 				factions.Add(fac);
 			}
 		}
@@ -96,7 +96,7 @@ public class World : MonoBehaviour {
 
 		foreach(Region region in regions) {
 			//Create a new material for the region's dust
-			var mat = GameObject.Instantiate(WorldBuilder.materials.galaxyDust) as Material;
+			var mat = GameObject.Instantiate(WorldBuilder.materials.galaxyDust);
 			
 			//Get the HSB representation of the nebulaColor back
 			var hsb = new HSBColor(region.nebulaColor.back);
@@ -108,7 +108,7 @@ public class World : MonoBehaviour {
 
 			//Now tint all the meshrenderers of the current system
 			foreach(var system in region.systems) {
-				var mr = GameObject.Instantiate(WorldBuilder.mapPrefabs.galaxyDust) as MeshRenderer;
+				var mr = GameObject.Instantiate(WorldBuilder.mapPrefabs.galaxyDust);
 				mr.transform.position = system.transform.position;
 				mr.transform.rotation = Quaternion.LookRotation(Vector3.up, UnityEngine.Random.onUnitSphere);
 				mr.transform.localScale = Mathf.Lerp(1000, 300, mr.transform.position.magnitude / (WorldBuilder.constants.chunkCount * WorldBuilder.constants.chunkSize * 0.5f)) * UnityEngine.Random.Range(0.5f, 1f) * Vector3.one;

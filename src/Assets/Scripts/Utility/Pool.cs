@@ -68,7 +68,7 @@ public class Pool : MonoBehaviour {
 	
 	PoolObject CreateNew(Vector3 pos, Quaternion rot){
 
-		PoolObject ret = (Instantiate(prefab, pos, rot) as GameObject).GetOrAddComponent<PoolObject>();
+		PoolObject ret = Instantiate(prefab, pos, rot).GetOrAddComponent<PoolObject>();
 		
 		ret.pool = this;
 		

@@ -92,7 +92,7 @@ public class Trail : MonoBehaviour {
 	public void Set(Vector3 start, Vector3 end){
 		for(int i = 0; i < count_; i++){
 
-			positions[i] = Vector3.Lerp(end, start, (float)i/(float)positions.Length);
+			positions[i] = Vector3.Lerp(end, start, (float)i/positions.Length);
 
 		}
 	}

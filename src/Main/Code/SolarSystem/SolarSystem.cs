@@ -80,7 +80,7 @@ public class SolarSystem : MonoBehaviour
         XmlElement position = elem["Position"];
         transform.position = new Vector3( float.Parse( position.GetAttribute( "x" ), CultureInfo.InvariantCulture ), float.Parse( position.GetAttribute( "y" ), CultureInfo.InvariantCulture ), float.Parse( position.GetAttribute( "z" ), CultureInfo.InvariantCulture ) );
 
-        miniSun = Instantiate( sunPrefab.miniPrefab, transform.position, transform.rotation ) as GameObject;
+        miniSun = Instantiate( sunPrefab.miniPrefab, transform.position, transform.rotation );
         miniSun.transform.SetParent( transform );
     }
 
