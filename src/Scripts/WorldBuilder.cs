@@ -280,15 +280,14 @@ public class WorldBuilder : MonoBehaviour
                         }
                     }
 
-                    SolarSystem source = system;
-                    source.neighbours.Clear();
+                    system.neighbours.Clear();
 
                     foreach (var item in newWorld.systems)
                     {
-                        if (source != item && !item.neighbours.Contains(source) && !source.neighbours.Contains(item) && Vector3.Distance(source.transform.position, item.transform.position) <= constants.chunkSize * 2f)
+                        if (system != item && !item.neighbours.Contains(system) && !system.neighbours.Contains(item) && Vector3.Distance(system.transform.position, item.transform.position) <= constants.chunkSize * 2f)
                         {
-                            Sector sectorA = item.GetClosestSector(source.transform.position);
-                            Sector sectorB = source.GetClosestSector(item.transform.position);
+                            Sector sectorA = item.GetClosestSector(system.transform.position);
+                            Sector sectorB = system.GetClosestSector(item.transform.position);
 
                             Link(sectorA, sectorB);
                         }
@@ -734,15 +733,14 @@ public class WorldBuilder : MonoBehaviour
                 }
             }
 
-            SolarSystem source = system;
-            source.neighbours.Clear();
+            system.neighbours.Clear();
 
             foreach (var item in newWorld.systems)
             {
-                if (source != item && !item.neighbours.Contains(source) && !source.neighbours.Contains(item) && Vector3.Distance(source.transform.position, item.transform.position) <= constants.chunkSize * 2f)
+                if (system != item && !item.neighbours.Contains(system) && !system.neighbours.Contains(item) && Vector3.Distance(system.transform.position, item.transform.position) <= constants.chunkSize * 2f)
                 {
-                    Sector sectorA = item.GetClosestSector(source.transform.position);
-                    Sector sectorB = source.GetClosestSector(item.transform.position);
+                    Sector sectorA = item.GetClosestSector(system.transform.position);
+                    Sector sectorB = system.GetClosestSector(item.transform.position);
 
                     Link(sectorA, sectorB);
                 }

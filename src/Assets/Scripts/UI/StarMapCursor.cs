@@ -38,7 +38,7 @@ public class StarMapCursor : MonoBehaviour
 
 			if (sector) {
 				anim.CrossFade ("Hover", 0.1f);
-				targetPos = sector.transform.position - Vector3.up * sector.scaleMax * 0.5f;;
+				targetPos = sector.transform.position - Vector3.up * sector.scaleMax * 0.5f;
 				targetScale = (sector.scaleMax + 1) * minScale;
 
 				if (spawnMouse && Input.GetMouseButtonDown (0)) {
