@@ -359,7 +359,7 @@ public class StarMap : MonoBehaviour
         StarMap.instance._warpTime = 0.0f;
 
         float warpDuration = Game.gameVars.warpDuration;
-        float halfWarpDuration = warpDuration / 3.0f;
+        float phaseDuration = warpDuration / 3.0f;
 
         // World moves toward player (world -> player)
         Vector3 playerToNextSector = Vector3.zero;
@@ -435,7 +435,7 @@ public class StarMap : MonoBehaviour
         Vector3 prevSectorVelocity = -playerToNextSector.normalized * 500.0f;
 
         // First half of warp. On the departing sector:
-        for (float t = 0.0f; StarMap.warpTime < halfWarpDuration;)
+        for (float t = 0.0f; StarMap.warpTime < phaseDuration;)
         {
             t += Time.deltaTime;
             StarMap.instance._warpTime += Time.deltaTime;
@@ -445,10 +445,10 @@ public class StarMap : MonoBehaviour
             Vector3 curPosn = Vector3.Lerp(prevSector.transform.position, sector.transform.position, StarMap.warpFracSin);
             sectorIndicator.transform.position = Cameras.starMap.WorldToScreenPoint(curPosn);
 
-            warpDistortSphere.material.SetFloat("_Strength", Mathf.Lerp(0.0f, maxDistortStrength, t / halfWarpDuration));
-            textureOffset += Vector2.up * Mathf.Lerp(0.0f, maxSpeed, t / halfWarpDuration) * Time.deltaTime;
+            warpDistortSphere.material.SetFloat("_Strength", Mathf.Lerp(0.0f, maxDistortStrength, t / phaseDuration));
+            textureOffset += Vector2.up * Mathf.Lerp(0.0f, maxSpeed, t / phaseDuration) * Time.deltaTime;
             warpDistortSphere.material.SetTextureOffset("_NoiseTex", textureOffset);
-            warpDistortSphere.material.SetFloat("_Intensity", Mathf.Lerp(0.0f, 16.0f, t / halfWarpDuration));
+            warpDistortSphere.material.SetFloat("_Intensity", Mathf.Lerp(0.0f, 16.0f, t / phaseDuration));
 
             SkyboxManager.Lerp(prevSector, sector, StarMap.warpFracSin);
 
@@ -515,7 +515,7 @@ public class StarMap : MonoBehaviour
         sector.StartCoroutine("Load");
 
         // Second half of warp. On the current sector:
-        for (float t = 0.0f; StarMap.warpTime < 2.0f * halfWarpDuration;)
+        for (float t = 0.0f; StarMap.warpTime < 2.0f * phaseDuration;)
         {
             t += Time.deltaTime;
             StarMap.instance._warpTime += Time.deltaTime;
@@ -585,7 +585,7 @@ public class StarMap : MonoBehaviour
         } // end second half of warp
 
         // Arrival exit third half of warp. On the current sector:
-        for (float t = 0.0f; StarMap.warpTime < 3.0f * halfWarpDuration;)
+        for (float t = 0.0f; StarMap.warpTime < 3.0f * phaseDuration;)
         {
             t += Time.deltaTime;
             StarMap.instance._warpTime += Time.deltaTime;
@@ -595,10 +595,10 @@ public class StarMap : MonoBehaviour
             Vector3 curPosn = Vector3.Lerp(prevSector.transform.position, sector.transform.position, StarMap.warpFracSin);
             sectorIndicator.transform.position = Cameras.starMap.WorldToScreenPoint(curPosn);
 
-            warpDistortSphere.material.SetFloat("_Strength", Mathf.Lerp(0.0f, maxDistortStrength, 1.0f - t / halfWarpDuration));
-            textureOffset += Vector2.up * Mathf.Lerp(maxSpeed, 0.0f, t / halfWarpDuration) * Time.deltaTime;
+            warpDistortSphere.material.SetFloat("_Strength", Mathf.Lerp(0.0f, maxDistortStrength, 1.0f - t / phaseDuration));
+            textureOffset += Vector2.up * Mathf.Lerp(maxSpeed, 0.0f, t / phaseDuration) * Time.deltaTime;
             warpDistortSphere.material.SetTextureOffset("_NoiseTex", textureOffset);
-            warpDistortSphere.material.SetFloat("_Intensity", Mathf.Lerp(16.0f, 0.0f, t / halfWarpDuration));
+            warpDistortSphere.material.SetFloat("_Intensity", Mathf.Lerp(16.0f, 0.0f, t / phaseDuration));
 
             SkyboxManager.Lerp(prevSector, sector, StarMap.warpFracSin);
 
@@ -652,7 +652,7 @@ public class StarMap : MonoBehaviour
             }
 
             // Dampen sector-centering spin.
-            float sinWithDamping = Mathf.Pow(Mathf.Sin(Mathf.PI / 2.0f * t / halfWarpDuration), 0.05f);
+            float sinWithDamping = Mathf.Pow(Mathf.Sin(Mathf.PI / 2.0f * t / phaseDuration), 0.05f);
             sectorRoot.position = Vector3.Lerp(newSectorPosn, Vector3.zero, sinWithDamping);
             
             Cameras.mouseOrbit.Shake(0.1f);
