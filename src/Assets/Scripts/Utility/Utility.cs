@@ -204,7 +204,7 @@ public static class Utility {
 		return v >= min && v <= max;
 	}
 
-	public static bool Appoximately(float a, float b, float tolerance){
+	public static bool Approximately(float a, float b, float tolerance){
 		return Mathf.Abs(a - b) <= tolerance;
 	}
 

@@ -133,6 +133,6 @@ public class Orbit : MonoBehaviour
 
     public bool Contains(float dist)
     {
-        return Utility.Appoximately( dist, range, 1 );
+        return Utility.Approximately( dist, range, 1 );
     }
 }
