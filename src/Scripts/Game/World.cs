@@ -162,12 +162,12 @@ public class World : MonoBehaviour {
 
 					//Save all Sectors in the Orbit
 					foreach(Sector s in orbit.GetComponentsInChildren<Sector>()) {
-						XmlElement stor = o.AppendChild(doc.CreateElement("Sector")) as XmlElement;
-						stor.SetAttribute("name", s.name);
-						stor.AppendChild(Utility.SaveToXml(s.transform.position, "Position", doc));
+						XmlElement sec = o.AppendChild(doc.CreateElement("Sector")) as XmlElement;
+						sec.SetAttribute("name", s.name);
+						sec.AppendChild(Utility.SaveToXml(s.transform.position, "Position", doc));
 
 						for(int i = 0; i < s.planetPrefabs.Count; i++) {
-							XmlElement pl = stor.AppendChild(doc.CreateElement("Planet")) as XmlElement;
+							XmlElement pl = sec.AppendChild(doc.CreateElement("Planet")) as XmlElement;
 							pl.SetAttribute("prefab", s.planetPrefabs[i].name);
 							pl.SetAttribute("scale", s.planetScales[i].ToString());
 							pl.AppendChild(Utility.SaveToXml(s.planetPositions[i], "position", pl.OwnerDocument));
@@ -175,9 +175,9 @@ public class World : MonoBehaviour {
 
 						foreach(Encounter enc in s.GetComponentsInChildren<Encounter>()) {
 							if(enc.serialize) {
-								XmlElement testNode = enc.Serialize(doc);
-								if(testNode != null) {
-									stor.AppendChild(testNode);
+								XmlElement encNode = enc.Serialize(doc);
+								if(encNode != null) {
+									sec.AppendChild(encNode);
 								}
 							}
 							else {

@@ -84,18 +84,18 @@ public class Asteroid : MonoBehaviour
                 point += height * Mathf.Lerp(1f, 0f, (prog - 0.5f) * 2f);
             }
             point += Random.onUnitSphere * Random.Range(0f, radius * 0.5f);
-            var prefab = Instantiate(Utility.GetRandom(linkAsteroidPrefabs));
+            var linkAsteroid = Instantiate(Utility.GetRandom(linkAsteroidPrefabs));
 
-            prefab.name = prefab.name.Replace("(Clone)", "(Link)");
+            linkAsteroid.name = linkAsteroid.name.Replace("(Clone)", "(Link)");
 
-            prefab.transform.SetParent(parent);
-            prefab.transform.localPosition = point;
-            prefab.transform.localRotation = Quaternion.LookRotation(Random.onUnitSphere);
-            prefab.transform.localScale = Random.Range(1f, 2f) * Vector3.one;
+            linkAsteroid.transform.SetParent(parent);
+            linkAsteroid.transform.localPosition = point;
+            linkAsteroid.transform.localRotation = Quaternion.LookRotation(Random.onUnitSphere);
+            linkAsteroid.transform.localScale = Random.Range(1f, 2f) * Vector3.one;
 
-            if (prefab.transform.localPosition.magnitude < minDistFromSectorCenter + prefab.radius)
+            if (linkAsteroid.transform.localPosition.magnitude < minDistFromSectorCenter + linkAsteroid.radius)
             {
-                prefab.transform.localPosition += prefab.transform.localPosition.normalized * minDistFromSectorCenter;
+                linkAsteroid.transform.localPosition += linkAsteroid.transform.localPosition.normalized * minDistFromSectorCenter;
             }
         }
     }

@@ -17,13 +17,13 @@ public class StarMapCursor : MonoBehaviour
 	{
 		RaycastHit hit;
 
-		bool spawnMouse = true;
+		bool canClick = true;
 
 		foreach (var r in StarMap.instance.warpTargeter.rectBlackList) {
 
 			if (Utility.ContainsScreenPoint (r, Input.mousePosition))
 			{
-				spawnMouse = false;
+				canClick = false;
 				break;
 			}
 		}
@@ -41,7 +41,7 @@ public class StarMapCursor : MonoBehaviour
 				targetPos = sector.transform.position - Vector3.up * sector.scaleMax * 0.5f;
 				targetScale = (sector.scaleMax + 1) * minScale;
 
-				if (spawnMouse && Input.GetMouseButtonDown (0)) {
+				if (canClick && Input.GetMouseButtonDown (0)) {
 					StarMap.instance.warpTargeter.target = sector.transform;
 				}
 			} else if (ss) {
@@ -49,7 +49,7 @@ public class StarMapCursor : MonoBehaviour
 				targetPos = ss.transform.position;
 				targetScale = 20;
 
-				if (spawnMouse && Input.GetMouseButtonDown (0)) {
+				if (canClick && Input.GetMouseButtonDown (0)) {
 					StarMap.instance.warpTargeter.target = ss.transform;
 				}
 			}

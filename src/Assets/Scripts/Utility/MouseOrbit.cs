@@ -247,9 +247,9 @@ public class MouseOrbit : MonoBehaviour {
         
         float shakeDir = Random.Range(-1.0f,1.0f) * Mathf.PI;
 
-        float offset = shakeAmp * dist * Random.Range(0.5f, 1f) / 10.0f;
+        float shakeDist = shakeAmp * dist * Random.Range(0.5f, 1f) / 10.0f;
 
-        Vector3 off = new Vector3(Mathf.Cos(shakeDir), Mathf.Sin(shakeDir), 0) * offset * Random.Range(0.5f, 1f);
+        Vector3 off = new Vector3(Mathf.Cos(shakeDir), Mathf.Sin(shakeDir), 0) * shakeDist * Random.Range(0.5f, 1f);
         shake = Vector3.MoveTowards(shake, off, 0.9f );
 
         Vector3 wob = new Vector3(Mathf.Sin(wobbleFrequency * Time.time), Mathf.Cos(wobbleFrequency * Time.time * 0.5f), 0) * wobbleAmp;

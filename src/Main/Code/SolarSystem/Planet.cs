@@ -12,13 +12,13 @@ public class Planet : MonoBehaviour
 
     void Update()
     {
-        float a = 0;
+        float black = 0;
         float maxDist = this.transform.lossyScale.x * 0.5f * 1.25f;
         float minDist = this.transform.lossyScale.x * 0.5f * 1.01f;
         float dist = Vector3.Distance( Cameras.main.transform.position, this.transform.position );
         dist = (dist - minDist) / (maxDist - minDist);
-        a = Mathf.Max( a, Mathf.Lerp( 1, 0, dist ) );
-        SkyboxManager.instance.targetBlack = a;
+        black = Mathf.Max( black, Mathf.Lerp( 1, 0, dist ) );
+        SkyboxManager.instance.targetBlack = black;
     }
 
     public void OnPlayerWarpBegin()
