@@ -791,10 +791,10 @@ public class StarMap : MonoBehaviour
                     continue;
                 if (!foundHub)
                 {
-                    NeutralHubEncounter x = Object.Instantiate(WorldBuilder.mapPrefabs.hubEncounter);
-                    x.Randomize();
-                    x.transform.SetParent(other.transform);
-                    Utility.ResetCoordinates(x.transform);
+                    NeutralHubEncounter hub = Object.Instantiate(WorldBuilder.mapPrefabs.hubEncounter);
+                    hub.Randomize();
+                    hub.transform.SetParent(other.transform);
+                    Utility.ResetCoordinates(hub.transform);
                     foundHub = true;
                 }
             }
