@@ -113,18 +113,18 @@ public class MachineGodEncounter : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		if (fleet.GetShips().Count == 0) {
 			Debug.Log("ASCEND");
 			StartCoroutine(GrantAnim());
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
     }
 
 	public override void LoadFromXML (XmlElement elem)

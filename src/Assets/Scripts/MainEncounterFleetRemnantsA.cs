@@ -84,9 +84,9 @@ public class MainEncounterFleetRemnantsA : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		if (fleet.Count == 0) {
 			List<string> options = new List<string>(new string[]{"Investigate"});
 			ModalDialog.instance.Init("Salvagers", postFightDialogue, ref options);
@@ -95,9 +95,9 @@ public class MainEncounterFleetRemnantsA : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 
 	public override XmlElement Serialize (XmlDocument doc)

@@ -64,11 +64,11 @@ public class MainEncounterFleetRemnantsB : Encounter {
 		
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
-		ships.Remove(obj.ship);
-		var prefab = prefabs.Find(x => x.name == obj.name);
+		base.OnDeath (controller);
+		ships.Remove(controller.ship);
+		var prefab = prefabs.Find(x => x.name == controller.name);
 
 		if (prefab) {
 			prefabs.Remove(prefab);
@@ -78,9 +78,9 @@ public class MainEncounterFleetRemnantsB : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
     }
 
 	public override void OnResponse (int response, string responseString)

@@ -124,9 +124,9 @@ public class MainEncounterFleetRemnantsC : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		if (enemyFleet.Count == 0) {
 			enemiesDead = true;
 			List<string> options = new List<string>(new string[]{"Leave sector"});
@@ -136,9 +136,9 @@ public class MainEncounterFleetRemnantsC : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 
 	public override XmlElement Serialize (XmlDocument doc)

@@ -110,9 +110,9 @@ public class MainEncounterStation : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		if (fleet.Count == 0) {
 			enemiesDead = true;
 			Game.musicManager.PlayAmbient();
@@ -122,9 +122,9 @@ public class MainEncounterStation : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 
 	public override XmlElement Serialize (XmlDocument doc)

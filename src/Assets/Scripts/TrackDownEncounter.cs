@@ -176,11 +176,11 @@ public class TrackDownEncounter : Encounter
         Game.Autosave();
     }
 
-    public override void OnDeath(ShipController obj)
+    public override void OnDeath(ShipController controller)
     {
-        base.OnDeath(obj);
+        base.OnDeath(controller);
 
-        if(trackShip == obj.ship)
+        if(trackShip == controller.ship)
         {
             step = ETrackDownStep.Killed;
             List<string> but = new List<string>();
@@ -191,9 +191,9 @@ public class TrackDownEncounter : Encounter
         }
     }
 
-    public override void OnCapture(ShipController obj)
+    public override void OnCapture(ShipController controller)
     {
-        OnDeath(obj);
+        OnDeath(controller);
     }
 
     public override XmlElement Serialize(XmlDocument doc)

@@ -86,9 +86,9 @@ public class DistressStationDefense : Encounter {
 		station.transform.localPosition = new Vector3(distance.x,Random.Range(-100f,100f),distance.y);
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		
 		//the attacking fleet has been defeated
 		if(fleet.GetShips().Count == 0)
@@ -124,8 +124,8 @@ public class DistressStationDefense : Encounter {
 		Game.Autosave();
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 }

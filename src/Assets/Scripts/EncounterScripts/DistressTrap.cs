@@ -45,9 +45,9 @@ public class DistressTrap : Encounter {
 		MusicManager.instance.PlayCombat();
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		
 		//this was an ambush so play ambient music and destroy encounter
 		if(fleet.GetShips().Count == 0)
@@ -58,8 +58,8 @@ public class DistressTrap : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 }

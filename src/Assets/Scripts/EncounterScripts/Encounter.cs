@@ -97,12 +97,12 @@ public class Encounter : MonoBehaviour,IWeighted {
 		
 	}
 
-	public virtual void OnDeath(ShipController obj)
+	public virtual void OnDeath(ShipController controller)
 	{
 
 	}
 
-	public virtual void OnCapture(ShipController obj)
+	public virtual void OnCapture(ShipController controller)
 	{
 
 	}

@@ -120,11 +120,11 @@ public class FleetEncounter : Encounter {
 		this.prefabs = ShipLibrary.GetRandomShips (cost, faction,Player.instance.fleet.GetShips().Count * 3);
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		
-		ShipLibraryEntry firstOrDefault = prefabs.Find(x=>x.name == obj.name);
+		ShipLibraryEntry firstOrDefault = prefabs.Find(x=>x.name == controller.name);
 		if(firstOrDefault)
 		prefabs.Remove(firstOrDefault);
 		
@@ -137,8 +137,8 @@ public class FleetEncounter : Encounter {
 		}
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 }

@@ -54,12 +54,12 @@ public class GhostShipEncounter : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
-		ships.Remove(obj.ship);
+		base.OnDeath (controller);
+		ships.Remove(controller.ship);
 
-		ShipLibraryEntry refer = prefabs.Find(x=>x.name == obj.name);
+		ShipLibraryEntry refer = prefabs.Find(x=>x.name == controller.name);
 		if(refer)
 		prefabs.Remove(refer);
 
@@ -67,9 +67,9 @@ public class GhostShipEncounter : Encounter {
 		Destroy(this.gameObject);
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 
 	#region save/load

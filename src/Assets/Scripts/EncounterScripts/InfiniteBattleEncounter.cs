@@ -115,9 +115,9 @@ public class InfiniteBattleEncounter : Encounter {
 		MusicManager.instance.PlayCombat();
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		
 		foreach(Fleet fleet in fleets)
 		{
@@ -133,8 +133,8 @@ public class InfiniteBattleEncounter : Encounter {
 		fleets.RemoveAll(x=>x.Count == 0);
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 }

@@ -136,9 +136,9 @@ public class BountyEncounter : Encounter
 		}
 	}
 
-	public override void OnDeath(ShipController obj)
+	public override void OnDeath(ShipController controller)
 	{
-		base.OnDeath(obj);
+		base.OnDeath(controller);
 		if(fleet != null && fleet.GetShips().Count == 0)
 		{
 			Player.instance.credits += pay;
@@ -151,9 +151,9 @@ public class BountyEncounter : Encounter
 		}
 	}
 
-	public override void OnCapture(ShipController obj)
+	public override void OnCapture(ShipController controller)
 	{
-		this.OnDeath(obj);
+		this.OnDeath(controller);
 	}
 
 	public override XmlElement Serialize (XmlDocument doc)

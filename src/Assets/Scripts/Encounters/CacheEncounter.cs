@@ -217,18 +217,18 @@ public class CacheEncounter : Encounter
 		}
 	}
 
-	public override void OnDeath(ShipController obj)
+	public override void OnDeath(ShipController controller)
 	{
-		base.OnDeath(obj);
+		base.OnDeath(controller);
 		if(fleet == null || fleet.Count == 0)
 		{
 			MusicManager.instance.PlayAmbient();
 		}
 	}
 	
-	public override void OnCapture(ShipController obj)
+	public override void OnCapture(ShipController controller)
 	{
-		this.OnDeath(obj);
+		this.OnDeath(controller);
 	}
 
 	public override void Load()

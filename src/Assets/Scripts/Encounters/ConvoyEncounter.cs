@@ -53,13 +53,13 @@ public class ConvoyEncounter : Encounter
 		}
 	}
 
-	public override void OnDeath(ShipController obj)
+	public override void OnDeath(ShipController controller)
 	{
-		base.OnDeath(obj);
+		base.OnDeath(controller);
 		switch(this.step)
 		{
 			case EConvoyStep.Informant:
-				if(obj.ship == this.informant)
+				if(controller.ship == this.informant)
 				{
 					Game.musicManager.PlayAmbient();
 					this.sect = sector.GetClosestSectorWithoutEncounter();
@@ -90,9 +90,9 @@ public class ConvoyEncounter : Encounter
 		}
 	}
 
-	public override void OnCapture(ShipController obj)
+	public override void OnCapture(ShipController controller)
 	{
-		this.OnDeath(obj);
+		this.OnDeath(controller);
 	}
 
 	public override void Randomize()

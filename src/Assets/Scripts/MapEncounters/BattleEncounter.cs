@@ -118,18 +118,18 @@ public class BattleEncounter : Encounter
         MusicManager.instance.PlayCombat();
     }
 
-    public override void OnDeath(ShipController obj)
+    public override void OnDeath(ShipController controller)
     {
-        base.OnDeath(obj);
+        base.OnDeath(controller);
 
-        var entry = prefabsA.Find(x => x.name == obj.name);
+        var entry = prefabsA.Find(x => x.name == controller.name);
         if (entry)
         {
             prefabsA.Remove(entry);
         }
         else
         {
-            entry = prefabsB.Find(x => x.name == obj.name);
+            entry = prefabsB.Find(x => x.name == controller.name);
             if (entry)
             {
                 prefabsB.Remove(entry);
@@ -144,8 +144,8 @@ public class BattleEncounter : Encounter
         }
     }
 
-    public override void OnCapture(ShipController obj)
+    public override void OnCapture(ShipController controller)
     {
-        OnDeath(obj);
+        OnDeath(controller);
     }
 }

@@ -122,12 +122,12 @@ public class BossEncounter : Encounter
 		}
 	}
 
-	public override void OnDeath(ShipController obj)
+	public override void OnDeath(ShipController controller)
 	{
-		base.OnDeath(obj);
-		if(obj == mainShip.controller)
+		base.OnDeath(controller);
+		if(controller == mainShip.controller)
 		{
-			Player.instance.credits += obj.ship.salvageValueMax;
+			Player.instance.credits += controller.ship.salvageValueMax;
 			List<Ship> allShips = fleet.GetShips();
 			foreach(Ship s in allShips)
 			{
@@ -142,9 +142,9 @@ public class BossEncounter : Encounter
 		}
 	}
 
-	public override void OnCapture(ShipController obj)
+	public override void OnCapture(ShipController controller)
 	{
-		this.OnDeath(obj);
+		this.OnDeath(controller);
 	}
 
 	public override void LoadFromXML(XmlElement elem)

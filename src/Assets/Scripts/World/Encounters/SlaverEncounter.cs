@@ -45,12 +45,12 @@ public class SlaverEncounter : Encounter
         containingShip.description = containerShipDescription;
     }
 
-    public override void OnDeath(ShipController obj)
+    public override void OnDeath(ShipController controller)
     {
-        base.OnDeath(obj);
+        base.OnDeath(controller);
 
         // slave ship first to die?
-        if (obj.ship == containingShip)
+        if (controller.ship == containingShip)
         {
             crew = Mathf.Max(1, crew / 2);
 
@@ -64,7 +64,7 @@ public class SlaverEncounter : Encounter
             ModalDialog.instance.Init(header, message, ref responses);
         }
 
-        var entry = prefabs.Find(x => x.name == obj.name);
+        var entry = prefabs.Find(x => x.name == controller.name);
         if (entry)
         {
             prefabs.Remove(entry);
@@ -76,12 +76,12 @@ public class SlaverEncounter : Encounter
         }
     }
 
-    public override void OnCapture(ShipController obj)
+    public override void OnCapture(ShipController controller)
     {
-        base.OnCapture(obj);
+        base.OnCapture(controller);
 
         // slave ship captured?
-        if (obj.ship == containingShip)
+        if (controller.ship == containingShip)
         {
             var header = "Precious Cargo";
             var message = "Capturing the slaver ship, you find the slaves on board safe, " + crew + " offering to join your crew.";
@@ -93,7 +93,7 @@ public class SlaverEncounter : Encounter
             ModalDialog.instance.Init(header, message, ref responses);
         }
 
-        var entry = prefabs.Find(x => x.name == obj.name);
+        var entry = prefabs.Find(x => x.name == controller.name);
         if (entry)
         {
             prefabs.Remove(entry);
