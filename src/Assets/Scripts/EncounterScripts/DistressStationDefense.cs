@@ -68,7 +68,7 @@ public class DistressStationDefense : Encounter {
 		fleet.routine = Fleet.AIRoutine.ROAMING;
 
 		//spawn the station
-		station = Object.Instantiate(stationPrefab.prefab) as Ship;
+		station = Object.Instantiate(stationPrefab.prefab);
 		station.gameObject.AddComponent<NPC>();
 		station.gameObject.SetActive(true);
 		station.transform.SetParent(StarMap.sectorRoot.transform);

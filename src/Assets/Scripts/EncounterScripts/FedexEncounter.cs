@@ -79,7 +79,7 @@ public class FedexEncounter : Encounter {
 		base.Load ();
 		//spawn station
 
-		Ship station = Object.Instantiate(Game.shipLibrary.GetRandomStationEntry().prefab) as Ship;
+		Ship station = Object.Instantiate(Game.shipLibrary.GetRandomStationEntry().prefab);
 		station.gameObject.SetActive(true);
 		station.GetOrAddComponent<NPC>();
 		station.ToStation();

@@ -36,7 +36,7 @@ public class GhostShipEncounter : Encounter {
 
 		foreach(ShipLibraryEntry sle in prefabs)
 		{
-			Ship ship = (Ship)sle.Spawn();
+			Ship ship = sle.Spawn();
 			ships.Add(ship);
 			ship.description = "Empty Wreck";
 			ship.Empty();

@@ -82,7 +82,7 @@ public class BountyEncounter : Encounter
 		switch(this.step)
 		{
 			case EBountyStep.Accept:
-				Ship npc = GameObject.Instantiate(Game.shipLibrary.GetRandomStationEntry(999999999).prefab) as Ship;
+				Ship npc = GameObject.Instantiate(Game.shipLibrary.GetRandomStationEntry(999999999).prefab);
 				npc.gameObject.SetActive(true);
 				npc.gameObject.GetOrAddComponent<NPC>();
 				npc.ToStation();
@@ -105,7 +105,7 @@ public class BountyEncounter : Encounter
 			break;
 			case EBountyStep.Kill:
 				Vector3 spawnLocation = Utility.OnDisk(Mathf.Max(150f, Player.playerShip.radius * 2f));
-				fleet = new Fleet((float)this.pay, spawnLocation);
+				fleet = new Fleet(this.pay, spawnLocation);
 				foreach(Ship s in fleet.GetShips())
 				{
 					s.captureable = false;

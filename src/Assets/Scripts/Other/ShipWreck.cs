@@ -20,7 +20,7 @@ public class ShipWreck : MonoBehaviour {
 			List<Color> cols = new List<Color>(mesh.colors);
 
 			for (int i=0; i < value.category.index+1; i++) {
-				GameObject smokeGO = Instantiate(smoke) as GameObject;
+				GameObject smokeGO = Instantiate(smoke);
 				smokeGO.transform.SetParent(transform);
 				smokeGO.transform.localScale = Vector3.one * Random.Range(1, 3);
 				smokeGO.transform.localPosition = verts.GetRandom();
@@ -32,7 +32,7 @@ public class ShipWreck : MonoBehaviour {
 				cols[i] = new HSBColor(0,0, Random.Range(0.3f,0.5f)).ToColor();
 			}
 
-			Mesh newMesh = Instantiate(mesh) as Mesh;
+			Mesh newMesh = Instantiate(mesh);
 			newMesh.SetVertices(verts);
 			newMesh.SetColors(cols);
 
