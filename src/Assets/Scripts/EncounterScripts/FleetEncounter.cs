@@ -124,9 +124,9 @@ public class FleetEncounter : Encounter {
 	{
 		base.OnDeath (controller);
 		
-		ShipLibraryEntry firstOrDefault = prefabs.Find(x=>x.name == controller.name);
-		if(firstOrDefault)
-		prefabs.Remove(firstOrDefault);
+		ShipLibraryEntry entry = prefabs.Find(x=>x.name == controller.name);
+		if(entry)
+		prefabs.Remove(entry);
 		
 		//defeated the enemy fleet
 		if(prefabs.Count == 0)

@@ -59,9 +59,9 @@ public class GhostShipEncounter : Encounter {
 		base.OnDeath (controller);
 		ships.Remove(controller.ship);
 
-		ShipLibraryEntry refer = prefabs.Find(x=>x.name == controller.name);
-		if(refer)
-		prefabs.Remove(refer);
+		ShipLibraryEntry entry = prefabs.Find(x=>x.name == controller.name);
+		if(entry)
+		prefabs.Remove(entry);
 
 		if(prefabs.Count == 0)
 		Destroy(this.gameObject);

@@ -121,11 +121,11 @@ public class InfiniteBattleEncounter : Encounter {
 		
 		foreach(Fleet fleet in fleets)
 		{
-			Faction tmp_fact = fleet.faction;
-			int factCount = fleets.Count(x => x.faction == tmp_fact && x.Count > 0);
+			Faction faction = fleet.faction;
+			int factCount = fleets.Count(x => x.faction == faction && x.Count > 0);
 			if(fleet.Count <= 1 && factCount < 2)
 			{
-				WarpInNewFleet(tmp_fact);
+				WarpInNewFleet(faction);
 
 				break;
 			}

@@ -97,9 +97,9 @@ public class BattleEncounter : Encounter
         }
         if (factionA)
         {
-            var mass = Mathf.Max(500f, Player.instance.fleet.GetCost() * UnityEngine.Random.Range(0.5f, 2f));
-            prefabsA = ShipLibrary.GetRandomShips(mass, factionA, Player.instance.fleet.GetShips().Count * 3);
-            prefabsB = ShipLibrary.GetRandomShips(mass, factionB, Player.instance.fleet.GetShips().Count * 3);
+            var cost = Mathf.Max(500f, Player.instance.fleet.GetCost() * UnityEngine.Random.Range(0.5f, 2f));
+            prefabsA = ShipLibrary.GetRandomShips(cost, factionA, Player.instance.fleet.GetShips().Count * 3);
+            prefabsB = ShipLibrary.GetRandomShips(cost, factionB, Player.instance.fleet.GetShips().Count * 3);
         }
     }
 

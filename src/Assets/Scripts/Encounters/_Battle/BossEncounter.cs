@@ -35,17 +35,17 @@ public class BossEncounter : Encounter
 	public override void Randomize()
 	{
 		base.Randomize();
-		System.Linq.IOrderedEnumerable<ShipLibraryEntry> cheapEntries = from x in Game.shipLibrary.GetAllShips() orderby x.cost descending select x;
-		this.mainShipPrefab = cheapEntries.ElementAt(0);
-		int maxCost = 500;
-		foreach(ShipLibraryEntry entry in cheapEntries)
+		System.Linq.IOrderedEnumerable<ShipLibraryEntry> entriesByCost = from x in Game.shipLibrary.GetAllShips() orderby x.cost descending select x;
+		this.mainShipPrefab = entriesByCost.ElementAt(0);
+		int costMargin = 500;
+		foreach(ShipLibraryEntry entry in entriesByCost)
 		{
-			if(entry.cost - maxCost < Player.playerShip.cost) break;
+			if(entry.cost - costMargin < Player.playerShip.cost) break;
 			this.mainShipPrefab = entry;
 		}
 
-		List<ShipLibraryEntry> c = Game.shipLibrary.GetAllShips().FindAll(x => x.cost <= Mathf.Max(500, Player.playerShip.cost * 0.1f));
-        this.supportShipPrefab = Utility.GetRandom(c);
+		List<ShipLibraryEntry> cheapEntries = Game.shipLibrary.GetAllShips().FindAll(x => x.cost <= Mathf.Max(500, Player.playerShip.cost * 0.1f));
+        this.supportShipPrefab = Utility.GetRandom(cheapEntries);
 
 		this.upgrades.Clear();
 		List<Upgrade> allUpgrades = Game.lootManager.GetAllUpgrades();

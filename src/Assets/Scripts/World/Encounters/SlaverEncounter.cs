@@ -36,9 +36,9 @@ public class SlaverEncounter : Encounter
     {
         base.Load();
 
-        Vector3 dist = Utility.OnDisk(Mathf.Max(150, Player.playerShip.radius * 2, prefabs.OrderByDescending(x => x.radius).First().radius));
+        Vector3 spawnLocation = Utility.OnDisk(Mathf.Max(150, Player.playerShip.radius * 2, prefabs.OrderByDescending(x => x.radius).First().radius));
 
-        fleet = new Fleet(ref prefabs, dist);
+        fleet = new Fleet(ref prefabs, spawnLocation);
         fleet.routine = Fleet.AIRoutine.ROAMING;
 
         containingShip = fleet.GetShips().GetRandom();
