@@ -221,7 +221,7 @@ public class NeutralHubEncounter : Encounter {
 	{
 		base.Randomize();
 
-		int maxItems = 0;
+		int stationCount = 0;
 		int i = UnityEngine.Random.Range(3,11);
 
 		List<Item> allItems = Player.playerFaction.GetLockedItems();
@@ -233,15 +233,15 @@ public class NeutralHubEncounter : Encounter {
 
 			i--;
 		}
-		maxItems++;
+		stationCount++;
 
 		maxCrew = UnityEngine.Random.Range(Mathf.RoundToInt(Player.playerShip.minCrew*0.5f), Mathf.Max(50,Player.playerShip.maxCrew));
 		crew = maxCrew;
 
-		maxItems++;
+		stationCount++;
 
 		prefabs.Clear();
-		for( int n = 0; n < maxItems; n++ )
+		for( int n = 0; n < stationCount; n++ )
 		{
 			ShipLibraryEntry prefab = Game.shipLibrary.GetRandomStationEntry( 999999999 );
 			if( prefab )

@@ -34,30 +34,30 @@ public class ShipSalesmanEncounter : Encounter {
 	{
 		string title = "Ship Salesman";
 		List<string> responses = new List<string>();
-		string str = string.Empty;
+		string message = string.Empty;
 
 		int cost = Mathf.RoundToInt( soldShipPrefab.cost * shipBuyCost );
 		int bpcost = Mathf.RoundToInt( soldShipPrefab.cost * shipBluePrintCost );
 		if( Player.instance.credits >= cost && Player.instance.fleet.Count < Game.gameVars.maxShips )
 		{
-			str = offerDialogue.Replace( "BUY_COST", cost.ToString() ).Replace("SHIP_NAME",soldShip.name).Replace("BP_COST",bpcost.ToString());
+			message = offerDialogue.Replace( "BUY_COST", cost.ToString() ).Replace("SHIP_NAME",soldShip.name).Replace("BP_COST",bpcost.ToString());
 			responses.Add( buyShip );
 			responses.Add( buyShipBlueprint );
 		}
 		else if( Player.instance.credits >= bpcost && !Player.playerFaction.availableShips.Contains( soldShipPrefab ) )
 		{
-			str = offerDialogue.Replace( "BUY_COST", cost.ToString() ).Replace("SHIP_NAME",soldShip.name).Replace("BP_COST",bpcost.ToString());
+			message = offerDialogue.Replace( "BUY_COST", cost.ToString() ).Replace("SHIP_NAME",soldShip.name).Replace("BP_COST",bpcost.ToString());
 			responses.Add( buyShipBlueprint );
 		}
 
 		if( responses.Count == 0 )
 		{
-			str = noOfferDialogue;
+			message = noOfferDialogue;
 		}
 
 		responses.Add( leave );
 
-		ModalDialog.instance.Init( title, str, ref responses );
+		ModalDialog.instance.Init( title, message, ref responses );
 		ModalDialog.instance.encounter = this;
 	}
 

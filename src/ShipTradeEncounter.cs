@@ -21,14 +21,14 @@ public class ShipTradeEncounter : Encounter {
 		if( tradeableShip )
 		{
 			blueprints.Clear();
-			float mult = Mathf.Max( tradeableShip.cost * 0.1f, 200f );
+			float budget = Mathf.Max( tradeableShip.cost * 0.1f, 200f );
 			int maxItems = 2;
 
 			List<Item> allItems = Game.lootManager.GetAllItems();
-			while( mult >= 0f && blueprints.Count < maxItems && allItems.Count > 0 )
+			while( budget >= 0f && blueprints.Count < maxItems && allItems.Count > 0 )
 			{
 				Item item = allItems.GetRandom();
-				if( item.blueprintCost > mult )
+				if( item.blueprintCost > budget )
 				{
 					allItems.Remove(item);
 					continue;
@@ -36,7 +36,7 @@ public class ShipTradeEncounter : Encounter {
 
 				blueprints.Add(item);
 				allItems.Remove(item);
-				mult -= item.blueprintCost;
+				budget -= item.blueprintCost;
 			}
 
 			string title = "Roaming trader";
@@ -136,9 +136,9 @@ public class ShipTradeEncounter : Encounter {
 
 			ModalDialog.instance.Dismiss();
 
-			foreach( Item f in blueprints )
+			foreach( Item item in blueprints )
 			{
-				Player.playerFaction.Unlock( f, true );
+				Player.playerFaction.Unlock( item, true );
 			}
 
 			Player.ui.lootDialog.Init( ref blueprints );

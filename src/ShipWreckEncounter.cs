@@ -19,8 +19,8 @@ public class ShipWreckEncounter : Encounter {
 	{
 		base.Randomize();
 
-		int items = UnityEngine.Random.Range(3,Game.gameVars.maxShips);
-		for( int i = 0; i < items; i++ )
+		int wreckCount = UnityEngine.Random.Range(3,Game.gameVars.maxShips);
+		for( int i = 0; i < wreckCount; i++ )
 		{
 			prefabs.Add( Game.shipLibrary.GetRandomShipEntry( Player.playerShip.cost * 2 ) );
 		}

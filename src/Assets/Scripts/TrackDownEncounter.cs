@@ -150,9 +150,9 @@ public class TrackDownEncounter : Encounter
                 else if (response == 1)
                 {
 
-                    var but = new List<string>();
-                    but.Add("Attack");
-                    ModalDialog.instance.Init(questName, finalDialogueFleeing, ref but);
+                    var buttons = new List<string>();
+                    buttons.Add("Attack");
+                    ModalDialog.instance.Init(questName, finalDialogueFleeing, ref buttons);
 
                     step = ETrackDownStep.Fleeing;
                 }
@@ -183,9 +183,9 @@ public class TrackDownEncounter : Encounter
         if(trackShip == controller.ship)
         {
             step = ETrackDownStep.Killed;
-            List<string> but = new List<string>();
-            but.Add("Ok");
-            ModalDialog.instance.Init(questName, finalDialogueKilled, ref but);
+            List<string> buttons = new List<string>();
+            buttons.Add("Ok");
+            ModalDialog.instance.Init(questName, finalDialogueKilled, ref buttons);
 
             MusicManager.instance.PlayAmbient();
         }

@@ -44,9 +44,9 @@ public class LootDialog : MonoBehaviour
 		Init (ref tempItemList);
 	}
 
-	public void Init(ref List<Item> it)
+	public void Init(ref List<Item> items)
 	{
-		itemQueue.AddRange (it);
+		itemQueue.AddRange (items);
 		if (itemQueue.Count > 0) {
 			Player.ui.animState = 9;
 			animator.SetTrigger("Show Item");

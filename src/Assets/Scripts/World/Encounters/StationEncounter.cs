@@ -217,18 +217,18 @@ public class StationEncounter : Encounter
     {
         var root = base.Serialize(doc);
 
-        var ship = root.AppendChild(doc.CreateElement("Ship")) as XmlElement;
-        station.SaveToXml(ship);
+        var shipElem = root.AppendChild(doc.CreateElement("Ship")) as XmlElement;
+        station.SaveToXml(shipElem);
         root.SetAttribute("crew", station.GetCrew().ToString());
         root.SetAttribute("shipyard", shipyard.ToString());
         // storage
         var storedShipsRoot = root.AppendChild(doc.CreateElement("StoredShips")) as XmlElement;
         foreach (var s in storedShips)
         {
-            var storedShip = s.Serialize(doc);
-            if (storedShip != null)
+            var storedShipElem = s.Serialize(doc);
+            if (storedShipElem != null)
             {
-                storedShipsRoot.AppendChild(storedShip);
+                storedShipsRoot.AppendChild(storedShipElem);
             }
         }
         // missions
