@@ -92,7 +92,7 @@ public class NeutralHubEncounter : Encounter {
 	{
 		base.Load();
 
-		float currAngleRads = UnityEngine.Random.Range( 0f, 6.28318548f );
+		float currAngleRads = UnityEngine.Random.Range( 0f, Mathf.PI * 2f );
 
 		bool hasShopStation = false;
 		bool hasRecruitStation = false;
@@ -101,7 +101,7 @@ public class NeutralHubEncounter : Encounter {
 		shipyard.transform.SetParent(StarMap.sectorRoot);
 
 		Vector2 v = 300f * new Vector2( Mathf.Cos(currAngleRads), Mathf.Sin(currAngleRads) );
-		currAngleRads += 1.57079637f;
+		currAngleRads += Mathf.PI * 0.5f;
 		shipyard.transform.localPosition = Utility.Snap(new Vector3( v.x, v.y, UnityEngine.Random.Range(-100f,100f) ));
 		shipyard.transform.localPosition = Utility.Snap(shipyard.transform.localPosition);
 		shipyard.transform.rotation = Quaternion.identity;
@@ -127,7 +127,7 @@ public class NeutralHubEncounter : Encounter {
 			s.ToStation();
 
 			v = s.radius * 1.25f * new Vector2( Mathf.Cos(currAngleRads), Mathf.Sin(currAngleRads) );
-			currAngleRads += 1.57079637f;
+			currAngleRads += Mathf.PI * 0.5f;
 
 			if( v.x < 0f )
 				v.x = Mathf.Min( v.x, -700f - s.radius );
