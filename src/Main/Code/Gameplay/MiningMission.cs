@@ -124,8 +124,7 @@ public class MiningMission : Mission
         XmlElement shipsElem = elem.AppendChild( doc.CreateElement( "Ships" ) ) as XmlElement;
         foreach ( StoredShip ss in ships )
         {
-            var child = ss.Serialize( doc );
-            shipsElem.AppendChild( child );
+            shipsElem.AppendChild( ss.Serialize( doc ) );
         }
         return elem;
     }

@@ -200,9 +200,7 @@ public class ExplorationMission : Mission
 
         foreach(StoredShip ship in ships)
         {
-            var shipElem = ship.Serialize(doc);
-
-            shipsElem.AppendChild(shipElem);
+            shipsElem.AppendChild(ship.Serialize(doc));
         }
 
         return elem;

@@ -344,9 +344,7 @@ public class StationEncounter : Encounter
         station = newStation;
         Player.stationEncounter = this;
 
-        var pos = Player.instance.transform.forward * Mathf.Max(250f, station.radius + Player.playerShip.radius);
-
-        station.transform.localPosition = pos;
+        station.transform.localPosition = Player.instance.transform.forward * Mathf.Max(250f, station.radius + Player.playerShip.radius);
     }
 
     #region Station copy
