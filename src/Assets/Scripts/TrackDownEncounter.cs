@@ -150,9 +150,9 @@ public class TrackDownEncounter : Encounter
                 else if (response == 1)
                 {
 
-                    var but = new List<string>();
-                    but.Add("Attack");
-                    ModalDialog.instance.Init(questName, finalDialogueFleeing, ref but);
+                    var buttons = new List<string>();
+                    buttons.Add("Attack");
+                    ModalDialog.instance.Init(questName, finalDialogueFleeing, ref buttons);
 
                     step = ETrackDownStep.Fleeing;
                 }
@@ -176,24 +176,24 @@ public class TrackDownEncounter : Encounter
         Game.Autosave();
     }
 
-    public override void OnDeath(ShipController obj)
+    public override void OnDeath(ShipController controller)
     {
-        base.OnDeath(obj);
+        base.OnDeath(controller);
 
-        if(trackShip == obj.ship)
+        if(trackShip == controller.ship)
         {
             step = ETrackDownStep.Killed;
-            List<string> but = new List<string>();
-            but.Add("Ok");
-            ModalDialog.instance.Init(questName, finalDialogueKilled, ref but);
+            List<string> buttons = new List<string>();
+            buttons.Add("Ok");
+            ModalDialog.instance.Init(questName, finalDialogueKilled, ref buttons);
 
             MusicManager.instance.PlayAmbient();
         }
     }
 
-    public override void OnCapture(ShipController obj)
+    public override void OnCapture(ShipController controller)
     {
-        OnDeath(obj);
+        OnDeath(controller);
     }
 
     public override XmlElement Serialize(XmlDocument doc)

@@ -36,7 +36,7 @@ public class GhostShipEncounter : Encounter {
 
 		foreach(ShipLibraryEntry sle in prefabs)
 		{
-			Ship ship = (Ship)sle.Spawn();
+			Ship ship = sle.Spawn();
 			ships.Add(ship);
 			ship.description = "Empty Wreck";
 			ship.Empty();
@@ -54,22 +54,22 @@ public class GhostShipEncounter : Encounter {
 		}
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
-		ships.Remove(obj.ship);
+		base.OnDeath (controller);
+		ships.Remove(controller.ship);
 
-		ShipLibraryEntry refer = prefabs.Find(x=>x.name == obj.name);
-		if(refer)
-		prefabs.Remove(refer);
+		ShipLibraryEntry entry = prefabs.Find(x=>x.name == controller.name);
+		if(entry)
+		prefabs.Remove(entry);
 
 		if(prefabs.Count == 0)
 		Destroy(this.gameObject);
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 
 	#region save/load

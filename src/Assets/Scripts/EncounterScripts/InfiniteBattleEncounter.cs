@@ -115,17 +115,17 @@ public class InfiniteBattleEncounter : Encounter {
 		MusicManager.instance.PlayCombat();
 	}
 
-	public override void OnDeath (ShipController obj)
+	public override void OnDeath (ShipController controller)
 	{
-		base.OnDeath (obj);
+		base.OnDeath (controller);
 		
 		foreach(Fleet fleet in fleets)
 		{
-			Faction tmp_fact = fleet.faction;
-			int factCount = fleets.Count(x => x.faction == tmp_fact && x.Count > 0);
+			Faction faction = fleet.faction;
+			int factCount = fleets.Count(x => x.faction == faction && x.Count > 0);
 			if(fleet.Count <= 1 && factCount < 2)
 			{
-				WarpInNewFleet(tmp_fact);
+				WarpInNewFleet(faction);
 
 				break;
 			}
@@ -133,8 +133,8 @@ public class InfiniteBattleEncounter : Encounter {
 		fleets.RemoveAll(x=>x.Count == 0);
 	}
 
-	public override void OnCapture (ShipController obj)
+	public override void OnCapture (ShipController controller)
 	{
-		OnDeath(obj);
+		OnDeath(controller);
 	}
 }

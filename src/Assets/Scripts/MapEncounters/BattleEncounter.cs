@@ -97,9 +97,9 @@ public class BattleEncounter : Encounter
         }
         if (factionA)
         {
-            var mass = Mathf.Max(500f, Player.instance.fleet.GetCost() * UnityEngine.Random.Range(0.5f, 2f));
-            prefabsA = ShipLibrary.GetRandomShips(mass, factionA, Player.instance.fleet.GetShips().Count * 3);
-            prefabsB = ShipLibrary.GetRandomShips(mass, factionB, Player.instance.fleet.GetShips().Count * 3);
+            var cost = Mathf.Max(500f, Player.instance.fleet.GetCost() * UnityEngine.Random.Range(0.5f, 2f));
+            prefabsA = ShipLibrary.GetRandomShips(cost, factionA, Player.instance.fleet.GetShips().Count * 3);
+            prefabsB = ShipLibrary.GetRandomShips(cost, factionB, Player.instance.fleet.GetShips().Count * 3);
         }
     }
 
@@ -118,18 +118,18 @@ public class BattleEncounter : Encounter
         MusicManager.instance.PlayCombat();
     }
 
-    public override void OnDeath(ShipController obj)
+    public override void OnDeath(ShipController controller)
     {
-        base.OnDeath(obj);
+        base.OnDeath(controller);
 
-        var entry = prefabsA.Find(x => x.name == obj.name);
+        var entry = prefabsA.Find(x => x.name == controller.name);
         if (entry)
         {
             prefabsA.Remove(entry);
         }
         else
         {
-            entry = prefabsB.Find(x => x.name == obj.name);
+            entry = prefabsB.Find(x => x.name == controller.name);
             if (entry)
             {
                 prefabsB.Remove(entry);
@@ -144,8 +144,8 @@ public class BattleEncounter : Encounter
         }
     }
 
-    public override void OnCapture(ShipController obj)
+    public override void OnCapture(ShipController controller)
     {
-        OnDeath(obj);
+        OnDeath(controller);
     }
 }

@@ -35,17 +35,17 @@ public class BossEncounter : Encounter
 	public override void Randomize()
 	{
 		base.Randomize();
-		System.Linq.IOrderedEnumerable<ShipLibraryEntry> cheapEntries = from x in Game.shipLibrary.GetAllShips() orderby x.cost descending select x;
-		this.mainShipPrefab = cheapEntries.ElementAt(0);
-		int maxCost = 500;
-		foreach(ShipLibraryEntry entry in cheapEntries)
+		System.Linq.IOrderedEnumerable<ShipLibraryEntry> entriesByCost = from x in Game.shipLibrary.GetAllShips() orderby x.cost descending select x;
+		this.mainShipPrefab = entriesByCost.ElementAt(0);
+		int costMargin = 500;
+		foreach(ShipLibraryEntry entry in entriesByCost)
 		{
-			if(entry.cost - maxCost < Player.playerShip.cost) break;
+			if(entry.cost - costMargin < Player.playerShip.cost) break;
 			this.mainShipPrefab = entry;
 		}
 
-		List<ShipLibraryEntry> c = Game.shipLibrary.GetAllShips().FindAll(x => x.cost <= Mathf.Max(500, Player.playerShip.cost * 0.1f));
-        this.supportShipPrefab = Utility.GetRandom(c);
+		List<ShipLibraryEntry> cheapEntries = Game.shipLibrary.GetAllShips().FindAll(x => x.cost <= Mathf.Max(500, Player.playerShip.cost * 0.1f));
+        this.supportShipPrefab = Utility.GetRandom(cheapEntries);
 
 		this.upgrades.Clear();
 		List<Upgrade> allUpgrades = Game.lootManager.GetAllUpgrades();
@@ -122,12 +122,12 @@ public class BossEncounter : Encounter
 		}
 	}
 
-	public override void OnDeath(ShipController obj)
+	public override void OnDeath(ShipController controller)
 	{
-		base.OnDeath(obj);
-		if(obj == mainShip.controller)
+		base.OnDeath(controller);
+		if(controller == mainShip.controller)
 		{
-			Player.instance.credits += obj.ship.salvageValueMax;
+			Player.instance.credits += controller.ship.salvageValueMax;
 			List<Ship> allShips = fleet.GetShips();
 			foreach(Ship s in allShips)
 			{
@@ -142,9 +142,9 @@ public class BossEncounter : Encounter
 		}
 	}
 
-	public override void OnCapture(ShipController obj)
+	public override void OnCapture(ShipController controller)
 	{
-		this.OnDeath(obj);
+		this.OnDeath(controller);
 	}
 
 	public override void LoadFromXML(XmlElement elem)
