@@ -195,28 +195,28 @@ public class ShipController : MonoBehaviour, IDamageable, IDamageSource
         }
     }
 
-    public virtual void ToggleIgnore(Ship obj)
+    public virtual void ToggleIgnore(Ship otherShip)
     {
-        if (this.whitelist.Contains(obj))
+        if (this.whitelist.Contains(otherShip))
         {
-            this.whitelist.Remove(obj);
+            this.whitelist.Remove(otherShip);
         }
         else
         {
-            whitelist.Add(obj);
+            whitelist.Add(otherShip);
         }
     }
 
-    public virtual void WhiteList(Ship obj)
+    public virtual void WhiteList(Ship otherShip)
     {
-        this.whitelist.Add(obj);
+        this.whitelist.Add(otherShip);
     }
 
-    public virtual void BlackList(Ship obj)
+    public virtual void BlackList(Ship otherShip)
     {
-        if (this.whitelist.Contains(obj))
+        if (this.whitelist.Contains(otherShip))
         {
-            this.whitelist.Remove(obj);
+            this.whitelist.Remove(otherShip);
         }
     }
 
@@ -501,37 +501,37 @@ public class ShipController : MonoBehaviour, IDamageable, IDamageSource
         upgradesToReactivateOnEditEnd.Clear();
     }
 
-    public virtual void OnTargetedBy(ShipController obj)
+    public virtual void OnTargetedBy(ShipController attacker)
     {
     }
-    public virtual void OnTarget(ShipController obj)
+    public virtual void OnTarget(ShipController target)
     {
     }
 
-    public virtual void Capture(ShipController obj)
+    public virtual void Capture(ShipController captive)
     {
-        if (obj.ship.isStation)
+        if (captive.ship.isStation)
         {
-            obj.StopAttack();
-            obj.fleet.faction = this.faction;
-            obj.OnCaptured();
+            captive.StopAttack();
+            captive.fleet.faction = this.faction;
+            captive.OnCaptured();
         }
         else
         {
-            obj.StopAttack();
-            obj.fleet = this.fleet;
-            obj.ship.engineCore.SetTrailColor(this.ship.engineColor);
-            obj.OnCaptured();
+            captive.StopAttack();
+            captive.fleet = this.fleet;
+            captive.ship.engineCore.SetTrailColor(this.ship.engineColor);
+            captive.OnCaptured();
             if (faction)
             {
-                faction.AddCapture(obj.ship);
+                faction.AddCapture(captive.ship);
             }
         }
     }
 
-    public virtual void Abandon(ShipController obj)
+    public virtual void Abandon(ShipController ally)
     {
-        obj.fleet = null;
+        ally.fleet = null;
     }
 
     public virtual void OnCaptured()
